@@ -1,0 +1,4 @@
+namespace Draverix.Common.Data
+{
+	public delegate void AfterProxyInterceptor(object sender, AfterInterceptorEventArgs args);
+}

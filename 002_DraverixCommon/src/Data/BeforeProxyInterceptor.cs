@@ -1,0 +1,4 @@
+namespace Draverix.Common.Data
+{
+	public delegate void BeforeProxyInterceptor(object sender, BeforeInterceptorEventArgs args);
+}

@@ -1,0 +1,9 @@
+namespace Draverix.Common.Data
+{
+	public enum DBOperationType
+	{
+		None,
+		Insert,
+		Update
+	}
+}

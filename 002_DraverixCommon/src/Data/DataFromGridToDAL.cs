@@ -1,0 +1,101 @@
+using System;
+using System.Runtime.Remoting.Messaging;
+using System.Collections;
+
+#pragma warning disable 1591
+
+namespace Draverix.Common.Data
+{
+  /// <summary>
+  /// Stores information for the underlying providers 
+  /// regarding the grid entity from which those providers are called
+  /// </summary>
+  [Serializable]
+  public class DataFromGridToDAL : ILogicalThreadAffinative
+  {
+
+    /// <summary>
+    /// The filter
+    /// </summary>
+    public Filter Filter;
+
+    /// <summary>
+    /// Defaults: first page, 10 rows, sort by primary key descending until a SortField is given.
+    /// </summary>
+    public int CurrentPage = 0;
+
+    public int PageSize = 10;
+
+    public int TotalRecordsCount = 0;
+
+    public string SortField = "";
+
+    public string SortOrder = "ASC";
+
+
+    public string SearchField = "";
+    public string SearchString = "";
+
+
+    public bool SortByPK = true;
+    public string SortOrderByPK = "DESC";
+
+    public DataFromGridToDAL()
+    {
+    }
+    /// <summary>
+    /// Method to set the information in the context
+    /// </summary>
+    public void Save()
+    {
+      // Uses the same slot as GridContext, so this replaces any Hashtable stored there.
+      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContext", this);
+    }
+    /// <summary>
+    /// Method to get the information from context
+    /// </summary>
+    public static DataFromGridToDAL Get()
+    {
+      // Returns null when the slot holds a Hashtable written by GridContext.
+      return System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext") as DataFromGridToDAL;
+    }
+    /// <summary>
+    /// Method to destroy the context
+    /// </summary>
+    public static void Clear()
+    {
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContext");
+
+    }
+    public static void SuspendGridToDalContext()
+    {
+      // Casts directly, so when the slot holds a DataFromGridToDAL this throws
+      // InvalidCastException.
+      Hashtable context = (Hashtable)System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext");
+      if (context == null)
+      {
+        return;
+      }
+      // The table is moved to a side slot so providers called in between see no grid context;
+      // ResumeGridToDalContext puts it back.
+      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContextSuspend", context);
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContext");
+
+    }
+    public static void ResumeGridToDalContext()
+    {
+      // Without a prior suspend this does nothing, and any current context stays as it is.
+      Hashtable context = (Hashtable)System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContextSuspend");
+      if (context == null)
+      {
+        return;
+      }
+      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContext", context);
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContextSuspend");
+    }
+
+
+
+  }
+}
+#pragma warning restore 1591

@@ -1,0 +1,7 @@
+namespace Draverix.Common.Data
+{
+	public interface IClearable
+	{
+		void Clear(object state);
+	}
+}

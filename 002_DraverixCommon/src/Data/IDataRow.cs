@@ -1,0 +1,7 @@
+namespace Draverix.Common.Data
+{
+	public interface IDataRow
+	{
+		object this [string columnName]{get;}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Draverix.Common.Data
+{
+	public interface ITNIServiceProvider
+	{
+		T GetService<T>() where T : class;
+	}
+}

@@ -1,0 +1,11 @@
+namespace Draverix.Common.Data
+{
+	public enum SqlOrderByType
+	{
+		None,
+
+		Asc,
+
+		Desc
+	}
+}

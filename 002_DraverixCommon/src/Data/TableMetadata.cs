@@ -1,0 +1,24 @@
+using System;
+using Draverix.SystemFrameworks.Metadata;
+
+namespace Draverix.Common.Data
+{
+	[Serializable]
+	public class TableMetadata : BaseMetadata
+	{
+		public TableMemberDefinitionCollection MemberDefinitions
+		{
+			get { return memberDefinitions; }
+		}
+
+		public override MemberDefinitionBase this[String memberName]
+		{
+			get
+			{
+				return memberDefinitions[memberName];
+			}
+		}
+
+		TableMemberDefinitionCollection memberDefinitions = new TableMemberDefinitionCollection();
+	}
+}

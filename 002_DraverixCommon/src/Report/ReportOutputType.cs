@@ -1,0 +1,8 @@
+namespace Draverix.Common.Report
+{
+	public enum ReportOutputType
+	{
+	   rotPdf, rotText , rotXls,rotXlsRawData,rotAnalizaXls,rotChart
+	}
+
+}

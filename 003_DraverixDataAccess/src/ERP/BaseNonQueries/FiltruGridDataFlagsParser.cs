@@ -1,0 +1,114 @@
+using System;
+using System.Data.SqlClient;
+
+using Draverix.Common.Data;
+
+using Draverix.ERP.Common.Data.Tables;
+using Draverix.ERP.Common.Data.Tables.Metadata;
+
+
+namespace Draverix.DataAccess.ERP.BaseNonQueries
+{
+/// <summary>
+/// Lists the fields of a FiltruGridData record that were set or cleared, pairing each field's
+/// member name with the value to write, in mask bit order.
+/// </summary>
+public class FiltruGridDataFlagsParser
+{
+
+public readonly string[] FlaggedFieldNames;
+public readonly object[] FlaggedFieldValues;
+
+private FiltruGridData currentInstance = null;
+
+private FiltruGridDataFlagsParser()
+{
+}
+
+public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
+{
+	System.Diagnostics.Debug.Assert(!(filtrugridData == null));
+	
+	FiltruGridMetadata filtrugridMetaData = new FiltruGridMetadata();
+	 currentInstance = filtrugridData;
+	
+	int flag, parserIndex;
+		FiltruGridData.FieldNamesMask fieldNamesMask = (FiltruGridData.FieldNamesMask)0;
+	// Set and cleared fields are merged so that one name list covers both; a field that is only
+	// cleared still gets a slot.
+	fieldNamesMask |= filtrugridData.fieldNamesMask;
+	fieldNamesMask |= filtrugridData.nullFieldNamesMask;
+	// The "F" format lists the set flags in ascending bit order, comma separated, so the names
+	// line up with the value checks below. With no bits set it yields the zero-valued name or a
+	// number instead of an empty list.
+	FlaggedFieldNames = fieldNamesMask.ToString("F").Split(',');
+	flag = FlaggedFieldNames.Length;
+	//Parse the Flaged field names
+	FlaggedFieldValues = new object[flag];
+	parserIndex = 0;
+	while (parserIndex < flag)
+	{
+		// Trim is needed because the flags format puts a space after each comma.
+		FlaggedFieldNames[parserIndex] = 
+				filtrugridMetaData[FlaggedFieldNames[parserIndex].Trim()].MemberName;
+		++parserIndex;
+	}
+	
+		
+	//Parse the Flaged field values
+	parserIndex = 0;
+	if (((long)currentInstance.fieldNamesMask & 1) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = currentInstance.IdPK;
+		++parserIndex;
+	}
+	if (((long)currentInstance.fieldNamesMask & 2) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = currentInstance.NumeGrid;
+		++parserIndex;
+	}
+	if (((long)currentInstance.fieldNamesMask & 4) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = currentInstance.NumeFiltru;
+		++parserIndex;
+	}
+	// A cleared field takes precedence over a set value, so the slot holds null even if the same
+	// bit is also in fieldNamesMask.
+	if (((long)currentInstance.nullFieldNamesMask & 8) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = null;
+		++parserIndex;
+	}
+	else
+	{
+		if (((long)currentInstance.fieldNamesMask & 8) != 0)
+		{
+			FlaggedFieldValues[parserIndex] = currentInstance.Tip;
+			++parserIndex;
+		}
+	}
+	if (((long)currentInstance.fieldNamesMask & 16) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = currentInstance.Filtru;
+		++parserIndex;
+	}
+	if (((long)currentInstance.nullFieldNamesMask & 32) != 0)
+	{
+		FlaggedFieldValues[parserIndex] = null;
+		++parserIndex;
+	}
+	else
+	{
+		if (((long)currentInstance.fieldNamesMask & 32) != 0)
+		{
+			FlaggedFieldValues[parserIndex] = currentInstance.IdUser;
+			++parserIndex;
+		}
+	}
+	
+
+
+}
+
+}
+}

@@ -1,0 +1,23 @@
+using System.Data.SqlClient;
+using Edl=Draverix.Utils.EventsDispatcher;
+using Sdl=Draverix.Utils.StreamDispatcher;
+using StateView=Draverix.InterProj.Common.Data.Lib.StateView;
+
+using Draverix.Common.Data;
+
+using Draverix.InterProj.Common.Data.Tables;
+using Draverix.InterProj.Common.Data.Tables.Metadata;
+
+
+namespace Draverix.DataAccess.InterProj.BaseNonQueries
+{
+/// <summary>
+/// Takes all of its behaviour from AlertaCategorieBaseDAL and adds nothing.
+/// </summary>
+public class AlertaCategorieDAL : AlertaCategorieBaseDAL
+{
+	public AlertaCategorieDAL()
+	{
+	}
+}
+}

@@ -1,0 +1,177 @@
+using System;
+using Draverix.Common.Data;
+using Draverix.DataAccess.Transactions;
+using Draverix.DataAccess.SQLStatements;
+using Draverix.DataAccess.SQLStatements.NonQuery;
+using Draverix.DataAccess.FlexDBUpdate;
+using Draverix.InterProj.Common.Data.Tables;
+using Draverix.InterProj.Common.Data.Tables.Metadata;
+using Draverix.DataAccess.SQLStatements.Queries.SQLServer;
+using Draverix.DataAccess.SQLStatements.Queries;
+
+namespace Draverix.DataAccess.InterProj.BaseNonQueries
+{
+    /// <summary>
+    /// Turns the set and null masks of an AlertaData row into parallel arrays of column member
+    /// names and values for Insert and Update commands.
+    /// </summary>
+    public class AlertaDataFlagsParser
+    {
+        public readonly string[] FlaggedFieldNames;
+        public readonly object[] FlaggedFieldValues;
+        private Draverix.InterProj.Common.Data.Tables.AlertaData currentInstance = null;
+
+        #region Constructors
+
+        private AlertaDataFlagsParser()
+        {
+        }
+
+        public AlertaDataFlagsParser(Draverix.InterProj.Common.Data.Tables.AlertaData alertaData)
+        {
+            System.Diagnostics.Debug.Assert(alertaData != null) ;
+
+            AlertaMetadata _metadata = new AlertaMetadata();
+
+            currentInstance = alertaData;
+
+            int i, j;
+
+            // Both masks are combined into one set. A field flagged in either one gets exactly one
+            // name slot.
+            Draverix.InterProj.Common.Data.Tables.AlertaData.FieldNamesMask changedFields = (AlertaData.FieldNamesMask)0;
+            changedFields |= alertaData.fieldNamesMask;
+            changedFields |= alertaData.nullFieldNamesMask;
+            // The "F" format lists set flags in ascending bit order. For example, bits 1, 2 and 8
+            // give "IdPK, Nume, Autor". The value checks below must follow that same order, or
+            // names and values fall out of step.
+            FlaggedFieldNames = changedFields.ToString("F").Split(',');
+            i = FlaggedFieldNames.Length;
+            FlaggedFieldValues = new object[i];
+
+            j = 0;
+            while (j < i)
+            {
+                // Enum flag names are turned into metadata member names. Trim removes the space
+                // left after each comma by Split.
+                FlaggedFieldNames[j] = _metadata[FlaggedFieldNames[j].Trim()].MemberName;
+                j++;
+            }
+
+			j = 0;
+			if (((long)currentInstance.fieldNamesMask & 1L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((int)currentInstance.IdPK);
+				j++;
+			}
+			if (((long)currentInstance.fieldNamesMask & 2L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.Nume);
+				j++;
+			}
+			// A null flag takes priority over the value flag. The slot gets null even when the
+			// field's value bit is also set.
+			if (((long)currentInstance.nullFieldNamesMask & 4L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 4L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.Tip);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 8L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 8L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.Autor);
+				j++;
+			}
+			// Text is checked against the set mask only. A null flag on bit 16 still names the
+			// column but leaves its value slot at the default null, and later slots do not shift.
+			if (((long)currentInstance.fieldNamesMask & 16L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.Text);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 32L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 32L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((int)currentInstance.IdPOperation);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 64L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 64L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.IdFiltru);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 128L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 128L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((int)currentInstance.MinutesInterval);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 256L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 256L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((DateTime)currentInstance.StartDate);
+				j++;
+			}
+			if (((long)currentInstance.fieldNamesMask & 512L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.FullTypeName);
+				j++;
+			}
+			if (((long)currentInstance.fieldNamesMask & 1024L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.FullAssemblyName);
+				j++;
+			}
+			if (((long)currentInstance.fieldNamesMask & 2048L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((string)currentInstance.ParametersXML);
+				j++;
+			}
+			if (((long)currentInstance.nullFieldNamesMask & 4096L) != 0 )
+			{
+				FlaggedFieldValues[j] = null;
+				j++;
+			}
+			else
+			if (((long)currentInstance.fieldNamesMask & 4096L) != 0 )
+			{
+				FlaggedFieldValues[j] = ((int)currentInstance.IdAlertaCategorie);
+				j++;
+			}
+		}
+
+        #endregion Constructors
+    }
+}

@@ -1,0 +1,12 @@
+namespace Draverix.DataAccess.InterProj.BaseNonQueries
+{
+	/// <summary>
+	/// Adds no members; all behaviour comes from RaportBaseDAL.
+	/// </summary>
+	public class RaportDAL : RaportBaseDAL
+	{
+		public RaportDAL()
+		{
+		}
+	}
+}

@@ -1,0 +1,286 @@
+using System;
+using System.Data;
+
+using Draverix.Common.Data;
+using Draverix.DataAccess.Transactions;
+using Draverix.DataAccess.SQLStatements.Queries;
+using Draverix.InterProj.Common.Data.Queries.Row;
+using Draverix.InterProj.Common.Data.Queries.Metadata;
+using Draverix.DataAccess.InterProj.Queries.Definitions;
+
+namespace Draverix.DataAccess.InterProj.Queries
+{
+    [Transaction(TransactionOption.Supported)]
+    public class RaportQuery : BaseQuery
+    {
+        public GenericDataTable GetAllRaport()
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaport, null))
+            {
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            SetNullToTextField(dataTable);
+            return dataTable;
+
+        }
+
+        public GenericDataTable GetAllRaportWithPaging()
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaport, metadata), Filter, StartRecord, NoRecords))
+            {
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            // The Text column is cleared from list results, so callers must load it through
+            // GetRaportById.
+            SetNullToTextField(dataTable);
+            return dataTable;
+        }
+
+        public RaportQueryDataRow GetRaportById(int raportID)
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            RaportQueryDataRow dataRow = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            // The runner is disposed in the finally block, and this also runs on the early return
+            // of null when no row is found.
+            QueryRunner runner = new QueryRunner(queryString.GetRaportById, null);
+
+            try
+            {
+                runner.SetParameter(metadata[RaportQueryMetadata.IdPK].ColumnName, raportID);
+                IDataReader dataReader = runner.Execute();
+
+                // Ordinals are looked up once, before Read, by the column names from the metadata.
+                int columnIdPK = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdPK].ColumnName);
+                int columnNumeIndex = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Nume].ColumnName);
+                int columnDescription = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Description].ColumnName);
+                int columnText = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Text].ColumnName);
+                int columnIdCategorieRaport = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName);
+                int columnNumeCategorie = dataReader.GetOrdinal(metadata[RaportQueryMetadata.NumeCategorie].ColumnName);
+                int columnIdRaportParent = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdRaportParent].ColumnName);
+                int columnAvailableIndex = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Available].ColumnName);
+
+                if (dataReader.Read())
+                {
+                    dataRow = new RaportQueryDataRow();
+
+                    dataRow.IdPK = dataReader.GetInt32(columnIdPK);
+                    dataRow.Nume = dataReader.GetString(columnNumeIndex);
+                    dataRow.Description = dataReader.GetString(columnDescription);
+
+                    // Text and IdRaportParent may be null and are checked first; the other columns
+                    // are read without a null check, so a null there throws.
+                    if (!dataReader.IsDBNull(columnText))
+                    {
+                        dataRow.Text = dataReader.GetString(columnText);
+                    }
+                    dataRow.IdCategorieRaport = dataReader.GetInt32(columnIdCategorieRaport);
+                    dataRow.Available = dataReader.GetBoolean(columnAvailableIndex);
+                    dataRow.NumeCategorie = dataReader.GetString(columnNumeCategorie);
+                    if (!dataReader.IsDBNull(columnIdRaportParent))
+                    {
+                        dataRow.IdRaportParent = dataReader.GetInt32(columnIdRaportParent);
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            finally
+            {
+                if (runner != null)
+                    runner.Dispose();
+            }
+            return dataRow;
+
+        }
+
+        /// <summary>
+        /// Filters by the parent id and returns only the first matching row; any further rows are
+        /// ignored.
+        /// </summary>
+        public RaportQueryDataRow GetRaportByIdParent(int raportID)
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            RaportQueryDataRow dataRow = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            QueryRunner runner = new QueryRunner(queryString.GetRaportByIdParent, null);
+
+            try
+            {
+                runner.SetParameter(metadata[RaportQueryMetadata.IdRaportParent].ColumnName, raportID);
+                IDataReader dataReader = runner.Execute();
+
+                int columnIdPK = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdPK].ColumnName);
+                int columnNumeIndex = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Nume].ColumnName);
+                int columnDescription = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Description].ColumnName);
+                int columnText = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Text].ColumnName);
+                int columnIdCategorieRaport = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName);
+                int columnNumeCategorie = dataReader.GetOrdinal(metadata[RaportQueryMetadata.NumeCategorie].ColumnName);
+                int columnIdRaportParent = dataReader.GetOrdinal(metadata[RaportQueryMetadata.IdRaportParent].ColumnName);
+                int columnAvailableIndex = dataReader.GetOrdinal(metadata[RaportQueryMetadata.Available].ColumnName);
+
+                if (dataReader.Read())
+                {
+                    dataRow = new RaportQueryDataRow();
+
+                    dataRow.IdPK = dataReader.GetInt32(columnIdPK);
+                    dataRow.Nume = dataReader.GetString(columnNumeIndex);
+                    dataRow.Description = dataReader.GetString(columnDescription);
+
+                    if (!dataReader.IsDBNull(columnText))
+                    {
+                        dataRow.Text = dataReader.GetString(columnText);
+                    }
+                    dataRow.Available = dataReader.GetBoolean(columnAvailableIndex);
+
+                    dataRow.IdCategorieRaport = dataReader.GetInt32(columnIdCategorieRaport);
+                    dataRow.NumeCategorie = dataReader.GetString(columnNumeCategorie);
+                    if (!dataReader.IsDBNull(columnIdRaportParent))
+                    {
+                        dataRow.IdRaportParent = dataReader.GetInt32(columnIdRaportParent);
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            finally
+            {
+                if (runner != null)
+                    runner.Dispose();
+            }
+            return dataRow;
+
+        }
+
+        public GenericDataTable GetAllRaportFromCategorie(int categorieRaportID)
+        {
+
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromCategory, null))
+            {
+                runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            return dataTable;
+        }
+
+        public GenericDataTable GetAllRaportFromCategorieWithPaging(int categorieRaportID)
+        {
+
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            // Passes StartRecord and NoRecords but no ORDER BY or filter, unlike the other paging
+            // methods.
+            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromCategory, null, StartRecord, NoRecords))
+            {
+                runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            return dataTable;
+        }
+
+        public GenericDataTable GetAllRaportFromNumeRaportAndCategory(int categorieRaportID, string numeRaport)
+        {
+
+            RaportRestraintQueryMetadata metadata = new RaportRestraintQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromNumeRaportAndCategory, null))
+            {
+                runner.SetParameter(metadata[RaportRestraintQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
+                runner.SetParameter(metadata[RaportRestraintQueryMetadata.Nume].ColumnName, numeRaport);
+
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            return dataTable;
+        }
+
+        public GenericDataTable GetAllRaportWithTextNotNull()
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportWithTextNotNull, null))
+            {
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            SetNullToTextField(dataTable);
+            return dataTable;
+
+        }
+
+        public GenericDataTable GetAllRaportWithTextNotNullWithPaging()
+        {
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            GenericDataTable dataTable = null;
+
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportWithTextNotNull, metadata), this.Filter, StartRecord, NoRecords))
+            {
+                dataTable = (GenericDataTable)runner.Execute(metadata);
+            }
+            SetNullToTextField(dataTable);
+            return dataTable;
+        }
+
+        /// <summary>
+        /// Sets the Text column of every row to DBNull.
+        /// </summary>
+        private void SetNullToTextField(System.Data.DataTable dataTable)
+        {
+
+            RaportQueryMetadata metadata = new RaportQueryMetadata();
+
+            for (int i = 0; i < dataTable.Rows.Count; i++)
+            {
+                dataTable.Rows[i][metadata[RaportQueryMetadata.Text].MemberName] = System.DBNull.Value;
+            }
+
+        }
+
+        /// <summary>
+        /// Returns the largest id + 1. This cast throws when the table is empty, because MAX then
+        /// returns DBNull. Two callers running at the same time can get the same id.
+        /// </summary>
+        public int GetNextAvailableId()
+        {
+            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            QueryStatement query = queryString.GetMaxId;
+            int result = 0;
+            using (QueryRunner runner = new QueryRunner(query))
+            {
+                result = (int)runner.ExecuteScalar();
+            }
+            return result + 1;
+        }
+    }
+}

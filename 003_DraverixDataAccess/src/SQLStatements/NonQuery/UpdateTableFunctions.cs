@@ -1,0 +1,65 @@
+using System;
+using System.Data.SqlClient;
+using Draverix.Common.Common;
+using Draverix.Common.Data;
+using Draverix.InterProj.Common.Data.BaseTables.Metadata;
+using Draverix.DataAccess.Transactions;
+using Draverix.DataAccess.SQLStatements.Queries;
+
+namespace Draverix.DataAccess.SQLStatements.NonQuery
+{
+	/// <summary>
+	/// Summary description for UpdateTables.
+	/// </summary>
+	public class UpdateTableFunctions
+	{
+
+
+		public UpdateTableFunctions()
+		{
+		}
+
+		public void UpdateOneColumnWhereAnotherColumn(TableMetadata tabela,
+			MemberDefinitionBase ColumnToUpdate,
+			Object newValue,
+			MemberDefinitionBase ColumnWhereUpdate,
+			Object whereValue
+			)
+		{
+			// Both columns must belong to the table's metadata; this also keeps arbitrary names
+			// out of the formatted SQL.
+			bool isOk1 = false, isOk2 = false;
+			foreach (MemberDefinitionBase mem in tabela.MemberDefinitions)
+			{
+				if (ColumnToUpdate == mem)
+				{
+					isOk1 = true;
+				}
+				if (ColumnWhereUpdate == mem)
+				{
+					isOk2 = true;
+				}
+			}
+			if (!isOk1 || !isOk2)
+				throw new Exception("Error in UpdateOneColumnWhereAnotherColumn: Member column not found in tablemetadata.MemberDefinitions.");
+
+			// For table T, columns A and B this yields "Update T SET A = @A WHERE (B = @B)";
+			// updating and filtering on the same column would share one parameter name.
+			String updateText = "Update {0} SET {1} = @{1} WHERE ({2} = @{2})";
+			NonQueryRunner nonQueryRunner = new NonQueryRunner(new NonQueryStatement(string.Format(updateText,
+				tabela.TableName,
+				ColumnToUpdate.ColumnName,
+				ColumnWhereUpdate.ColumnName), null));
+			try
+			{
+				nonQueryRunner.SetParameter(ColumnWhereUpdate.ColumnName, whereValue);
+				nonQueryRunner.SetParameter(ColumnToUpdate.ColumnName, newValue);
+				nonQueryRunner.Execute();
+			}
+			finally
+			{
+                if (nonQueryRunner != null) nonQueryRunner.Dispose();
+			}
+		}
+	}
+}

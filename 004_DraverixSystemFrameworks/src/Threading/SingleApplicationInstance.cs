@@ -1,0 +1,61 @@
+using System;
+using System.Windows.Forms;
+using System.Threading;
+
+namespace Draverix.SystemFrameworks.Threading
+{
+	/// <summary>
+	/// The named mutex stays open in a static field for the life of the process. A second process
+	/// that finds the name already taken exits.
+	/// </summary>
+	public sealed class SingleApplicationInstance
+	{
+		private static Mutex mutex;
+
+        private SingleApplicationInstance()
+        {
+        }
+
+		public static void Setup(string uniqueName)
+		{
+            SingleApplicationInstance.Setup(uniqueName, null);
+		}
+
+        public static void Setup(string uniqueName, string message)
+        {
+            try
+            {
+                bool value;
+                // value is createdNew. False means another process already created a mutex with
+                // this name, and the mutex is not owned, so its existence alone is the signal.
+                mutex = new System.Threading.Mutex(false, uniqueName, out value);
+
+                if (value == false)
+                {
+                    Close();
+                    if(message != null )
+                    {
+                        MessageBox.Show(message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
+                    // Exit code 0: the second copy quits without an error.
+                    Environment.Exit(0);
+                }
+
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
+        }
+
+		/// <summary>
+		/// Once every process has closed its handle the named mutex is gone, and a new instance can
+		/// start.
+		/// </summary>
+		public static void Close()
+		{
+			mutex.Close();
+		}
+	}
+}

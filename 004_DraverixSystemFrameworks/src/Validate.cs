@@ -100,7 +100,7 @@ namespace Draverix.SystemFrameworks
 			{
 				NotNull(args[i]);
 				
-				if(Web.Util.String.IsNullOrEmpty(args[i].ToString()))
+				if(String.IsNullOrEmpty(args[i].ToString()))
 				{
 					throw (new System.ArgumentException(message));
 				}

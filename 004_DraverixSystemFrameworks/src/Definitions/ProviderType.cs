@@ -12,6 +12,10 @@ namespace Draverix.SystemFrameworks.Definitions
 		/// <summary>SQLServer Transaction</summary>
 		SQLServer,
 		/// <summary>Oracle9i Transaction</summary>
-		Oracle
+		Oracle,
+		/// <summary>The name the data access layer gives SQLServer</summary>
+		SqlServer = SQLServer,
+		/// <summary>The name the data access layer gives the provider it serves with the Oracle helper</summary>
+		OleDb = Oracle
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mail;
 using Draverix.SystemFrameworks.ApplicationConfiguration;
-using Draverix.SystemFrameworks.ApplicationConfiguration.AppSettings;
+using static Draverix.SystemFrameworks.ApplicationConfiguration.AppSettings;
 using Draverix.SystemFrameworks.ErrorManagement;
 using SysMail = System.Net.Mail;
 

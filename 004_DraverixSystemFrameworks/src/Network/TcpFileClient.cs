@@ -1,5 +1,4 @@
 using System;
-using Draverix.SystemFrameworks.Configuration;
 using System.IO;
 using System.Text;
 using System.Net;
@@ -171,7 +170,7 @@ namespace Draverix.SystemFrameworks.Network
 			}
 			else
 			{
-				byte[] msg=Encoding.ASCII.GetBytes(Draverix.SystemFrameworks.Network.Constants.FILE_NOT_FOUND_ERROR);
+				byte[] msg=Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR);
 				handler.Send(msg);		
 				handler.Shutdown(SocketShutdown.Both);
 				handler.Close();
@@ -233,7 +232,7 @@ namespace Draverix.SystemFrameworks.Network
 					throw;
 				}
 				
-				byte[] FILE_NOT_FOUND_ERROR = Encoding.ASCII.GetBytes(Draverix.SystemFrameworks.Network.Constants.FILE_NOT_FOUND_ERROR);
+				byte[] FILE_NOT_FOUND_ERROR = Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR);
 				if( streamWhereToDownload.Length == FILE_NOT_FOUND_ERROR.Length )
 				{
 					return false;  

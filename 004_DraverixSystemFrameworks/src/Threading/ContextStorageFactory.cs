@@ -7,7 +7,10 @@ namespace Draverix.SystemFrameworks.Threading
 	/// </summary>
 	public class ContextStorageFactory
 	{
-		public enum ContextType { Thread, LogicalContext, Application };
+		/// <summary>
+		/// LogicalCallContext names the storage that the data access context uses: the thread's own.
+		/// </summary>
+		public enum ContextType { Thread, LogicalContext, Application, LogicalCallContext = Thread };
 
 		public static IContextStorage GetContext(ContextType contextType)
 		{

@@ -1,5 +1,4 @@
 using System;
-using Draverix.SystemFrameworks.Web.Controls;
 using System.Web.Services.Protocols;
 using System.Net;
 using System.IO;

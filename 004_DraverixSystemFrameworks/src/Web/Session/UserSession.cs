@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using Draverix.SystemFrameworks.Web.DbQueryHelpers;
 using Draverix.SystemFrameworks;
 
 namespace Draverix.SystemFrameworks.Web.Session

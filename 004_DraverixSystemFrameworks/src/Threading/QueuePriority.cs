@@ -1,0 +1,11 @@
+namespace Draverix.SystemFrameworks.Threading
+{
+	/// <summary>
+	/// The priority of the threads that process a GenericQueue.
+	/// </summary>
+	public enum QueuePriority
+	{
+		Low,
+		Normal
+	}
+}

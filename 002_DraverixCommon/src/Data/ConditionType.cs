@@ -37,6 +37,16 @@ namespace Draverix.Common.Data
 
 		IsNotNull,
 
-		CurrentDate
+		CurrentDate,
+		GreaterThan = GreatherThan,
+		GreaterThanOrEqual = GreatherOrEqualThan,
+		LessThanOrEqual = LessOrEqualThan,
+		LessOrEqual = LessOrEqualThan,
+		Month = InMonth,
+		Day = InDay,
+		Year = InYear,
+		Today = CurrentDate,
+		Beginning = StartsWith,
+		AnsiBeginning = StartsWith
 	}
 }

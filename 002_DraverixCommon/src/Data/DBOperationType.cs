@@ -4,6 +4,13 @@ namespace Draverix.Common.Data
 	{
 		None,
 		Insert,
-		Update
+		Update,
+		/// <summary>Insert when the row is new, update when it exists</summary>
+		InsertUpdate,
+		Empty = None,
+		Create = Insert,
+		InsertIfNew = Insert,
+		Merge = InsertUpdate,
+		Standard = InsertUpdate
 	}
 }

@@ -22,6 +22,27 @@ namespace Draverix.Common.Data
 		Clob = 15,
 		Nclob = 16,
 		Guid = 17,
-		None = 18
+		None = 18,
+		Text = 19,
+		Char = 20,
+		RichText = 21,
+		Memo = 22,
+		Xml = 23,
+		Enum = 24,
+		ProviderDataType = 25,
+		Byte = TinyInt,
+		Int16 = SmallInt,
+		Int32 = Int,
+		Integer = Int,
+		Number = Int,
+		Int64 = BigInt,
+		Image = Blob,
+		CharacterLargeObject = Clob,
+		NText = Nclob,
+		StringFixedLength = String,
+		AnsiString = VarString,
+		VarChar = VarString,
+		NChar = WString,
+		NVarChar = VarWString
 	}
 }

@@ -38,8 +38,7 @@ namespace Draverix.Common.Data
 
         static DataTypeMap()
         {
-            // Order here is the lookup key. The null slot between VarWString and DateTime has no
-            // description, so a lookup at that position throws NullReferenceException. Decimal
+            // Order here is the lookup key. Decimal
             // carries a 1..38 range and the four string types 1..8000; entries without sizes get 0
             // and 0. Blob, Clob and Nclob map to NoDbType (-1), which is not a defined DbType
             // member.
@@ -81,7 +80,8 @@ namespace Draverix.Common.Data
                     new DataTypeDescription(DataType.VarWString, DbType.String, typeof(string),
                         "VariableUnicodeString", 1, 8000),
 
-                    null,
+                    new DataTypeDescription(DataType.Date, DbType.Date, typeof(DateTime),
+                        "Date"),
 
                     new DataTypeDescription(DataType.DateTime, DbType.DateTime, typeof(DateTime),
                         "DateTime"),
@@ -96,7 +96,31 @@ namespace Draverix.Common.Data
                         "NClob/NText"),
 
                     new DataTypeDescription(DataType.Guid, DbType.Guid, typeof(Guid),
-                        "uniqueidentifier")
+                        "uniqueidentifier"),
+
+                    new DataTypeDescription(DataType.None, DbType.Object, typeof(object),
+                        "None"),
+
+                    new DataTypeDescription(DataType.Text, NoDbType, typeof(string),
+                        "Text"),
+
+                    new DataTypeDescription(DataType.Char, DbType.AnsiStringFixedLength, typeof(string),
+                        "Char", 1, 8000),
+
+                    new DataTypeDescription(DataType.RichText, DbType.String, typeof(string),
+                        "RichText"),
+
+                    new DataTypeDescription(DataType.Memo, DbType.String, typeof(string),
+                        "Memo"),
+
+                    new DataTypeDescription(DataType.Xml, DbType.Xml, typeof(string),
+                        "Xml"),
+
+                    new DataTypeDescription(DataType.Enum, DbType.String, typeof(string),
+                        "Enum"),
+
+                    new DataTypeDescription(DataType.ProviderDataType, DbType.Object, typeof(object),
+                        "ProviderDataType")
             };
         }
     }

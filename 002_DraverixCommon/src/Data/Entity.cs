@@ -5,14 +5,11 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Resources;
 
-using Draverix.Web.Services;
 using Draverix.Common.Util;
 using Draverix.Common;
 using Draverix.Common.Data;
-using Draverix.Common.Data.QueryBuilder;
 using System.Runtime.Remoting.Messaging;
 using Draverix.SystemFrameworks.Exceptions;
-using Draverix.Common.SqlExecutorInternal;
 
 namespace Draverix.Common.Data
 {

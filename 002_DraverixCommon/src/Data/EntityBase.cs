@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Draverix.Common.Util;
 using Draverix.SystemFrameworks;
-using Draverix.SystemFrameworks.ReflectionManager;
 using NullableTypes;
 using Draverix.SystemFrameworks.Collections.Variance;
 

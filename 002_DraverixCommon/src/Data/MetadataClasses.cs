@@ -462,6 +462,22 @@ namespace Draverix.Common.Data
 			get {return tableName;}
 			set {tableName = value;}
 		}
+
+		/// <summary>
+		/// Returns a member by its name
+		/// </summary>
+		public abstract MemberDefinitionBase this[string memberName]
+		{
+			get;
+		}
+
+		/// <summary>
+		/// True when the metadata has members added at run time
+		/// </summary>
+		public virtual bool HasDynamicFields
+		{
+			get { return false; }
+		}
 	}
 	#endregion
 	#region LookupDefinition

@@ -1,5 +1,4 @@
 using System;
-using Draverix.SystemFrameworks.Metadata;
 
 namespace Draverix.Common.Data
 {

@@ -11,6 +11,7 @@ using Draverix.DataAccess.InterProj.Queries;
 using Draverix.ERP.Common.BusinessFacade;
 using Draverix.ERP.Common.BusinessFacade.General;
 using Draverix.InterProj.Common.Data.Queries.Row;
+using MethodInfo = System.Reflection.MethodInfo;
 
 namespace Draverix.BusinessRules
 {
@@ -54,7 +55,7 @@ namespace Draverix.BusinessRules
 
 			GetEntityByColumnValue =
 				typeof(IEntityManager).GetMethod("GetEntityByColumnValue",
-				new Type[] { typeof(string), typeof(object) });
+				new Type[] { typeof(string), typeof(object), typeof(bool) });
 
 			EntityGetData = typeof(IEntityManager).GetMethod("GetData");
 			EntityGetAllRows = typeof(IEntityManager).GetMethod("GetAllRows",

@@ -1,6 +1,5 @@
 using System.Data;
 using System.Data.OracleClient;
-using Draverix.Common.Utilities;
 using Draverix.DataAccess.SQLStatements;
 using Draverix.DataAccess.Transactions;
 

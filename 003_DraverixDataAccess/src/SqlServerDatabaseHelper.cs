@@ -264,14 +264,14 @@ namespace Draverix.DataAccess
             // are wrapped in square brackets.
             if (tableMetadata.TableName.EndsWith(Draverix.DataAccess.Database.IdentifierSufix))
             {
-                if (absCommand.IsBatch)
+                if (!absCommand.IsBatch)
                 {
                     System.Data.IDbDataParameter pIdentity = absCommand.CreateParameter();
                     pIdentity.ParameterName = "@IdPK";
                     pIdentity.DbType = System.Data.DbType.Int32;
                     absCommand.Parameters.Add(pIdentity);
                     pIdentity.Direction = System.Data.ParameterDirection.Output;
-                    // In a batch, SCOPE_IDENTITY returns the identity created by this insert
+                    // Outside a batch, SCOPE_IDENTITY returns the identity created by this insert
                     // through the @IdPK output parameter, so triggers on other tables do not
                     // affect it.
                     strOutput.AppendFormat("INSERT INTO {0} ({1}) VALUES ({2}); SELECT {3} = SCOPE_IDENTITY()", tableMetadata.TableName, insertFields, insertParams, pIdentity.ParameterName);
@@ -281,7 +281,7 @@ namespace Draverix.DataAccess
             }
             else
             {
-                if (absCommand.IsBatch)
+                if (!absCommand.IsBatch)
                 {
                     System.Data.IDbDataParameter pIdentity = absCommand.CreateParameter();
                     pIdentity.ParameterName = "@IdPK";

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using Draverix.Common.Data;
-using Draverix.Common.FlowControl;
 using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.InterProj.Common;
 using Draverix.InterProj.Common.Data.Queries.Row;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Draverix.BusinessRules.Entities;
-using Draverix.SystemFrameworks.Generic;
 
 namespace Draverix.BusinessRules.Algorithms
 {

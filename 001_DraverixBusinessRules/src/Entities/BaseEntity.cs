@@ -353,7 +353,8 @@ namespace Draverix.BusinessRules.Entities
             if(DisableBaseQueryFilter)
                 qu.Filter = null;
 
-            QueryRow rr = qu.GetRowByPK(EntityId);
+            QueryRow rr;
+            qu.GetRowByPK(EntityId, out rr);
 
             // Both rows are reset to fresh copies of the database row, which throws away any
             // unsaved edits.

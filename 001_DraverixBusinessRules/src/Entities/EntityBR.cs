@@ -15,7 +15,6 @@ using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.DataAccess.SQLStatements.NonQuery;
 using Draverix.DataAccess.Transactions;
 using Draverix.SystemFrameworks;
-using Draverix.SystemFrameworks.ExceptionService;
 using Draverix.SystemFrameworks.Remoting;
 using Draverix.SystemFrameworks.Reflection;
 

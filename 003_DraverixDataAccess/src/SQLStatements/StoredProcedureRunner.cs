@@ -9,7 +9,6 @@ using Draverix.Common.Data;
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.Transactions.Wrappers;
 
-using Draverix.SystemFrameworks.ExceptionHandling;
 using Draverix.SystemFrameworks.ErrorManagement;
 using Draverix.SystemFrameworks.Exceptions.DAL;
 

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Diagnostics;
 using Draverix.SystemFrameworks;
 
-using Draverix.SystemFrameworks.ExceptionHandling;
 using Draverix.SystemFrameworks.ErrorManagement;
 using Draverix.SystemFrameworks.Exceptions.DAL;
 

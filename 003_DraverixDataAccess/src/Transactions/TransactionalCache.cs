@@ -3,7 +3,6 @@ using System.Diagnostics;
 
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.Transactions.Wrappers;
-using Draverix.SystemFrameworks.ConfigurationManagement;
 
 namespace Draverix.DataAccess.Transactions
 {

@@ -3,7 +3,6 @@ using Draverix.Common.Data;
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.SQLStatements;
 using Draverix.DataAccess.SQLStatements.NonQuery;
-using Draverix.DataAccess.FlexDBUpdate;
 using Draverix.ERP.Common.Data.Tables;
 using Draverix.ERP.Common.Data.Tables.Metadata;
 

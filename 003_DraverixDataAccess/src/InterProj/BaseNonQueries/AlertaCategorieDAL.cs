@@ -1,7 +1,4 @@
 using System.Data.SqlClient;
-using Edl=Draverix.Utils.EventsDispatcher;
-using Sdl=Draverix.Utils.StreamDispatcher;
-using StateView=Draverix.InterProj.Common.Data.Lib.StateView;
 
 using Draverix.Common.Data;
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Draverix.Common.Data;
 using Draverix.InterProj.Common.Data.Tables;
+using Draverix.InterProj.Common.Data.Tables.Metadata;
 
 namespace Draverix.DataAccess.InterProj.BaseNonQueries
 {

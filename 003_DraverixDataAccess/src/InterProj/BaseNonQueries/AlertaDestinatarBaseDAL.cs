@@ -9,7 +9,6 @@ using Draverix.InterProj.Common.Data.Tables.Metadata;
 using Draverix.InterProj.Common.Data.Tables;
  
  
-using Draverix.DataAccess.InterProj.Views;
 
 namespace Draverix.DataAccess.InterProj.BaseNonQueries
 {

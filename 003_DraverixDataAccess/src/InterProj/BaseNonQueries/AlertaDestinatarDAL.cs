@@ -7,7 +7,6 @@ using Draverix.DataAccess.InterProj.BaseNonQueries;
 using Draverix.InterProj.Common.Data.Tables.Metadata;
 using Draverix.InterProj.Common.Data.Tables;
  
-using Draverix.DataAccess.InterProj.Views;
 
 namespace Draverix.DataAccess.InterProj.BaseNonQueries
 {

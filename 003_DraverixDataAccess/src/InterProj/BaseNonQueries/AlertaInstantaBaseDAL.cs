@@ -1,4 +1,5 @@
 using System;
+using Draverix.Common.Data;
 using Draverix.DataAccess.SQLStatements.NonQuery;
 using Draverix.DataAccess.Transactions;
 using Draverix.InterProj.Common.Data.Tables;

@@ -6,7 +6,6 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
     using System.Diagnostics;
     using Draverix.DataAccess.SQLStatements.NonQuery;
     using Draverix.DataAccess.SQLStatements.Queries;
-    using Draverix.DataAccess.SQLStatements.Queries.Joins;
 
 	/// <summary>
 	/// This class parses the CategorieRaportData object and fetches the flaggedfield names and the flaggedfieldvalues in two string arrays

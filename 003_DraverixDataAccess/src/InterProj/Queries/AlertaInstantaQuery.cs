@@ -4,7 +4,6 @@ using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.Common.Data;
 using Draverix.DataAccess.Transactions;
 using Draverix.SystemFrameworks.Exceptions.DAL;
-using Draverix.Common.Data.BaseNonQueries;
 using Draverix.InterProj.Common.Data.Queries;
 using Draverix.InterProj.Common.Data.Queries.Metadata;
 using Draverix.InterProj.Common.Data.Queries.Row;

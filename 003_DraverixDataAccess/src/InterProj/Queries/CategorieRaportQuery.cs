@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlTypes;
 using Draverix.Common.Data;
-using Draverix.Common.Exceptions;
 using Draverix.SystemFrameworks.Exceptions.DAL;
 using Draverix.InterProj.Common.Data.Queries.Metadata;
 using Draverix.InterProj.Common.Data.Queries.Row;

@@ -4,7 +4,6 @@ using System.Data.OracleClient;
 using System.Text;
 
 using Draverix.Common.Data;
-using Draverix.Common.Data.Queries;
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.SQLStatements.Queries;
 

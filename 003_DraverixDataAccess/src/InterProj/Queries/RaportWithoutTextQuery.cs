@@ -2,12 +2,10 @@ using Draverix.Common.Data;
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.InterProj.Common.Data.Queries;
-using Draverix.InterProj.Common.Data.Queries.Filter;
 using Draverix.InterProj.Common.Data.Queries.Row;
 using Draverix.InterProj.Common.Data.Queries.Metadata;
 using Draverix.InterProj.Common.Data;
 using Draverix.DataAccess.InterProj.Queries.Definitions;
-using Draverix.InterProj.Common.Data.Filter;
 
 
 namespace Draverix.DataAccess.InterProj.Queries

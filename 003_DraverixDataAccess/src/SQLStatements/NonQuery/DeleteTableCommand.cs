@@ -61,7 +61,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 
 		private AbstractCommandWrapper CreateDeleteCommand()
 		{
-			command = dbContext.CreateCommand();
+			command = (AbstractCommandWrapper)dbContext.CreateCommand();
 			command.CommandType = CommandType.Text;
 
 			IDbDataParameter param = command.CreateParameter();

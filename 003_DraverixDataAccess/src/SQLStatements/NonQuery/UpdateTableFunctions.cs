@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using Draverix.Common.Common;
 using Draverix.Common.Data;
-using Draverix.InterProj.Common.Data.BaseTables.Metadata;
 using Draverix.DataAccess.Transactions;
 using Draverix.DataAccess.SQLStatements.Queries;
 

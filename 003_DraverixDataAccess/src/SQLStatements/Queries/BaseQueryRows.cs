@@ -472,6 +472,14 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             return GetAllRowsByColumnValue(new object[] { memberName, columnValue });
         }
 
+        /// <summary>
+        /// Returneaza inregistrarile care au cheia primara egala cu id.
+        /// </summary>
+        public object GetById(int id)
+        {
+            return GetAllRowsByColumnValue(queryMetadata.PrimaryKey.MemberName, id);
+        }
+
 
 
 

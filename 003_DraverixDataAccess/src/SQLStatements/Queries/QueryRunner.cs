@@ -8,7 +8,6 @@ using Draverix.Common.Data;
 using Draverix.SystemFrameworks;
 using Draverix.SystemFrameworks.ErrorManagement;
 using Draverix.SystemFrameworks.Exceptions.DAL;
-using Draverix.SystemFrameworks.FrameworkBusiness.Metadata;
 
 #region Namespace Draverix.DataAccess.SQLStatements.Queries
 namespace Draverix.DataAccess.SQLStatements.Queries

@@ -1,3 +1,4 @@
+using System;
 using Draverix.Common.Data;
 using Draverix.SystemFrameworks.Web.Util;
 
@@ -80,9 +81,9 @@ namespace Draverix.DataAccess.SQLStatements.Queries
         private int startRecord;
         private SelectType selectType;
 
-        private string storedProcedure;
+        private string storedProcedure = string.Empty;
         private string where;
-        private string customGroupBy;
+        private string customGroupBy = string.Empty;
 
         #endregion
 
@@ -127,8 +128,6 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             query.OrderBy = String.Copy(OrderBy);
             query.Where = String.Copy(Where);
             query.StoredProcedure = String.Copy(StoredProcedure);
-            // CustomGroupBy is never set by the constructors, so it may be null here, unlike the
-            // other string fields.
             query.CustomGroupBy = String.Copy(CustomGroupBy);
             // Already copied by MemberwiseClone; setting it again has no effect.
             query.ApplySecurity = ApplySecurity;
@@ -148,8 +147,6 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             From = string.Empty;
             Where = string.Empty;
             OrderBy = string.Empty;
-            // CustomGroupBy is left unset and stays null until assigned, while the other string
-            // fields start empty.
             StoredProcedure = string.Empty;
         }
 
@@ -220,7 +217,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
         /// <param name="orderBy"></param>
         /// <param name="parametersDefinition"></param>
         public QueryStatement(SelectType selectType, string fields, string from, string where, string orderBy,
-                              ParameterDefinition[] parametersDefinition)
+                              params ParameterDefinition[] parametersDefinition)
         {
             this.selectType = selectType;
             Fields = fields;

@@ -1,4 +1,3 @@
-using Draverix.Common.Utilities;
 using Draverix.DataAccess.SQLStatements.Queries.SQLServer;
 using Draverix.DataAccess.Transactions;
 

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using Draverix.DataAccess.Transactions.Logging;
 using Draverix.SystemFrameworks;
 using Draverix.SystemFrameworks.ErrorManagement;
-using CFG = Draverix.SystemFrameworks.ConfigurationManagement;
 
 namespace Draverix.DataAccess.Transactions.Wrappers
 {

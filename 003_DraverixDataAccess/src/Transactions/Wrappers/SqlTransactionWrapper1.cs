@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Data;
 using System.Data.SqlClient;
-using Draverix.SystemFrameworks.ExceptionManagement;
 
 namespace Draverix.DataAccess.Transactions.Wrappers 
 {

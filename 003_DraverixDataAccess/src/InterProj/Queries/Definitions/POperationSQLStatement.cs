@@ -4,6 +4,8 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions
 
     /// <summary>
     /// POperationSQLStatement
+    /// Provider-neutral operation queries: operations joined with their methods, all operations,
+    /// and operations for one entity.
     /// </summary>
     public abstract class POperationSQLStatement
     {

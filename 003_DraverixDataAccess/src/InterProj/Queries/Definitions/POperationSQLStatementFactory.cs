@@ -5,6 +5,9 @@ using Draverix.SystemFrameworks.Exceptions.DAL;
 
 namespace Draverix.DataAccess.InterProj.Queries.Definitions
 {
+    /// <summary>
+    /// Summary description for POperationSQLStatementFactory
+    /// </summary>
     public class POperationSQLStatementFactory
     {
         public POperationSQLStatementFactory()
@@ -12,9 +15,11 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions
         }
 
         /// <summary>
+        /// Return the select statement based on the current kind of database provider used.
         /// Only SQL Server is handled; any other configured provider throws
         /// DALProviderNotImplementedException.
         /// </summary>
+        /// <returns></returns>
         public static POperationSQLStatement GetSelectStatement()
         {
             switch (AppSettings.DbSettings.ProviderType)

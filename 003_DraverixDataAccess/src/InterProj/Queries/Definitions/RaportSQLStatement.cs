@@ -1,10 +1,5 @@
 using Draverix.DataAccess.SQLStatements.Queries;
 
-using DbColumn = Draverix.DataAccess.SQLStatements.Queries.QueryStatementColumn;
-using DbCriterion = Draverix.DataAccess.SQLStatements.Queries.QueryStatementCriterion;
-using DbExpression = Draverix.DataAccess.SQLStatements.Queries.QueryStatementExpression;
-using DbTable = Draverix.DataAccess.SQLStatements.Queries.QueryStatementTable;
-using DbCriteriaCollection = Draverix.DataAccess.SQLStatements.Queries.QueryStatementCriteriaCollection;
 
 namespace Draverix.DataAccess.InterProj.Queries.Definitions
 {

@@ -1,4 +1,3 @@
-using Draverix.InterProj.Common.Data.BaseTables;
 using Draverix.DataAccess.SQLStatements.NonQuery;
 
 namespace Draverix.InterProj.DataAccess.BaseNonQueries

@@ -3,6 +3,7 @@ using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.DataAccess.SQLStatements.Queries.SQLServer;
 using Draverix.DataAccess.InterProj.Queries.Definitions;
 using Draverix.InterProj.Common.Data.Tables;
+using Draverix.InterProj.Common.Data.Tables.Metadata;
 
 namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
 {

@@ -1,5 +1,4 @@
 using Draverix.Common.Data;
-using Draverix.Common.Data.Filter;
 using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.DataAccess.SQLStatements.Queries.SQLServer;
 using Draverix.InterProj.Common.Data.Queries;

@@ -1,7 +1,6 @@
 namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
 {
     using Draverix.DataAccess.SQLStatements.Queries;
-    using Draverix.DataAccess.SQLStatements.Common;
     using Draverix.InterProj.Common.Data.Queries.Metadata;
 
     /// <summary>

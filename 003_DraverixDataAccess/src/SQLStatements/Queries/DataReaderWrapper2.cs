@@ -1,0 +1,18 @@
+using System.Data;
+
+using Draverix.Common.Data;
+
+namespace Draverix.DataAccess.SQLStatements.Queries
+{
+	/// <summary>
+	/// Reader handed out for a query with metadata. Callers look columns up by the metadata
+	/// ColumnName, so the provider reader is passed through as it is.
+	/// </summary>
+	public class DataReaderWrapper2 : DataReaderWrapper
+	{
+		public DataReaderWrapper2(IDataReader reader, QueryMetadata metadata)
+			: base(reader)
+		{
+		}
+	}
+}

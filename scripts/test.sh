@@ -6,7 +6,6 @@ cd "$(dirname "$0")/.."
 bash scripts/install.sh
 export MONO_IOMAP=all
 dotnet build Draverix.slnx -v quiet -nologo
-dotnet build stubs/SqlServer -v quiet -nologo
 db=$(mktemp -d)/draverix.db
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --db "$db" \
 	--schema 003_DraverixDataAccess/sql/Draverix.sql examples/sql/Exemplu.sql tests/Draverix.Tests/sql/Tests.sql > "$db.log" 2>&1 &

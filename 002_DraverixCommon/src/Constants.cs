@@ -157,8 +157,8 @@ namespace Draverix.Common
 		//Returns the difference in minutes, counting MinutesPerDay for each day of the interval
 		public static double GetDateDiference(DateTime start, DateTime end,bool includeWeekends)
 		{
-			DateTime startDate=start>end?end:start;
-			DateTime endDate=start<end?end:start;
+			DateTime startDate=(start>end?end:start).Date;
+			DateTime endDate=(start<end?end:start).Date;
 			endDate=endDate.AddDays(1);
 			TimeSpan difference=endDate-startDate;
 			int signForStart=start<=end?1:-1;

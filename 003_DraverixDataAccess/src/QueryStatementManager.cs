@@ -109,10 +109,11 @@ namespace Draverix.DataAccess {
 		/// <param name="name"></param>
 		/// <returns></returns>
 		public static QueryMetadata GetQueryMetadata(string name) {
-		    // The name must resolve through Type.GetType, which means an assembly-qualified name
-		    // unless the type is in the calling assembly or mscorlib. The type must also have a
-		    // public static field named Instance.
+		    // A metadata stored in QueryMetadataDB is found by its name; otherwise the name must resolve
+		    // through Type.GetType, which means an assembly-qualified name unless the type is in the
+		    // calling assembly or mscorlib. The type must also have a public static field named Instance.
 		    Type t = Type.GetType(name);
+		    if (null == t && GetInstance().listQueryMetadata.Contains(name)) return (QueryMetadata) instance.listQueryMetadata[name];
             if (null == t) throw new ApplicationException("Metadata " + name + " could not be loaded");
 		    return (QueryMetadata) t.GetField("Instance").GetValue(null);
 		}
@@ -187,8 +188,14 @@ namespace Draverix.DataAccess {
 			if(storedProc == null) {
 				storedProc = "";
 			}
-			ArrayList defParams = FilterDefinitionXml.GetParametersFromXml(statementXml);			
-			return new QueryStatement(selectType, columList, from, where, order, (ParameterDefinition[])defParams.ToArray(typeof(ParameterDefinition)));
+			// The parameters sit next to the statement, under /xml/Parameters, as members.
+			ArrayList defParams = FilterDefinitionXml.GetParametersFromXml((XmlElement)statementXml.ParentNode.SelectSingleNode("Parameters"));
+			ParameterDefinition[] parameters = new ParameterDefinition[defParams.Count];
+			for (int i = 0; i < defParams.Count; i++) {
+				QueryMemberDefinition parameter = (QueryMemberDefinition)defParams[i];
+				parameters[i] = new ParameterDefinition(parameter.ColumnName, parameter.ColumnType);
+			}
+			return new QueryStatement(selectType, columList, from, where, order, parameters);
 		}
 		#endregion
 

@@ -71,9 +71,9 @@ namespace Draverix.DataAccess
                     // Example: length 70000 gives chunks of 32768, 32768 and 4464 bytes; the last
                     // chunk is whatever remains.
                     size = offset + 32 * 1024 >= length ? length - offset : 32 * 1024;
-                    // For Text the chunk size in bytes is halved to characters, so a 32768-byte
+                    // For NText the chunk size in bytes is halved to characters, so a 32768-byte
                     // chunk reads 16384 characters.
-                    parSize.Value = dataType == Draverix.Common.Data.DataType.Text ? size / 2 : size;
+                    parSize.Value = dataType == Draverix.Common.Data.DataType.NText ? size / 2 : size;
 
                     // SequentialAccess lets GetBytes read the single column as a stream instead of
                     // buffering the whole row.
@@ -88,12 +88,12 @@ namespace Draverix.DataAccess
                     Draverix.DataAccess.DataAvailableEventArgs result;
                     switch (dataType)
                     {
-                        case Draverix.Common.Data.DataType.Text:
-                            // Text is stored as UTF-16, so the bytes are decoded with
+                        case Draverix.Common.Data.DataType.NText:
+                            // NText is stored as UTF-16, so the bytes are decoded with
                             // Encoding.Unicode; an even chunk size keeps each character whole.
                             result = new Draverix.DataAccess.DataAvailableEventArgs(System.Text.Encoding.Unicode.GetString(data, 0, size));
                             break;
-                        case Draverix.Common.Data.DataType.CharacterLargeObject:
+                        case Draverix.Common.Data.DataType.Text:
                             result = new Draverix.DataAccess.DataAvailableEventArgs(System.Text.Encoding.ASCII.GetString(data, 0, size));
                             break;
                         default:
@@ -106,8 +106,8 @@ namespace Draverix.DataAccess
 
                     offset += size;
                     // The running offset stays in bytes, and only the value sent to READTEXT is
-                    // converted to characters for Text.
-                    parOffset.Value = dataType == Draverix.Common.Data.DataType.Text ? offset / 2 : offset;
+                    // converted to characters for NText.
+                    parOffset.Value = dataType == Draverix.Common.Data.DataType.NText ? offset / 2 : offset;
                 } while (offset < length);
             }
             finally
@@ -173,7 +173,7 @@ namespace Draverix.DataAccess
                     commandUpdateData.Parameters.Add(parOffset);
                     System.Data.SqlDbType parType = Draverix.DataAccess.SqlServerDatabaseHelper.GetProviderType(dataType);
                     // The parameter type comes from GetProviderType, so a data type other than
-                    // Blob, CharacterLargeObject or Text throws here, before any data is written.
+                    // Blob, Text or NText throws here, before any data is written.
                     System.Data.SqlClient.SqlParameter parBytes = new System.Data.SqlClient.SqlParameter("@Bytes", parType, 32 * 1024);
                     commandUpdateData.Parameters.Add(parBytes);
 
@@ -193,10 +193,9 @@ namespace Draverix.DataAccess
                         else
                         {
                             parBytes.Value = dataArgs.StringData;
-                            // For Text, UPDATETEXT takes its offset in characters, so the byte
-                            // offset is halved; Count must therefore be in bytes for this to line
-                            // up.
-                            parOffset.Value = dataType == Draverix.Common.Data.DataType.Text ? offset / 2 : offset;
+                            // Count of string data is in characters, the unit UPDATETEXT takes
+                            // for text and ntext offsets.
+                            parOffset.Value = offset;
                         }
                         commandUpdateData.ExecuteNonQuery();
                         // Each chunk is written at the end of the previous one, at a delete length
@@ -320,9 +319,9 @@ namespace Draverix.DataAccess
             {
                 case Draverix.Common.Data.DataType.Blob:
                     return System.Data.SqlDbType.Image;
-                case Draverix.Common.Data.DataType.CharacterLargeObject:
-                    return System.Data.SqlDbType.Text;
                 case Draverix.Common.Data.DataType.Text:
+                    return System.Data.SqlDbType.Text;
+                case Draverix.Common.Data.DataType.NText:
                     return System.Data.SqlDbType.NText;
                 default:
                     throw new System.ArgumentOutOfRangeException("dataType");

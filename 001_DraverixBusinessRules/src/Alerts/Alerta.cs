@@ -267,8 +267,9 @@ namespace Draverix.BusinessRules.Alerts
                 if (alertadata.IdPK != 0)
                     this.Delete(alertadata.IdPK);
                 dbcontext.Commit();
-                // Delete has already raised Changed once, so a saved alert raises it twice.
-                this.OnAlertaChanged();
+                // Delete has already raised Changed for a saved alert.
+                if (alertadata.IdPK == 0)
+                    this.OnAlertaChanged();
             }
         }
 

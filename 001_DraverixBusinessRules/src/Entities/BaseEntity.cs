@@ -856,7 +856,7 @@ namespace Draverix.BusinessRules.Entities
             {
                 // Captured before any hook runs, so a rollback can restore the state as it was
                 // before the save.
-                _version = dataRow.Version;
+                _version = RawQueryRow.Version;
                 _idPk = dataRow.IdPK;
                 __existent = existent;
 

@@ -31,10 +31,12 @@ namespace Draverix.BusinessRules.Helpers
 		public static int GetNextIdPK(BaseEntity baseEnt)
 		{
 			Type daType = baseEnt.DALType;
-			FieldInfo[] fields = daType.GetFields();
-			foreach (FieldInfo fi in fields)
+			// The DALs keep their metadata in private fields of their base DAL class, so the
+			// fields of the DAL type and of each of its base types are searched.
+			for (Type t = daType; t != null; t = t.BaseType)
+			foreach (FieldInfo fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				// The first public field whose type derives from TableMetadata supplies the table
+				// The first field whose type derives from TableMetadata supplies the table
 				// name; the order of the fields is whatever reflection returns.
 				if (fi.FieldType.IsSubclassOf(typeof(TableMetadata)))
 				{

@@ -48,7 +48,6 @@ namespace Draverix.Common.Data
     /// </summary>
     public void Save()
     {
-      // Uses the same slot as GridContext, so this replaces any Hashtable stored there.
       System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContext", this);
     }
     /// <summary>
@@ -56,7 +55,6 @@ namespace Draverix.Common.Data
     /// </summary>
     public static DataFromGridToDAL Get()
     {
-      // Returns null when the slot holds a Hashtable written by GridContext.
       return System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext") as DataFromGridToDAL;
     }
     /// <summary>
@@ -69,9 +67,7 @@ namespace Draverix.Common.Data
     }
     public static void SuspendGridToDalContext()
     {
-      // Casts directly, so when the slot holds a DataFromGridToDAL this throws
-      // InvalidCastException.
-      Hashtable context = (Hashtable)System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext");
+      object context = System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext");
       if (context == null)
       {
         return;
@@ -85,7 +81,7 @@ namespace Draverix.Common.Data
     public static void ResumeGridToDalContext()
     {
       // Without a prior suspend this does nothing, and any current context stays as it is.
-      Hashtable context = (Hashtable)System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContextSuspend");
+      object context = System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContextSuspend");
       if (context == null)
       {
         return;

@@ -43,37 +43,22 @@ namespace Draverix.Common.Data
     }
 
     /// <summary>
-    /// Ignores its argument and returns whichever entry enumerates first, or null when the table is
-    /// empty.
+    /// Returns what DataFromGridToDAL.Save stored for the whole call, else the entry added for this
+    /// metadata, else null.
     /// </summary>
     public static DataFromGridToDAL Get (QueryMetadata metadata)
     {
-      Hashtable current = GetCurrent ();
-
-      if (current.Count > 0)
+      DataFromGridToDAL saved = DataFromGridToDAL.Get ();
+      if (saved != null || metadata == null)
       {
-        IDictionaryEnumerator en = current.GetEnumerator ();
-
-        if (en.MoveNext ())
-        {
-          return (DataFromGridToDAL) en.Value;
-        }
-        else
-        {
-          return null;
-        }
-
+        return saved;
       }
-      else
-      {
-        return null;
-      }
+
+      return GetCurrent () [metadata] as DataFromGridToDAL;
     }
 
     private static Hashtable GetCurrent ()
     {
-      // The same slot may hold a DataFromGridToDAL stored by Save; the as-cast then yields a fresh
-      // empty table.
       Object current = CallContext.GetData ("Grid2DALCallContext");
       Hashtable context = current as Hashtable;
       if (context == null)

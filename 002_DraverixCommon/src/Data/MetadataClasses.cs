@@ -341,7 +341,7 @@ namespace Draverix.Common.Data
 				{
 					buff[i] = temp[i];
 				}
-				return System.Text.Encoding.ASCII.GetString(buff);
+				return System.Text.Encoding.UTF8.GetString(buff);
 			}
 		}
 
@@ -349,7 +349,7 @@ namespace Draverix.Common.Data
 		{
 			if (strToDeserialize.IndexOf("<SOAP-ENV") == 0)
 			{
-				byte[] buffer = System.Text.Encoding.ASCII.GetBytes(strToDeserialize);
+				byte[] buffer = System.Text.Encoding.UTF8.GetBytes(strToDeserialize);
 				System.Runtime.Serialization.Formatters.Soap.SoapFormatter formatter = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
 				formatter.FilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
 				formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;

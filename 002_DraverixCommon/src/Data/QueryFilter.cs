@@ -80,7 +80,7 @@ namespace Draverix.Common.Data
         }
         
         public FilterCondition(QueryMemberDefinition member, string searchValue)
-            : this(member, searchValue, LogicalOperator.None)
+            : this(member, searchValue, LogicalOperator.And)
         {
         }
 

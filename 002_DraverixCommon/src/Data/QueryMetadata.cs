@@ -152,8 +152,8 @@ namespace Draverix.Common.Data
     private Metadatas ReadMetadataFromFile()
     {
       Type tmp = this.GetType();
-      // Path is <MetadataDirectory><separator><Namespace><TypeName>.xml, e.g.
-      // Meta/My.NsOrders.xml; no dot is placed between the namespace and the type name.
+      // Path is <MetadataDirectory><Namespace><separator><TypeName>.xml, e.g.
+      // Meta/My.Ns/Orders.xml: one folder per namespace.
       string fileName = string.Format("{0}{2}{1}{3}.xml", Constants.MetadataDirectory, Path.DirectorySeparatorChar, tmp.Namespace, tmp.Name);
 
       if (!File.Exists(fileName))
@@ -228,10 +228,9 @@ namespace Draverix.Common.Data
       QueryMetadata toReturn;
       if (null != type)
       {
-        // Reuses the shared Instance of the named type. The collections are cleared first, because
-        // LoadFrom appends and would throw on duplicate names.
-        toReturn = type.InvokeMember("Instance", BindingFlags.Static | BindingFlags.Public |
-          BindingFlags.GetField | BindingFlags.GetProperty, null, null, null) as QueryMetadata;
+        // Reuses the shared Instance of the named type, else a new one. The collections are cleared
+        // first, because LoadFrom appends and would throw on duplicate names.
+        toReturn = GetInstance(type);
         //LessonLearned: be carefull to clear the existing member definitions and dynamic fields
         toReturn.dymamicMembers.Clear();
         toReturn.memberDefinitions.Clear();

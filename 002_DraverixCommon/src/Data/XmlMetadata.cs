@@ -62,25 +62,16 @@ namespace Draverix.Common.Data
       if(null!=metadata.PrimaryKey )
         metadatas.PrimaryKey = metadata.PrimaryKey.MemberName;
 
-      // Sized for regular plus dynamic members. FillMemberDefinitionFromMetadataXml puts dynamic
-      // members into memberDefinitions as well, so metadata loaded from XML writes them twice and
-      // a reload throws on the duplicate.
+      // Dynamic members are also in MemberDefinitions, so each member is written once, flagged.
       metadatas.QueryMemberDefinitions = new MetadatasMetadataQueryMemberDefinition[
-        metadata.MemberDefinitions.Count + metadata.dymamicMembers.Count];
+        metadata.MemberDefinitions.Count];
 
       int i;
       for (i = 0; i < metadata.MemberDefinitions.Count; i++)
       {
-        metadatas.QueryMemberDefinitions[i] = MetadatasMetadataQueryMemberDefinition.GetMetadatasQueryMemberDefinition(metadata.MemberDefinitions[i],false);
+        metadatas.QueryMemberDefinitions[i] = MetadatasMetadataQueryMemberDefinition.GetMetadatasQueryMemberDefinition(metadata.MemberDefinitions[i],metadata.MemberDefinitions[i].Dynamic);
       }
 
-      int j=metadata.MemberDefinitions.Count;
-      foreach (string key in metadata.dymamicMembers.Keys)
-       {
-         metadatas.QueryMemberDefinitions[j++] = MetadatasMetadataQueryMemberDefinition.GetMetadatasQueryMemberDefinition(
-           metadata.dymamicMembers[key], true);
-       }
-            
 
       return metadatas;
     }
@@ -93,7 +84,7 @@ namespace Draverix.Common.Data
     {
     }
     public MetadatasMetadataQueryMemberDefinition(bool Dynamic, string MemberName, string ColumnName, 
-      string ColumnCaption, bool Nullable, bool Visible, string DataType, bool LoadFromDataBase, byte Length, byte Precision, byte Scale)
+      string ColumnCaption, bool Nullable, bool Visible, string DataType, bool LoadFromDataBase, int Length, byte Precision, byte Scale)
     {
       this.ColumnCaption = ColumnCaption;
       this.ColumnName = ColumnName;
@@ -135,7 +126,7 @@ namespace Draverix.Common.Data
     public bool LoadFromDataBase;
 
     [XmlAttribute]
-    public byte Length;
+    public int Length;
 
     [XmlAttribute]
     public byte Precision;
@@ -150,7 +141,7 @@ namespace Draverix.Common.Data
       MetadatasMetadataQueryMemberDefinition memberDefinition= new MetadatasMetadataQueryMemberDefinition(@dynamic, 
         queryMemberDefinition.MemberName, queryMemberDefinition.ColumnName,
         queryMemberDefinition.ColumnCaption, queryMemberDefinition.Nullable, queryMemberDefinition.Visible,
-        queryMemberDefinition.ColumnType.ToString(), queryMemberDefinition.LoadFromDatabase, (byte) queryMemberDefinition.Length,
+        queryMemberDefinition.ColumnType.ToString(), queryMemberDefinition.LoadFromDatabase, queryMemberDefinition.Length,
         queryMemberDefinition.Precision, queryMemberDefinition.Scale);
       memberDefinition.FilterDefinition = MetadatasMetadataQueryMemberDefinitionFilterDefinition.GetDefinition(queryMemberDefinition.FilterDefinition);
       return memberDefinition;

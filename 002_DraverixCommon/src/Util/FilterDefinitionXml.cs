@@ -184,7 +184,7 @@ namespace Draverix.Common.Util
 			// If QueryMetadata is absent, SelectSingleNode returns null and the overload below
 			// throws on it.
 			QueryMetadata queryMetadata = FilterDefinitionXml.ReadQueryMetadata((XmlElement) doc.SelectSingleNode("/xml/" + FilterDefinitionXml.RepornetQueryMetadataElement));
-			queryMetadata.TableName2 = GetTableNameFromXmlQueryMetadata((XmlElement) doc.SelectSingleNode("/xml/" + FilterDefinitionXml.RepornetQueryMetadataViewNameElement));
+			queryMetadata.TableName2 = GetTableNameFromXmlQueryMetadata((XmlElement) doc.SelectSingleNode("/xml/" + FilterDefinitionXml.RepornetQueryMetadataElement + "/" + FilterDefinitionXml.RepornetQueryMetadataViewNameElement));
 
 			return queryMetadata;
 		}
@@ -266,9 +266,6 @@ namespace Draverix.Common.Util
 			XmlElement queryMetadataElement = doc.CreateElement(FilterDefinitionXml.RepornetQueryMetadataElement);
 			
 			XmlElement queryMembers = doc.CreateElement(FilterDefinitionXml.RepornetQueryMetadataQueryMembersElement);
-			// The TableName element is written inside QueryMetadata, while the string reader looks
-			// for it under /xml. Within this file, TableName2 therefore does not survive the round
-			// trip.
 			for (int i = 0; i < queryMetadata.MemberDefinitions.Count; i++)
 			{
 				XmlElement queryMemberElement = doc.CreateElement(FilterDefinitionXml.RepornetQueryMetadataQueryMember);

@@ -251,12 +251,16 @@ namespace Draverix.DataAccess.SQLStatements
 					case DataType.Xml:
 						if (parameter.Value != null)
 						{
-							// The size is the current value's text length. For an output string
-							// this also limits how much text can come back, for example 0
-							// characters when the value is DBNull.
+							// The size is the current value's text length.
 							parameter.Size = parameter.Value.ToString().Length;
 						}
 					break;
+				}
+				// An output gets room for the longest string that is not (max), whatever its
+				// current value.
+				if (parameter.Direction != ParameterDirection.Input)
+				{
+					parameter.Size = 4000;
 				}
 
 				aCmd.Parameters.Add(parameter);

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Xml;
 using System.Diagnostics;
 using Draverix.SystemFrameworks;
+using Draverix.DataAccess.Transactions.Wrappers;
 
 using Draverix.SystemFrameworks.ErrorManagement;
 using Draverix.SystemFrameworks.Exceptions.DAL;
@@ -33,12 +34,13 @@ namespace Draverix.DataAccess.SQLStatements
                 IDbCommand command = myDbContext.CreateCommand();
 
                 // ExecuteXmlReader exists only on SqlCommand, so any other provider fails here
-                // before execution.
-                if (!(command is SqlCommand))
+                // before execution. The context hands out the command wrapper; the SqlCommand is
+                // the command it wraps.
+                if (!(((AbstractCommandWrapper)command).Command is SqlCommand))
                 {
                     throw new System.Exception("IDbCommand is not SqlCommand. Cannot execute ExecuteXMLReader on non-SQLServer database");
                 }
-                SqlCommand sqlCommand = (SqlCommand)command;
+                SqlCommand sqlCommand = (SqlCommand)(AbstractCommandWrapper)command;
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.CommandText = spName;
 				Trace.WriteLine(string.Format("Executing command({0}): {1}", sqlCommand.GetHashCode(), GetOneLineCommandText(sqlCommand)));

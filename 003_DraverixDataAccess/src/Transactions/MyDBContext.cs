@@ -538,6 +538,8 @@ namespace Draverix.DataAccess.Transactions
                 LogMessageInDb("MyDbContext InternalCommit - after real commit called");
 
                 transaction = null;
+                // Contexts created later in the call must not join the finished transaction.
+                contextStorage.Set(TRANSACTION, null);
             }
             else
             {
@@ -564,6 +566,7 @@ namespace Draverix.DataAccess.Transactions
                                + transaction.GetHashCode());
                 PrivateRollback(transaction);
                 LogMessageInDb("MyDbContext InternalRollback - after real commit called");
+                contextStorage.Set(TRANSACTION, null);
             }
             else
             {

@@ -21,6 +21,14 @@ namespace Draverix.SystemFrameworks.ApplicationConfiguration
 		/// <summary>Section read by EmailSectionHandler.</summary>
 		public const string EmailSectionName = "EmailManagement";
 
+		/// <summary>
+		/// Each section is read once, as .NET keeps a section handler's result; Mono runs the handler
+		/// again on every read.
+		/// </summary>
+		private static DatabaseManagementSettings dbSettings;
+		private static ErrorManagementSettings errorSettings;
+		private static EmailManagementSettings emailSettings;
+
 		private AppSettings()
 		{
 		}
@@ -30,7 +38,14 @@ namespace Draverix.SystemFrameworks.ApplicationConfiguration
 		/// </summary>
 		public static DatabaseManagementSettings DbSettings
 		{
-			get { return (DatabaseManagementSettings) ConfigurationSettings.GetConfig(DatabaseSectionName); }
+			get
+			{
+				if (dbSettings == null)
+				{
+					dbSettings = (DatabaseManagementSettings) ConfigurationSettings.GetConfig(DatabaseSectionName);
+				}
+				return dbSettings;
+			}
 		}
 
 		/// <summary>
@@ -38,7 +53,14 @@ namespace Draverix.SystemFrameworks.ApplicationConfiguration
 		/// </summary>
 		public static ErrorManagementSettings ErrorSettings
 		{
-			get { return (ErrorManagementSettings) ConfigurationSettings.GetConfig(ErrorSectionName); }
+			get
+			{
+				if (errorSettings == null)
+				{
+					errorSettings = (ErrorManagementSettings) ConfigurationSettings.GetConfig(ErrorSectionName);
+				}
+				return errorSettings;
+			}
 		}
 
 		/// <summary>
@@ -46,7 +68,14 @@ namespace Draverix.SystemFrameworks.ApplicationConfiguration
 		/// </summary>
 		public static EmailManagementSettings EmailSettings
 		{
-			get { return (EmailManagementSettings) ConfigurationSettings.GetConfig(EmailSectionName); }
+			get
+			{
+				if (emailSettings == null)
+				{
+					emailSettings = (EmailManagementSettings) ConfigurationSettings.GetConfig(EmailSectionName);
+				}
+				return emailSettings;
+			}
 		}
 
 		/// <summary>

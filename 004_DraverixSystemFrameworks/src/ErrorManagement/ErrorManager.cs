@@ -338,7 +338,7 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 
 			// Rotation happens before the file is opened, so a successful rotation makes Append
 			// start a fresh file.
-			fileName_Old = HandleLogOversize (ref errorDeletingOldFile, ref errorCreatingNewFile, fileName_Old, ref oldFileCreationError, ref oldFileDeleteErrorMessage);
+			fileName_Old = HandleLogOversize (ref errorCreatingNewFile, ref errorDeletingOldFile, fileName_Old, ref oldFileCreationError, ref oldFileDeleteErrorMessage);
 			
 			// Open the file for appending or create it if it does not exist
 			using(FileStream fs = File.Open(AppSettings.ErrorSettings.OutputFile, FileMode.Append, FileAccess.Write ) )
@@ -373,9 +373,9 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 		{
 			if (CheckOversized())
 			{
-				fileName_Old = Path.GetDirectoryName (AppSettings.ErrorSettings.OutputFile)+"\\" + 
+				fileName_Old = Path.Combine (Path.GetDirectoryName (AppSettings.ErrorSettings.OutputFile),
 					Path.GetFileNameWithoutExtension (AppSettings.ErrorSettings.OutputFile) +
-					"_old" + Path.GetExtension (AppSettings.ErrorSettings.OutputFile);
+					"_old" + Path.GetExtension (AppSettings.ErrorSettings.OutputFile));
 
 				if (File.Exists (fileName_Old))
 				{

@@ -53,7 +53,13 @@ namespace Draverix.SystemFrameworks.Logging
 		public void EnterMessage(string logger, object msg)
 		{
 			LogMessage message=new LogMessage(DateTime.Now, msg);
-			messages.Add(logger, msg);
+			ArrayList loggerMessages=(ArrayList)messages[logger];
+			if (loggerMessages==null)
+			{
+				loggerMessages=new ArrayList();
+				messages.Add(logger, loggerMessages);
+			}
+			loggerMessages.Add(message);
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace Draverix.SystemFrameworks.Network
 			
 			//else search in the folder given in the range specified in the file name
 			int startSubstring = fileCommand.LastIndexOf(";") + 1;
-			int endSubstring = fileCommand.LastIndexOf(".");
+			int endSubstring = fileCommand.IndexOf(".", startSubstring);
 			string middleFolder;
 			
 			try
@@ -100,7 +100,7 @@ namespace Draverix.SystemFrameworks.Network
 				return false;
 			}
 			
-			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + middleFolder + "\\" + fileName;
+			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + middleFolder + Path.DirectorySeparatorChar + fileName;
 			
 			if(File.Exists(fullPath))
 				return true;

@@ -226,6 +226,13 @@ namespace Draverix.SystemFrameworks.Network
 								fileReader = new FileOperator(System.IO.File.OpenRead(p_FileFullName), filehandler, string.Empty, DateTime.Now);
 								fileReader.ExecuteUpload();
 							}
+							else
+							{
+								// not found or outside FILE_DIRECTORY: the client reads the error text
+								filehandler.Send(Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR));
+								filehandler.Shutdown(SocketShutdown.Both);
+								filehandler.Close();
+							}
 							
 							break;
 

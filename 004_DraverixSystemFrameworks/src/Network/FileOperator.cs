@@ -89,10 +89,9 @@ namespace Draverix.SystemFrameworks.Network
                 readFileSO.bytesReaded = 0;
                 readFileSO.clientSocket = socket;
 
-                allDone.Reset();
- 
                 do
                 {
+                    allDone.Reset();
                     stream.BeginRead(readFileSO.buffer, 0, 1024, new AsyncCallback(ReadFileCallback), readFileSO);
                     allDone.WaitOne();
                 } while (readFileSO.bytesReaded != 0);

@@ -198,7 +198,7 @@ namespace Draverix.SystemFrameworks.Network
 
 					Trace.WriteLine("Socket connected to {0}",sender.RemoteEndPoint.ToString());
 					
-					byte[] command=Util.CreateSendFileCommmand(ObjFile.ToString(),date);
+					byte[] command=Util.CreateReceiveFileCommmand(ObjFile.ToString(),date);
 
 					int bytesSent=sender.Send(command);
 					int bytesReceived = 0;

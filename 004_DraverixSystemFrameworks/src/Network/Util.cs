@@ -47,11 +47,12 @@ namespace Draverix.SystemFrameworks.Network
 		}
 		internal static Util.FileCommandType GetFileCommandTypeFromCommandString(string fileCommand)
 		{
-			int headerEnd = fileCommand.IndexOf(".");
-			string FileCommandType = fileCommand.Substring(headerEnd + 1, fileCommand.Length - headerEnd -1);
+			// the type stands between the last two '.', the file name may hold '.' too
+			int headerEnd = fileCommand.LastIndexOf(".", fileCommand.Length - 2);
+			string FileCommandType = fileCommand.Substring(headerEnd + 1, fileCommand.Length - headerEnd -2);
 			if (FileCommandType == Util.FileCommandType.Receive.ToString()) return Util.FileCommandType.Receive;
 			else if (FileCommandType == Util.FileCommandType.Send.ToString()) return Util.FileCommandType.Send;
-			else if (FileCommandType == Util.FileCommandType.OperationCompleted.ToString()) return Util.FileCommandType.Send;
+			else if (FileCommandType == Util.FileCommandType.OperationCompleted.ToString()) return Util.FileCommandType.OperationCompleted;
 			else throw new ApplicationException("Unknown file command type");
 		}
 		internal static byte [] CreateSendFileCommmand(string fileName, DateTime date)
@@ -97,9 +98,9 @@ namespace Draverix.SystemFrameworks.Network
 			// Hm... attempt to resolve the file location at the peer will use the server structure model 
 			// files_directory/peaer_number/requested_file.ext
 
-			/* last part of the filecommnad string is name of the directory**/
+			/* the part between ';' and the next '.' is name of the directory**/
 			int year_begin  = fileCommand.LastIndexOf(";") + 1;
-			int year_end    = fileCommand.LastIndexOf(".");
+			int year_end    = fileCommand.IndexOf(".", year_begin);
 
 			string peer_directory ;
 			try
@@ -111,7 +112,7 @@ namespace Draverix.SystemFrameworks.Network
 				// weird -- do nothing 
 				return false;
 			}
-			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + peer_directory + "\\" + fileName;
+			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + peer_directory + Path.DirectorySeparatorChar + fileName;
 			if (File.Exists(fullPath)) return true;
 			
 			return false;

@@ -82,9 +82,9 @@ namespace Draverix.SystemFrameworks.RuntimeEvaluation
 
 			//reference the required assambly for the .cs file
 			cps.ReferencedAssemblies.Add("mscorlib.dll");
-			cps.ReferencedAssemblies.Add("system.dll");
-			cps.ReferencedAssemblies.Add("system.data.dll");
-			cps.ReferencedAssemblies.Add("system.xml.dll");
+			cps.ReferencedAssemblies.Add("System.dll");
+			cps.ReferencedAssemblies.Add("System.Data.dll");
+			cps.ReferencedAssemblies.Add("System.Xml.dll");
 		    cps.GenerateExecutable = false;
 			cps.GenerateInMemory = true;
 			cps.IncludeDebugInformation=true;
@@ -313,6 +313,10 @@ namespace {0}
 		{{
 			currentIdPersonal = idPersonal;
 			this.dataSet = dataSet;
+			foreach(DataRow valueIn in dataSet.Tables[PersonalInTableName].Select(IdPersonal+""=""+currentIdPersonal))
+			{{
+				{3}
+			}}
 			currentDataView = new DataView(dataSet.Tables[MentiuneTableName],IdPersonal+""=""+currentIdPersonal,PyMentiuneCod,DataViewRowState.CurrentRows); //(IdPersonal,NumeMentiune);			
 			return internalCalculate(formulaName);
 		}}	
@@ -325,6 +329,9 @@ namespace {0}
 	foreach(DataRow row in dataSet.Tables[PersonalInTableName].Rows)
 	{{
 			currentIdPersonal = (int)row[IdPersonal];
+			//valorile de intrare ale angajatului
+			DataRow valueIn = row;
+			{3}
 			//currentDataView - doar datele pentru un ang
 			currentDataView = new DataView(dataSet.Tables[MentiuneTableName],IdPersonal+""=""+currentIdPersonal,PyMentiuneCod,DataViewRowState.CurrentRows); //(IdPersonal,NumeMentiune);			
 

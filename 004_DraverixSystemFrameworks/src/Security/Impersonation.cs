@@ -33,7 +33,7 @@ namespace Draverix.SystemFrameworks.Security
 		}
 
 		public const int LOGON32_LOGON_INTERACTIVE = 2;
-		public const int LOGON32_LOGON_BATCH = 3;
+		public const int LOGON32_LOGON_BATCH = 4;
 		public const int LOGON32_LOGON_NEWCREDENTIALS = 9;
 	
 		public const int LOGON32_PROVIDER_DEFAULT = 0; 

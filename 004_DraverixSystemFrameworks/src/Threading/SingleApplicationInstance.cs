@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 
@@ -11,6 +12,11 @@ namespace Draverix.SystemFrameworks.Threading
 	public sealed class SingleApplicationInstance
 	{
 		private static Mutex mutex;
+		/// <summary>
+		/// Under Mono a named mutex is seen only inside its process, so a lock on a file named after it
+		/// tells the other processes.
+		/// </summary>
+		private static FileStream lockFile;
 
         private SingleApplicationInstance()
         {
@@ -29,6 +35,18 @@ namespace Draverix.SystemFrameworks.Threading
                 // value is createdNew. False means another process already created a mutex with
                 // this name, and the mutex is not owned, so its existence alone is the signal.
                 mutex = new System.Threading.Mutex(false, uniqueName, out value);
+                if (value)
+                {
+                    lockFile = new FileStream(Path.Combine(Path.GetTempPath(), uniqueName + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    try
+                    {
+                        lockFile.Lock(0, 1);
+                    }
+                    catch (IOException)
+                    {
+                        value = false;
+                    }
+                }
 
                 if (value == false)
                 {
@@ -56,6 +74,11 @@ namespace Draverix.SystemFrameworks.Threading
 		public static void Close()
 		{
 			mutex.Close();
+			if (lockFile != null)
+			{
+				lockFile.Close();
+				lockFile = null;
+			}
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace Draverix.SystemFrameworks.Win32
 			{
 				
 				//method signature:OpenSubKey(<string key>,<boolean writable>) throws ArgumentException
-				RegistryKey rkSubKey = parentKey.OpenSubKey(subKey,true);
+				RegistryKey rkSubKey = parentKey.OpenSubKey(subKey,false);
 				
 				if (rkSubKey == null)
 					throw new RegistryKeyNotExistent("The registry key doesn't exist");

@@ -62,12 +62,12 @@ public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
 		FlaggedFieldValues[parserIndex] = currentInstance.IdPK;
 		++parserIndex;
 	}
-	if (((long)currentInstance.fieldNamesMask & 2) != 0)
+	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.NumeGrid;
 		++parserIndex;
 	}
-	if (((long)currentInstance.fieldNamesMask & 4) != 0)
+	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 4) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.NumeFiltru;
 		++parserIndex;
@@ -87,7 +87,7 @@ public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
 			++parserIndex;
 		}
 	}
-	if (((long)currentInstance.fieldNamesMask & 16) != 0)
+	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 16) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.Filtru;
 		++parserIndex;

@@ -63,7 +63,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 				FlaggedFieldValues[j] = ((int)currentInstance.IdPK);
 				j++;
 			}
-			if (((long)currentInstance.fieldNamesMask & 2L) != 0 )
+			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2L) != 0 )
 			{
 				FlaggedFieldValues[j] = ((string)currentInstance.Nume);
 				j++;
@@ -92,9 +92,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 				FlaggedFieldValues[j] = ((string)currentInstance.Autor);
 				j++;
 			}
-			// Text is checked against the set mask only. A null flag on bit 16 still names the
-			// column but leaves its value slot at the default null, and later slots do not shift.
-			if (((long)currentInstance.fieldNamesMask & 16L) != 0 )
+			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 16L) != 0 )
 			{
 				FlaggedFieldValues[j] = ((string)currentInstance.Text);
 				j++;
@@ -143,17 +141,17 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 				FlaggedFieldValues[j] = ((DateTime)currentInstance.StartDate);
 				j++;
 			}
-			if (((long)currentInstance.fieldNamesMask & 512L) != 0 )
+			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 512L) != 0 )
 			{
 				FlaggedFieldValues[j] = ((string)currentInstance.FullTypeName);
 				j++;
 			}
-			if (((long)currentInstance.fieldNamesMask & 1024L) != 0 )
+			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 1024L) != 0 )
 			{
 				FlaggedFieldValues[j] = ((string)currentInstance.FullAssemblyName);
 				j++;
 			}
-			if (((long)currentInstance.fieldNamesMask & 2048L) != 0 )
+			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2048L) != 0 )
 			{
 				FlaggedFieldValues[j] = ((string)currentInstance.ParametersXML);
 				j++;

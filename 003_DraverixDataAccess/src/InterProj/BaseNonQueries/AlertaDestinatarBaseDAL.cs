@@ -69,6 +69,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 					// database's identity insert preparation.
 					command.IdentityPk = true;
 					rowsAffected = command.Execute();
+					alertadestinatarData.IdPK = command.IdentityValue;
 
 					myDbContext.Commit();
 				}

@@ -66,9 +66,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries {
                 iterator++;
             }
             
-            // Text and NumeAlerta look only at the set mask; null-marking only one of them leaves
-            // a name without a value and misaligns the arrays.
-            if ((AlertaInstantaData.FieldNamesMask.Text & currentInstance.fieldNamesMask) != 0)
+            if ((AlertaInstantaData.FieldNamesMask.Text & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.Text;
                 iterator++;
@@ -84,7 +82,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries {
                 iterator++;
             }
             
-            if ((AlertaInstantaData.FieldNamesMask.NumeAlerta & currentInstance.fieldNamesMask) != 0)
+            if ((AlertaInstantaData.FieldNamesMask.NumeAlerta & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.NumeAlerta;
                 iterator++;

@@ -51,17 +51,17 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 				FlaggedFieldValues[z] = currentInstance.IdPK;
 				++z;
 			}
-			if ((RaportData.FieldNamesMask.Nume & currentInstance.fieldNamesMask) != 0L)
+			if ((RaportData.FieldNamesMask.Nume & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
 				FlaggedFieldValues[z] = currentInstance.Nume;
 				++z;
 			}
-			if ((RaportData.FieldNamesMask.Description & currentInstance.fieldNamesMask) != 0L)
+			if ((RaportData.FieldNamesMask.Description & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
 				FlaggedFieldValues[z] = currentInstance.Description;
 				++z;
 			}
-			if ((RaportData.FieldNamesMask.Text & currentInstance.fieldNamesMask) != 0L)
+			if ((RaportData.FieldNamesMask.Text & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
 				FlaggedFieldValues[z] = currentInstance.Text;
 				++z;

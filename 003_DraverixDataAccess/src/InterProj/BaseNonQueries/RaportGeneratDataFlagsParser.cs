@@ -69,9 +69,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries {
                 iterator++;
             }
             
-            // Titlu, NumeFisier, Setari and RuntimeXML look only at the set mask; if one is only
-            // null-marked its name is listed with no value, so the later values shift.
-            if ((RaportGeneratData.FieldNamesMask.Titlu & currentInstance.fieldNamesMask) != 0)
+            if ((RaportGeneratData.FieldNamesMask.Titlu & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.Titlu;
                 iterator++;
@@ -117,17 +115,17 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries {
                 iterator++;
             }
             
-            if ((RaportGeneratData.FieldNamesMask.NumeFisier & currentInstance.fieldNamesMask) != 0)
+            if ((RaportGeneratData.FieldNamesMask.NumeFisier & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.NumeFisier;
                 iterator++;
             }
-            if ((RaportGeneratData.FieldNamesMask.Setari & currentInstance.fieldNamesMask) != 0)
+            if ((RaportGeneratData.FieldNamesMask.Setari & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.Setari;
                 iterator++;
             }
-            if ((RaportGeneratData.FieldNamesMask.RuntimeXML & currentInstance.fieldNamesMask) != 0)
+            if ((RaportGeneratData.FieldNamesMask.RuntimeXML & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0)
             {
                 FlaggedFieldValues[iterator] = currentInstance.RuntimeXML;
                 iterator++;

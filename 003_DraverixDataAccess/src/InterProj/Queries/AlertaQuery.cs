@@ -208,9 +208,8 @@ namespace Draverix.DataAccess.InterProj.Queries
             {
                 row.HasFiltru = true;
                 row.IdFiltru = Convert.ToInt32(currentRow[AlertaQueryMetadata.IdFiltru]);
-                // The filter's name goes into Filtru here, while the full mapping puts the filter
-                // text into Filtru.
-                row.Filtru = currentRow[AlertaQueryMetadata.NumeFiltru].ToString();
+                row.NumeFiltru = currentRow[AlertaQueryMetadata.NumeFiltru].ToString();
+                row.Filtru = currentRow[AlertaQueryMetadata.Filtru].ToString();
             }
             else
             {
@@ -390,9 +389,7 @@ namespace Draverix.DataAccess.InterProj.Queries
 
                     if (!dr.IsDBNull(IdOperationOrdinal))
                     {
-                        // IdPOperation is read into IdPEntity here; GetAlertaById fills these two
-                        // separately.
-                        alertaRow.IdPEntity = dr.GetInt32(IdOperationOrdinal);                       
+                        alertaRow.IdPOperation = dr.GetInt32(IdOperationOrdinal);                       
                     }                    
                     if (!dr.IsDBNull(MinutesIntervalOrdinal))
                     {

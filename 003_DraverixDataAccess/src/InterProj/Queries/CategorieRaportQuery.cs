@@ -121,10 +121,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 			CategorieRaportQueryDataRow dataRow = null;
 			CategorieRaportSQLStatement sqlStatement = 
 				CategorieRaportSQLStatementFactory.GetSelectStatement();
-			// Runs the by-id statement with a name parameter, so results depend on what that
-			// statement declares.
 			QueryRunner queryRunner = 
-				new QueryRunner(sqlStatement.GetCategorieRaportById, null);
+				new QueryRunner(sqlStatement.GetCategorieRaportByNumeCategorie, null);
 			IDataReader metaDataReader = null;
 			try
 			{

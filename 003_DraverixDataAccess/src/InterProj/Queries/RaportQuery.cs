@@ -268,8 +268,8 @@ namespace Draverix.DataAccess.InterProj.Queries
         }
 
         /// <summary>
-        /// Returns the largest id + 1. This cast throws when the table is empty, because MAX then
-        /// returns DBNull. Two callers running at the same time can get the same id.
+        /// Returns the largest id + 1, or 1 when the table is empty. Two callers running at the same
+        /// time can get the same id.
         /// </summary>
         public int GetNextAvailableId()
         {
@@ -278,7 +278,11 @@ namespace Draverix.DataAccess.InterProj.Queries
             int result = 0;
             using (QueryRunner runner = new QueryRunner(query))
             {
-                result = (int)runner.ExecuteScalar();
+                object maxId = runner.ExecuteScalar();
+                if (maxId != DBNull.Value)
+                {
+                    result = (int)maxId;
+                }
             }
             return result + 1;
         }

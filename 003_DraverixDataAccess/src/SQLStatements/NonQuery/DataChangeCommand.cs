@@ -186,7 +186,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                         IDbDataParameter parameter = command.CreateParameter();
                         if (postfix == null)
                         {
-                            postfix = parameter.GetHashCode().ToString();
+                            postfix = (parameter.GetHashCode() & int.MaxValue).ToString();
                         }
                         parameter.ParameterName = Database.ParameterPrefix + fieldDefinition.ColumnName + postfix;
                         Database.SetParameterType(parameter, fieldDefinition.ColumnType);
@@ -259,7 +259,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                 IDbDataParameter parameter = command.CreateParameter();
                 if (postfix == null)
                 {
-                    postfix = parameter.GetHashCode().ToString();
+                    postfix = (parameter.GetHashCode() & int.MaxValue).ToString();
                 }
                 parameter.ParameterName = Database.ParameterPrefix + TableMetadata.PrimaryKey.ColumnName + postfix;
                 Database.SetParameterType(parameter, TableMetadata.PrimaryKey.ColumnType);
@@ -368,7 +368,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                     IDbDataParameter parameter = command.CreateParameter();
                     if (postfix == null)
                     {
-                        postfix = parameter.GetHashCode().ToString();
+                        postfix = (parameter.GetHashCode() & int.MaxValue).ToString();
                     }
                     MemberDefinitionBase fieldDefinition = TableMetadata[FieldNames[i]];
                     if (RowVersion && fieldDefinition.ColumnName == "nVersion")
@@ -399,7 +399,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                     IDbDataParameter parameter = command.CreateParameter();
                     if (postfix == null)
                     {
-                        int vv = parameter.GetHashCode();
+                        int vv = parameter.GetHashCode() & int.MaxValue;
                         postfix = vv.ToString();
                     }
                     parameter.ParameterName = Database.ParameterPrefix + "nVersion" + postfix;

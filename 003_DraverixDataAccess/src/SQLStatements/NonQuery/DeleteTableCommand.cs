@@ -66,9 +66,9 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 
 			IDbDataParameter param = command.CreateParameter();
 
-			// The parameter's hash code is appended to its name so that several deletes sharing
-			// one command text get distinct parameter names.
-			String pid = param.GetHashCode().ToString();
+			// The parameter's hash code, without its sign bit, is appended to its name so that
+			// several deletes sharing one command text get distinct parameter names.
+			String pid = (param.GetHashCode() & int.MaxValue).ToString();
 
 			//creeaza parametrul de tip Id-DataObj
 			

@@ -153,10 +153,11 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 			
 			String newParameterName = Database.GetParameterName(parameterName);
 			// In a batch the first parameter's hash code becomes the shared suffix, keeping names
-			// distinct between statements in one command.
+			// distinct between statements in one command. Its sign bit is dropped: a hash code can
+			// be negative, and '-' cannot be part of a parameter name.
 			if (sufix == null)
 			{
-				sufix = parameter.GetHashCode().ToString();
+				sufix = (parameter.GetHashCode() & int.MaxValue).ToString();
 			}
 			
 			

@@ -673,6 +673,12 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 				// Each column becomes an output parameter named with the out marker, for example
 				// "oName". ParametersDataRow reads the values back under the same name.
 				ParameterDefinition param = new ParameterDefinition(ParametersDataRow.OutMarker + memDef.MemberName, memDef.ColumnType, memDef.Length, null);
+				// A member declared without a length gets room for the longest string that is not
+				// (max).
+				if (param.Size == 0)
+				{
+					param.Size = 4000;
+				}
 				param.Scale = memDef.Scale;
 				param.Precision = memDef.Precision;
 				this.Parameters.Add(param.Name, param);
@@ -895,8 +901,8 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 					// build the parameter name
 					string paramName = "";
 					int j;
-					// The name starts two characters after the marker and runs to =, <, >, space,
-					// ) or the end of the text.
+					// The name starts two characters after the marker and runs to =, <, >, space, ;
+					// or ) or the end of the text.
 					for (j = indexSQL_USER_PARAMETER_PREFIX + 2;
 						j < whereString.Length;
 						j++)
@@ -930,6 +936,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 				sep == '<' ||
 				sep == '>' ||
 				sep == ' ' ||
+				sep == ';' ||
 				sep == ')';
 		}
 

@@ -168,8 +168,8 @@ namespace Draverix.DataAccess.Transactions.Wrappers
 
         public IDbCommand CreateCommand()
         {
-            // Every command is tied to this wrapper for logging and joins the most recent
-            // transaction. That transaction is null if BeginTransaction was never called.
+            // Every command is tied to this wrapper for logging and joins the current
+            // transaction, which is null before BeginTransaction and after its end.
             AbstractCommandWrapper result = InternalCreateCommand();
             result.ConnectionWrapper = this;
             result.Transaction = this._transaction;
@@ -200,11 +200,13 @@ namespace Draverix.DataAccess.Transactions.Wrappers
 		internal void OnTransactionCommit()
 		{
 			DbLogger.TheInstance.LogTransactionCommitEvent(_connection, _transaction);
+			_transaction = null;
 		}
 
 		internal void OnTransactionRollback()
 		{
 			DbLogger.TheInstance.LogTransactionRollbackEvent(_connection, _transaction);
+			_transaction = null;
 		}
 
 		private void OnConnectionOpen()

@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Channels;
 using System.Net;
 using System.Collections;
 using System.Runtime.Remoting.Contexts;
+using Draverix.SystemFrameworks.Threading;
 
 namespace Draverix.SystemFrameworks.Remoting.Cookie
 {
@@ -23,11 +24,8 @@ namespace Draverix.SystemFrameworks.Remoting.Cookie
 			if (msg as IMethodCallMessage !=null )
 			{
 				LogicalCallContext lcctx = (LogicalCallContext)msg.Properties["__CallContext"];
-				Hashtable h = new Hashtable();
-				h.Add("curu", 1111);
-				h.Add("curu2", 2111);
-				h.Add("curu3", 3111);
-				lcctx.SetData(CookieConstants.COOKIE_STRING, h);
+				// the cookie the client keeps in its thread context travels with the call
+				lcctx.SetData(CookieConstants.COOKIE_STRING, ContextStorageFactory.GetContext(ContextStorageFactory.ContextType.Thread).Get(CookieConstants.COOKIE_STRING));
 			}
 
 			return _nextMsgSink.AsyncProcessMessage (msg, replySink);
@@ -38,11 +36,8 @@ namespace Draverix.SystemFrameworks.Remoting.Cookie
 			if (msg as IMethodCallMessage !=null )
 			{
 				LogicalCallContext lcctx = (LogicalCallContext)msg.Properties["__CallContext"];
-				Hashtable h = new Hashtable();
-				h.Add("curu", 1111);
-				h.Add("curu2", 2111);
-				h.Add("curu3", 3111);
-				lcctx.SetData(CookieConstants.COOKIE_STRING, h);
+				// the cookie the client keeps in its thread context travels with the call
+				lcctx.SetData(CookieConstants.COOKIE_STRING, ContextStorageFactory.GetContext(ContextStorageFactory.ContextType.Thread).Get(CookieConstants.COOKIE_STRING));
 			}
 
 			return _nextMsgSink.SyncProcessMessage(msg);

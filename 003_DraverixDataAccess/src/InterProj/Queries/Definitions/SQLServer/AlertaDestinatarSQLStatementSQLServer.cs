@@ -53,9 +53,7 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
 		{
 				get
 				{
-						// The field list and key come from the alert metadata while the source is
-						// the recipient view, so the view must expose those columns.
-						AlertaQueryMetadata metadata = new AlertaQueryMetadata();
+						AlertaDestinatarQueryMetadata metadata = new AlertaDestinatarQueryMetadata();
 						const QueryStatement.SelectType selectType = QueryStatement.SelectType.Select;
                 		string fieldList =  new SqlBuilderFromMetadataSQLServer().GetFieldList(metadata);
 						string source = "\"" + AlertaDestinatarQueryMetadata.ViewName + "\"";

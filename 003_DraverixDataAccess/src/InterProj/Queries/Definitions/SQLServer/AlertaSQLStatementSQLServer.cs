@@ -87,8 +87,7 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
         }
 
         /// <summary>
-        /// Recipients are filtered by alert id; the last argument adds the condition that
-        /// IdPOperation is null.
+        /// Recipients are filtered by alert id and by the condition that IdPOperation is null.
         /// </summary>
         public override QueryStatement GetDestinatarByAlertaId
         {			
@@ -99,8 +98,8 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
                 return new QueryStatement(QueryStatement.SelectType.SelectWithoutCount,
                     new SqlBuilderFromMetadataSQLServer().GetFieldList(qm),
                     string.Format("\"{0}\"", AlertaDestinatarQueryMetadata.ViewName),
-                    string.Format("\"{0}\"=@{0}",qm[AlertaDestinatarQueryMetadata.IdAlerta].ColumnName),
-                    string.Format(" IdPOperation IS NULL"));
+                    string.Format("\"{0}\"=@{0} AND IdPOperation IS NULL",qm[AlertaDestinatarQueryMetadata.IdAlerta].ColumnName),
+                    string.Empty);
             }
         }
 

@@ -1,0 +1,161 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+
+using Draverix.SystemFrameworks.Network;
+using Xunit;
+
+namespace Draverix.Tests.SystemFrameworks
+{
+	/// <summary>
+	/// J32: the file listener serves FileDirectory (appSettings) to TcpFileClient, on loopback.
+	/// </summary>
+	public class NetworkTests
+	{
+		private static int listenerPort;
+		private static byte[] raport;
+
+		/// <summary>
+		/// Starts the listener once for the test run, on a free port: the configured ServerPort is
+		/// replaced before StartListening binds it, so that parallel runs do not collide.
+		/// </summary>
+		private static int StartListener()
+		{
+			lock (typeof(NetworkTests))
+			{
+				if (listenerPort == 0)
+				{
+					string directory = Path.GetFullPath(ConfigurationManager.AppSettings["FileDirectory"]);
+					Directory.CreateDirectory(Path.Combine(directory, MonthFolder()));
+					raport = new byte[3000];
+					new Random(7).NextBytes(raport);
+					File.WriteAllBytes(Path.Combine(directory, "raport.txt"), raport);
+					File.WriteAllText(Path.Combine(Path.Combine(directory, MonthFolder()), "luna.txt"), "luna");
+					File.WriteAllText(Path.Combine(directory, "../secret.txt"), "secret");
+
+					int port = FreePort();
+					typeof(AsynchronousTcpFileListener).GetField("SERVER_PORT", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, port);
+					Thread thread = new Thread(new ThreadStart(AsynchronousTcpFileListener.StartListening));
+					thread.IsBackground = true;
+					thread.Start();
+					listenerPort = port;
+				}
+				return listenerPort;
+			}
+		}
+
+		private static string MonthFolder()
+		{
+			return DateTime.Now.Year.ToString() + "_" + DateTime.Now.Month.ToString();
+		}
+
+		private static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		private static TcpFileClient Client(int port, string fileName)
+		{
+			TcpFileClient client = new TcpFileClient(ConfigurationManager.AppSettings["ServerName"], port);
+			client.ObjFile = fileName;
+			return client;
+		}
+
+		private static bool Download(TcpFileClient client, Stream stream)
+		{
+			// the listener may still be binding on the first call
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					return client.DownloadFile(stream, DateTime.Now);
+				}
+				catch (SocketException)
+				{
+					if (i == 50)
+					{
+						throw;
+					}
+					Thread.Sleep(100);
+				}
+			}
+		}
+
+		[Fact]
+		public void DownloadFileFetchesAServedFileOrReportsItMissing()
+		{
+			int port = StartListener();
+			MemoryStream stream = new MemoryStream();
+			Assert.True(Download(Client(port, "raport.txt"), stream));
+			Assert.Equal(raport, stream.ToArray());
+
+			string localPath = Path.GetTempFileName();
+			Assert.True(Client(port, "raport.txt").DownloadFile(localPath, DateTime.Now));
+			Assert.Equal(raport, File.ReadAllBytes(localPath));
+
+			Assert.False(Client(port, "lipsa.txt").DownloadFile(localPath, DateTime.Now));
+			Assert.False(File.Exists(localPath));
+		}
+
+		// Faults mended in Network/: a file of the month folder, a name outside FileDirectory
+		// and the sender on the listener's wire format.
+
+		[Fact]
+		public void ListenerFindsTheMonthFolderAndRefusesANameOutsideFileDirectory()
+		{
+			int port = StartListener();
+			MemoryStream stream = new MemoryStream();
+			Assert.True(Download(Client(port, "luna.txt"), stream));
+			Assert.Equal("luna", Encoding.ASCII.GetString(stream.ToArray()));
+
+			Assert.False(Download(Client(port, "../secret.txt"), new MemoryStream()));
+		}
+
+		[Fact]
+		public void AsynchronousFileSenderAnswersTheClientsCommand()
+		{
+			StartListener();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				IAsyncResult accepted = listener.BeginAcceptSocket(null, null);
+				TcpFileClient client = Client(((IPEndPoint) listener.LocalEndpoint).Port, "luna.txt");
+				Exception error = null;
+				Thread thread = new Thread(new ThreadStart(delegate
+				{
+					try
+					{
+						Socket socket = listener.EndAcceptSocket(accepted);
+						byte[] buffer = new byte[1024];
+						int read = socket.Receive(buffer);
+						new AsynchronousFileSender().SendFileToClient(socket, Encoding.ASCII.GetString(buffer, 0, read));
+					}
+					catch (Exception e)
+					{
+						error = e;
+					}
+				}));
+				thread.Start();
+				MemoryStream stream = new MemoryStream();
+				Assert.True(client.DownloadFile(stream, DateTime.Now));
+				thread.Join();
+				Assert.Null(error);
+				Assert.Equal("luna", Encoding.ASCII.GetString(stream.ToArray()));
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+	}
+}

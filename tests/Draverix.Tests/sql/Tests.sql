@@ -64,7 +64,8 @@ GO
 
 -- J8-J12 (tests/Draverix.Tests/BusinessRules/Alert*Tests.cs, DataAccess/AlertDataTests.cs): the alert
 -- recipients (801-803 have e-mail addresses; 1001, 1101 and 1201 own the inboxes of the J10, J11 and
--- J12 tests) and one operation of a test entity per job, so each test reads only its own alerts.
+-- J12 tests) and the operations of a test entity that the J8 and J9 alerts belong to (J11 uses the
+-- example's IProdusManager.Modify).
 INSERT INTO Utilizator (IdUtilizator, sNume, sEmail) VALUES (801, N'J8 Ana', N'ana@draverix.test')
 INSERT INTO Utilizator (IdUtilizator, sNume, sEmail) VALUES (802, N'J8 Ion', N'ion@draverix.test')
 INSERT INTO Utilizator (IdUtilizator, sNume, sEmail) VALUES (803, N'J8 Maria', N'maria@draverix.test')
@@ -74,7 +75,6 @@ INSERT INTO Utilizator (IdUtilizator, sNume, sEmail) VALUES (1201, N'J12 utiliza
 INSERT INTO PEntity (IdPEntity, sName) VALUES (801, N'AlertaTest')
 INSERT INTO POperation (IdPOperation, sName, IdPEntity, sFullMethodName, sAssembly, bForAlerts) VALUES (801, N'J8 Adaugare', 801, N'IAlertaTestManager.Add', N'Draverix.Tests', 1)
 INSERT INTO POperation (IdPOperation, sName, IdPEntity, sFullMethodName, sAssembly, bForAlerts) VALUES (901, N'J9 Stergere', 801, N'IAlertaTestManager.Delete', N'Draverix.Tests', 1)
-INSERT INTO POperation (IdPOperation, sName, IdPEntity, sFullMethodName, sAssembly, bForAlerts) VALUES (1101, N'J11 Modificare', 801, N'IAlertaTestManager.Modify', N'Draverix.Tests', 1)
 GO
 
 -- J22 (DataAccess/QueryStatementTests.cs): one stored query over V_TestArticol with a parameter, and

@@ -77,7 +77,10 @@ namespace Draverix.SystemFrameworks.Remoting
 	    if (restartSet)
 	    {
 		SetRunner(this.typeOfRunner);
-		SetTimer();
+		if (timer == null)
+		{
+		    SetTimer();
+		}
 		((IRunable)objRunner).Run(null);
 	    }
 	    else

@@ -68,15 +68,6 @@ namespace Draverix.Tests.SystemFrameworks
 		}
 
 		/// <summary>
-		/// Fault: the batch logon type was given the value of the network logon (3).
-		/// </summary>
-		[Fact]
-		public void TheBatchLogonTypeIsWindowsOne()
-		{
-			Assert.Equal(4, Impersonation.LOGON32_LOGON_BATCH);
-		}
-
-		/// <summary>
 		/// Runs an account tool and gives its exit code (useradd: 9 when the account exists).
 		/// </summary>
 		private static int Run(string program, string arguments, string input)

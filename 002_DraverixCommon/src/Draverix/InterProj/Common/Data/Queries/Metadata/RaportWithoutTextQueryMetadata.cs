@@ -1,38 +1,13 @@
 using System;
-using Draverix.Common.Data;
 
 namespace Draverix.InterProj.Common.Data.Queries.Metadata
 {
 	/// <summary>
-	/// Members of the V_Raport view (report definitions; the statements select every member but Text
-	/// and Available, which they use only to filter). They are filled in code; each static field holds
-	/// a member name, which is also the column name in the GenericDataTable.
+	/// Members of the V_Raport view, as RaportQueryMetadata has them: the statements select every member
+	/// but Text and Available, which they use only to filter.
 	/// </summary>
 	[Serializable]
-	public class RaportWithoutTextQueryMetadata : QueryMetadata
+	public class RaportWithoutTextQueryMetadata : RaportQueryMetadata
 	{
-		public static readonly string IdPK = "IdPK";
-		public static readonly string Nume = "Nume";
-		public static readonly string Description = "Description";
-		public static readonly string Text = "Text";
-		public static readonly string IdCategorieRaport = "IdCategorieRaport";
-		public static readonly string NumeCategorie = "NumeCategorie";
-		public static readonly string IdRaportParent = "IdRaportParent";
-		public static readonly string Available = "Available";
-		public static readonly string ViewName = "V_Raport";
-
-		public RaportWithoutTextQueryMetadata() : base(false)
-		{
-			this.MemberDefinitions.Add(new QueryMemberDefinition(IdPK, "IdRaport", IdPK, true, DataType.Int, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(Nume, "sNume", Nume, true, DataType.VarWString, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(Description, "sDescription", Description, true, DataType.VarWString, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(Text, "sText", Text, true, DataType.VarWString, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(IdCategorieRaport, "IdCategorieRaport", IdCategorieRaport, true, DataType.Int, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(NumeCategorie, "NumeCategorie", NumeCategorie, true, DataType.VarWString, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(IdRaportParent, "IdRaportParent", IdRaportParent, true, DataType.Int, FilterDefinition.NotSupported));
-			this.MemberDefinitions.Add(new QueryMemberDefinition(Available, "bAvailable", Available, true, DataType.Boolean, FilterDefinition.NotSupported));
-			this.PrimaryKey = this.MemberDefinitions[IdPK];
-			this.TableName2 = ViewName;
-		}
 	}
 }

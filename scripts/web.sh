@@ -12,7 +12,7 @@ run=/tmp/draverix-web-$port
 case "$1" in
 start)
 	mkdir -p "$site/bin" "$run"
-	cp 005_DraverixServer/bin/Debug/net48/*.dll "$site/bin/"
+	cp 005_DraverixServer/bin/Debug/net48/*.dll 005_DraverixServer/bin/Debug/net48/libkernel32.so 005_DraverixServer/bin/Debug/net48/Draverix.SystemFrameworks.dll.config "$site/bin/"
 	rm -f "$run/fastcgi.sock"
 	cat > "$run/nginx.conf" <<EOF
 user $(id -un);

@@ -19,7 +19,7 @@ GO
 INSERT INTO [CategorieProdus] ([sNume]) VALUES (N'Birotica')
 GO
 
--- (J4, J7: entity jobs helper) The products dearer than a price, as a table-valued function that
+-- The products dearer than a price, as a table-valued function that
 -- IEntityManager.GetData runs for a FunctionCustomData; and the operations of IProdusManager, which
 -- 001 Operations loads once from V_EntityOperation.
 CREATE FUNCTION fn_ProdusPeste (@nPret DECIMAL(18, 2))

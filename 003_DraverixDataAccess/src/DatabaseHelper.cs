@@ -301,6 +301,9 @@ namespace Draverix.DataAccess
 						resValue = string.Format("'{0}'", value.ToString ().Replace("'", "''"));
 						break;
                     case DataType.String:
+                    case DataType.VarString:
+                    case DataType.WString:
+                    case DataType.VarWString:
                     case DataType.Char:
                     case DataType.RichText:
                     case DataType.Memo:

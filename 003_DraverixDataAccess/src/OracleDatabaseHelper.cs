@@ -310,20 +310,19 @@ namespace Draverix.DataAccess
             }
             builder1.Append(statement.Fields);
             this.AppendFromAndWhere(statement, builder1, filter);
-            if (statement.NoRecords > 0)
-            {
-                // ROWNUM limit is StartRecord + NoRecords, e.g. 20 + 10 keeps at most 30 rows and
-                // skipping the first 20 is left to the caller; it is appended with AND, so a WHERE
-                // clause must come first.
-                builder1.Append(" AND ROWNUM <= ");
-                builder1.Append(statement.StartRecord + statement.NoRecords);
-            }
-            // ROWNUM is applied before ORDER BY, so the rows kept are not the first ones in the
-            // sorted order.
             if (statement.OrderBy.Length > 0)
             {
                 builder1.Append(" ORDER BY ");
                 builder1.Append(statement.OrderBy);
+            }
+            if (statement.NoRecords > 0)
+            {
+                // ROWNUM limit is StartRecord + NoRecords, e.g. 20 + 10 keeps at most 30 rows and
+                // skipping the first 20 is left to the caller; the ordered select is wrapped so
+                // the limit applies to the sorted rows.
+                builder1.Insert(0, "SELECT * FROM (");
+                builder1.Append(") WHERE ROWNUM <= ");
+                builder1.Append(statement.StartRecord + statement.NoRecords);
             }
             return builder1.ToString();
         }

@@ -96,9 +96,7 @@ namespace Draverix.DataAccess
 					{
 						seq = NextValue(tableName, currentValue);
 						hashSequenceCurrentByTable[tableName] = seq;
-						// The new limit is based on the old current value, not on the block just
-						// returned.
-						hashSequenceLimitByTable[tableName] = currentValue + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached;
+						hashSequenceLimitByTable[tableName] = seq + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - 1;
 					}
 				}
 

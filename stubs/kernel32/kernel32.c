@@ -297,7 +297,9 @@ static uint32_t wait_ready(struct object *object, uint32_t milliseconds)
 		}
 	}
 	object->waiters--;
-	if (ready(object) && !object->closed)
+	/* As on Windows, a thread that was already waiting on a port gets the packets posted before
+	   the port was closed. */
+	if (ready(object) && (!object->closed || object->kind == PORT_OBJECT))
 	{
 		return WAIT_OBJECT_0;
 	}

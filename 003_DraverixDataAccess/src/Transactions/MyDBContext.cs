@@ -584,6 +584,7 @@ namespace Draverix.DataAccess.Transactions
         {
             // Read once into a local so the shared list is fetched from storage a single time.
             OnEndTransactionEventHandler myHandler = EndTransactionHandler;
+            EndTransactionHandler = null;
             if (null != myHandler) myHandler(commit);
         }
 

@@ -153,10 +153,9 @@ namespace Draverix.SystemFrameworks.Network
 					state.bytesReaded=0;
 					state.clientSocket=handler;
 
-					allDone.Reset();
-					
 					do
 					{
+						allDone.Reset();
 						inputStream.BeginRead(state.buffer,0,1024,new AsyncCallback(ReadFileCallback),state);
 						allDone.WaitOne();
 					}

@@ -19,7 +19,7 @@ namespace Draverix.SystemFrameworks.Remoting
 
 				bf.Serialize(ms,obj);
 				
-				return ms.GetBuffer();
+				return ms.ToArray();
 				
 			}
 		}

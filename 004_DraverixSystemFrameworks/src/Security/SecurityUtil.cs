@@ -42,8 +42,7 @@ namespace Draverix.SystemFrameworks.Security
 			MD5CryptoServiceProvider MyMD5Csp  = new MD5CryptoServiceProvider();
 
 			byte[] Buffer = Encoding.ASCII.GetBytes(Plaintext);
-			MyMD5Csp.ComputeHash(Buffer);
-			return Convert.ToBase64String(MyMD5Csp.TransformFinalBlock(Buffer, 0, Buffer.Length));
+			return Convert.ToBase64String(MyMD5Csp.ComputeHash(Buffer));
 		}
 
 		public static string DecryptString(string base64Text) 

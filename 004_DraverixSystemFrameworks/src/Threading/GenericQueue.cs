@@ -65,14 +65,13 @@ namespace Draverix.SystemFrameworks.Threading
 		}
 
 		/// <summary>
-		/// Stops the queue threads; the items still waiting are dropped.
+		/// Stops the queue threads once the items still waiting are processed.
 		/// </summary>
 		public void Kill()
 		{
 			lock (items)
 			{
 				killed = true;
-				items.Clear();
 				Monitor.PulseAll(items);
 			}
 		}
@@ -88,7 +87,7 @@ namespace Draverix.SystemFrameworks.Threading
 					{
 						Monitor.Wait(items);
 					}
-					if (killed)
+					if (items.Count == 0)
 					{
 						return;
 					}

@@ -245,7 +245,7 @@ namespace Draverix.SystemFrameworks.Threading
                     hCompletionPort, out unusedUInt, out statePointer, out unusedOverlapped, idleTime);
 
 				// Dispose posts a null key for each thread. Receiving it ends the thread.
-				if (statePointer == null)
+				if (gotItem && statePointer == null)
 				{
 					//the pool was disposed
 					return;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 
@@ -85,6 +86,30 @@ namespace Draverix.Tests.DataAccess
 			new TestArticolQuery().GetBlob(id, "sNotaAnsi", writer);
 			writer.Flush();
 			Assert.Equal(text.ToString(), Encoding.ASCII.GetString(citit.ToArray()));
+		}
+
+		[Fact]
+		public void ValuesOfVarAndWideStringColumnsAreQuoted()
+		{
+			foreach (DataType type in new DataType[] { DataType.VarString, DataType.WString, DataType.VarWString })
+			{
+				FilterCondition condition = new FilterCondition();
+				condition.ColumnName = "sNume";
+				condition.ColumnType = type;
+				condition.ConditionType = ConditionType.Equal;
+				condition.Value1 = "O'Caiet";
+				Assert.Equal("[sNume] = 'O''Caiet'", Database.ParseFilter(new Filter(new FilterCondition[] { condition })));
+			}
+		}
+
+		[Fact]
+		public void OracleLimitsThePageAfterSorting()
+		{
+			DatabaseHelper oracle = (DatabaseHelper)Activator.CreateInstance(typeof(Database).Assembly.GetType("Draverix.DataAccess.OracleDatabaseHelper"));
+			QueryStatement statement = new QueryStatement(QueryStatement.SelectType.Select, "sCod", "TestArticol", "sGrup = :Grup", "sCod");
+			statement.StartRecord = 20;
+			statement.NoRecords = 10;
+			Assert.Equal("SELECT * FROM (SELECT sCod FROM TestArticol WHERE 1 = 1  AND sGrup = :Grup ORDER BY sCod) WHERE ROWNUM <= 30", oracle.GetStatementForFilter(statement, null));
 		}
 	}
 }

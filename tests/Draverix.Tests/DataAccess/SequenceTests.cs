@@ -1,4 +1,5 @@
 using Draverix.DataAccess;
+using Draverix.DataAccess.SQLStatements.NonQuery;
 using Draverix.DataAccess.SQLStatements.Queries;
 using Draverix.SystemFrameworks.ApplicationConfiguration;
 using Xunit;
@@ -26,6 +27,29 @@ namespace Draverix.Tests.DataAccess
 			{
 				runner.SetParameter("TableName", "TestSecventa");
 				Assert.Equal(primul + 2 * bloc, runner.ExecuteScalar());
+			}
+		}
+
+		[Fact]
+		public void ANewBlockReadAfterAnotherServerMovedTheCounterIsServedFromMemory()
+		{
+			Executa("DELETE FROM AutoNumberMgr WHERE TableName = @TableName");
+			SequenceManager.Next("J20Salt");
+			Executa("UPDATE AutoNumberMgr SET NextValue = 2000 WHERE TableName = @TableName");
+			for (int i = 1; i < AppSettings.DbSettings.SequenceSizeCached; i++)
+			{
+				SequenceManager.Next("J20Salt");
+			}
+			Assert.Equal(2000, SequenceManager.Next("J20Salt"));
+			Assert.Equal(2001, SequenceManager.Next("J20Salt"));
+		}
+
+		private static void Executa(string sql)
+		{
+			using (NonQueryRunner runner = new NonQueryRunner(new NonQueryStatement(sql, null)))
+			{
+				runner.SetParameter("TableName", "J20Salt");
+				runner.Execute();
 			}
 		}
 	}

@@ -49,5 +49,25 @@ namespace Draverix.Tests.DataAccess
 			Assert.Equal(4, new TestArticolQuery().Count(TestArticolQueryMetadata.Grup, "J21"));
 			Assert.False(new TestArticolQuery().Exists(TestArticolQueryMetadata.Cod, "J21-C"));
 		}
+
+		[Fact]
+		public void EndTransactionHandlersEndWithTheirTransaction()
+		{
+			string sfarsit = "";
+			using (MyDbContext call = MyDbContext.GetDbContext(false))
+			{
+				using (MyDbContext first = MyDbContext.GetDbContext())
+				{
+					first.EndTransaction += delegate(bool commit) { sfarsit += "h1:" + commit + ";"; };
+					first.Commit();
+				}
+				using (MyDbContext second = MyDbContext.GetDbContext())
+				{
+					second.EndTransaction += delegate(bool commit) { sfarsit += "h2:" + commit; };
+					second.Rollback();
+				}
+			}
+			Assert.Equal("h1:True;h2:False", sfarsit);
+		}
 	}
 }

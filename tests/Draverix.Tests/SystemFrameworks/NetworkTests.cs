@@ -120,6 +120,38 @@ namespace Draverix.Tests.SystemFrameworks
 			Assert.False(Download(Client(port, "../secret.txt"), new MemoryStream()));
 		}
 
+		/// <summary>
+		/// Fault: the event was reset once before the read loop, so the reads overlapped on one buffer
+		/// and a large file arrived corrupted.
+		/// </summary>
+		[Fact]
+		public void ExecuteUploadSendsALargeFileWhole()
+		{
+			string path = Path.GetTempFileName();
+			byte[] content = new byte[4 * 1024 * 1024];
+			new Random(7).NextBytes(content);
+			File.WriteAllBytes(path, content);
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				TcpClient receiver = new TcpClient();
+				receiver.Connect(IPAddress.Loopback, ((IPEndPoint) listener.LocalEndpoint).Port);
+				Socket handler = listener.AcceptSocket();
+				MemoryStream received = new MemoryStream();
+				Thread thread = new Thread(new ThreadStart(delegate { receiver.GetStream().CopyTo(received); }));
+				thread.Start();
+				Client(0, null).ExecuteUpload(handler, path);
+				thread.Join();
+				Assert.Equal(content, received.ToArray());
+			}
+			finally
+			{
+				listener.Stop();
+				File.Delete(path);
+			}
+		}
+
 		[Fact]
 		public void AsynchronousFileSenderAnswersTheClientsCommand()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
@@ -133,6 +134,17 @@ namespace Draverix.Tests.SystemFrameworks
 			state["Zile"] = 30;
 			Assert.Equal(30, ((Hashtable) SerializableHelper.BinaryDeserialize(SerializableHelper.BinarySerialize(state)))["Zile"]);
 			Assert.Equal(30, ((Hashtable) SerializableHelper.SoapDeserialize(SerializableHelper.SoapSerialize(state)))["Zile"]);
+		}
+
+		/// <summary>
+		/// Fault: the stream's whole buffer was returned, with its unused tail.
+		/// </summary>
+		[Fact]
+		public void BinarySerializeGivesOnlyTheData()
+		{
+			MemoryStream stream = new MemoryStream();
+			SerializableHelper.GetBinaryFormatter().Serialize(stream, "J34");
+			Assert.Equal(stream.ToArray(), SerializableHelper.BinarySerialize("J34"));
 		}
 	}
 }

@@ -68,6 +68,15 @@ namespace Draverix.Tests.SystemFrameworks
 		}
 
 		/// <summary>
+		/// Fault: the base64 of the text itself was returned instead of its MD5 hash.
+		/// </summary>
+		[Fact]
+		public void EncryptStringMD5GivesTheHash()
+		{
+			Assert.Equal("kAFQmDzST7DWlj99KOF/cg==", SecurityUtil.EncryptStringMD5("abc"));
+		}
+
+		/// <summary>
 		/// Runs an account tool and gives its exit code (useradd: 9 when the account exists).
 		/// </summary>
 		private static int Run(string program, string arguments, string input)

@@ -104,6 +104,58 @@ namespace Draverix.Tests.SystemFrameworks
 		}
 
 		/// <summary>
+		/// A pool whose threads above the minimum retire after 300 ms idle.
+		/// </summary>
+		private sealed class PoolScurt : SimpleThreadPool
+		{
+			public PoolScurt()
+				: base("J35 scurt", true, 2, 1, 0)
+			{
+				millisecondsKeepAlive = 300;
+			}
+		}
+
+		/// <summary>
+		/// Fault: a timed-out wait was taken for Dispose, so both threads left uncounted and later work
+		/// never ran.
+		/// </summary>
+		[Fact]
+		public void APoolThatGrewStillRunsWorkAfterItsKeepAlive()
+		{
+			SimpleThreadPool pool = new PoolScurt();
+			ManualResetEvent inceput = new ManualResetEvent(false);
+			ManualResetEvent liber = new ManualResetEvent(false);
+			ManualResetEvent gata = new ManualResetEvent(false);
+			pool.Enqueue(delegate(object state) { inceput.Set(); liber.WaitOne(); });
+			Assert.True(inceput.WaitOne(5000));
+			// the first thread is busy, so this one runs on a second thread
+			pool.Enqueue(delegate(object state) { liber.Set(); });
+			Thread.Sleep(1500);
+			pool.Enqueue(delegate(object state) { gata.Set(); });
+			Assert.True(gata.WaitOne(5000));
+			pool.Dispose();
+		}
+
+		/// <summary>
+		/// Fault: Kill dropped the items still waiting. The lock holds the queue thread in its first
+		/// item until Kill has run.
+		/// </summary>
+		[Fact]
+		public void KillProcessesTheItemsAlreadyEnqueued()
+		{
+			CoadaNume coada = new CoadaNume();
+			lock (coada.Procesate.SyncRoot)
+			{
+				coada.Enqueue("primul");
+				coada.Enqueue("al doilea");
+				coada.Enqueue("ultimul");
+				coada.Kill();
+			}
+			Assert.True(coada.Gata.WaitOne(5000));
+			Assert.Equal(new object[] { "primul CoadaNume - 0", "al doilea CoadaNume - 0", "ultimul CoadaNume - 0" }, coada.Procesate.ToArray());
+		}
+
+		/// <summary>
 		/// Two processes of a program that calls Setup: the second ends at once while the first runs,
 		/// and a later one runs once the first has ended.
 		/// </summary>

@@ -155,7 +155,7 @@ namespace Draverix.BusinessRules
 					EntityInfo.GetInterfaceName(callDetails.ServerType.Name);
 				// Save with EntityId greater than 0 counts as Modify, otherwise as Add, so alerts
 				// can tell an update from an insert.
-				if (method.MethodBase == EntitySave)
+				if (GetInterfaceMethod(method) == EntitySave)
 					callDetails.MethodName =
 						((Entity)method.InArgs[0]).EntityId > 0 ?
 						"Modify" : "Add";
@@ -217,7 +217,8 @@ namespace Draverix.BusinessRules
 		public static object[] GetEntityIds(IMethodCallMessage methodCall,
 			IMethodReturnMessage methodReturn)
 		{
-			if (methodCall.MethodBase == EntitySave)
+			MethodBase methodBase = GetInterfaceMethod(methodCall);
+			if (methodBase == EntitySave)
 			{
 				// A failed save has no return value to read an id from.
 				if (methodReturn.Exception != null)
@@ -226,16 +227,32 @@ namespace Draverix.BusinessRules
 				return new object[] { ((DbEntityInfo)methodReturn.ReturnValue).EntityId };
 			}
 
-			if (methodCall.MethodBase == EntityDelete)
+			if (methodBase == EntityDelete)
 				return new object[] { ((int)methodCall.GetInArg(0)) };
 
-			if (methodCall.MethodBase == EntityDeleteRows)
+			if (methodBase == EntityDeleteRows)
 				return GetObjects((int[])methodCall.GetInArg(0));
 
 			System.Diagnostics.Debug.WriteLine("GetEntityIds. There is an alert for a " +
 				"non standard method. " + methodCall.MethodBase);
 
 			return new object[] { };
+		}
+
+		/// <summary>
+		/// The method of the interface that the call names. On the server, Mono gives a remote call
+		/// the server type's method that implements it, where .NET gives the interface's method.
+		/// </summary>
+		private static MethodBase GetInterfaceMethod(IMethodCallMessage methodCall)
+		{
+			MethodBase method = methodCall.MethodBase;
+			Type interfaceType = Type.GetType(methodCall.TypeName);
+			if (interfaceType == null || !interfaceType.IsInterface || method.DeclaringType.IsInterface)
+				return method;
+
+			InterfaceMapping map = method.DeclaringType.GetInterfaceMap(interfaceType);
+			int index = Array.IndexOf(map.TargetMethods, method);
+			return index < 0 ? method : map.InterfaceMethods[index];
 		}
 
 		private static object[] GetObjects(ICollection collection)

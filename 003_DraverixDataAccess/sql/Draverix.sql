@@ -290,10 +290,14 @@ FROM AlertaDestinatar D
 	INNER JOIN Utilizator U ON U.IdUtilizator = D.IdUserOrGroup
 GO
 
--- The alert inbox: each stored alert once for every recipient of its alert.
+-- The alert inbox: each stored alert once for every recipient of its alert. A row's key is the
+-- stored alert's key times 100 plus the recipient's place among the alert's recipients, so that it
+-- is unique and a user's newer alerts have greater keys (an alert has fewer than 100 recipients).
 CREATE VIEW V_AlertaInstanta
 AS
-SELECT I.IdAlertaInstanta, I.IdAlerta, I.sNumeAlerta, I.sText, D.IdUserOrGroup AS IdUser, I.dData,
+SELECT CONVERT(INT, I.IdAlertaInstanta * 100 + (SELECT COUNT(*) FROM AlertaDestinatar P
+		WHERE P.IdAlerta = D.IdAlerta AND P.IdAlertaDestinatar <= D.IdAlertaDestinatar)) AS IdAlertaInstantaDestinatar,
+	I.IdAlerta, I.sNumeAlerta, I.sText, D.IdUserOrGroup AS IdUser, I.dData,
 	CONVERT(CHAR(8), I.dData, 112) AS sData
 FROM AlertaInstanta I
 	INNER JOIN AlertaDestinatar D ON D.IdAlerta = I.IdAlerta

@@ -450,8 +450,7 @@ namespace Draverix.BusinessRules.Alerts
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < rows.Rows.Count; i++)
 			{
-				// The builder is reset for each row, but the same AlertInfo is changed and sent
-				// for each row.
+				// The builder is reset for each row, and each row is sent in an AlertInfo of its own.
 				sb.Length = 0;
 				sb.Append(alertInfo.Row.Text);
 
@@ -466,8 +465,8 @@ namespace Draverix.BusinessRules.Alerts
 					sb.Replace("[" + rows.Columns[j].Caption + "]", value.ToString());
 				}
 
-				alertInfo.Text = sb.ToString();
-				BeginSendAlert(alertInfo);
+				BeginSendAlert(new AlertInfo(sb.ToString(), alertInfo.Row, alertInfo.MethodInfo,
+					alertInfo.Entity, alertInfo.EntityId));
 			}
 		}
 

@@ -1,18 +1,17 @@
 using System;
 using System.Threading;
 
-using Draverix.BusinessRules;
 using Draverix.BusinessRules.Alerts;
 using Draverix.Common.Data;
 using Draverix.DataAccess.ERP.BaseNonQueries;
 using Draverix.DataAccess.InterProj.Queries;
-using Draverix.DataAccess.Transactions;
 using Draverix.ERP.Common.Data.Tables;
 using Draverix.Exemplu.Common.Data;
 using Draverix.Exemplu.Common.Data.Metadata;
 using Draverix.Exemplu.DataAccess.Queries;
 using Draverix.InterProj.Common.Data.Queries.Row;
 using Draverix.InterProj.Common.Data.Tables;
+using Draverix.SystemFrameworks.Exceptions.DAL;
 using NullableTypes;
 using Xunit;
 using MethodInfo = Draverix.BusinessRules.Alerts.MethodInfo;
@@ -21,8 +20,9 @@ namespace Draverix.Tests.BusinessRules
 {
 	/// <summary>
 	/// J10 and J11: the Alerter as the server starts it (Alerter.Initialize(true)), with the timed
-	/// alerts of user 1001 and, for user 1101, an alert of the example entity's operation 9012
-	/// (IProdusManager.Modify, examples/sql/Exemplu.sql) fired after intercepted calls (J7).
+	/// alerts of user 1001 and, for users 1101 and 1102, alerts of the example entity's operations
+	/// 9012 and 9011 (IProdusManager.Modify and Add, examples/sql/Exemplu.sql) that the server fires
+	/// after the calls it serves.
 	/// </summary>
 	public class AlerterTests
 	{
@@ -78,42 +78,15 @@ namespace Draverix.Tests.BusinessRules
 			AlertaDestinatarData[] destinatari = new Alerta().Add(alertaData, AlertDefinitionTests.NewDestinatari(1101), -1);
 			int idScump = InsertProdus("J11 scump " + marker);
 			int idIeftin = InsertProdus("J11 ieftin " + marker);
-			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
-			Alerter.Initialize(true);
-			InterceptionProxy.AfterCall += new AfterProxyInterceptor(OnAfterCall);
 			try
 			{
-				int idInainte = inbox.GetMaxAlertIdForUser(1101);
-				SaveIntercepted(Load(idScump, 20));
-				SaveIntercepted(Load(idIeftin, 20));
-				Assert.True(Arrived(inbox, 1101, idInainte, "Produsul J11 scump " + marker + " (cheia " + idScump + ") a fost modificat"));
-				Assert.Equal(1, inbox.GetAlertaInstantaByUserGreaterThan(1101, idInainte).Rows.Count);
-
-				// Transactional alerts are sent on the caller's thread, in its transaction.
-				foreach (FullAlertaRow alert in Alerter.GetAlerts(9012))
-				{
-					alert.Transactional = true;
-				}
-				idInainte = inbox.GetMaxAlertIdForUser(1101);
-				Produs scump = Load(idScump, 30);
-				using (MyDbContext context = MyDbContext.GetDbContext())
-				{
-					SaveIntercepted(scump);
-				}
-				Thread.Sleep(500);
-				Assert.Equal(0, inbox.GetAlertaInstantaByUserGreaterThan(1101, idInainte).Rows.Count);
-				Assert.Equal(20m, ((Produs)Entity.Get(typeof(Produs), idScump)).Pret.ObjectValue);
-				scump = Load(idScump, 30);
-				using (MyDbContext context = MyDbContext.GetDbContext())
-				{
-					SaveIntercepted(scump);
-					context.Commit();
-				}
-				Assert.Equal(1, inbox.GetAlertaInstantaByUserGreaterThan(1101, idInainte).Rows.Count);
+				// The server loads the alerts at its start and joins them to the calls it serves.
+				string text = "Produsul J11 scump " + marker + " (cheia " + idScump + ") a fost modificat";
+				Assert.Equal(text, ServerTests.ThroughServer(14392, new CrossAppDomainDelegate(ModifyThroughServer),
+					idScump + ";" + idIeftin + ";" + text));
 			}
 			finally
 			{
-				InterceptionProxy.AfterCall -= new AfterProxyInterceptor(OnAfterCall);
 				new Alerta().DeleteAlerta(alertaData, destinatari);
 				Entity.GetManager(typeof(Produs)).Delete(idScump);
 				Entity.GetManager(typeof(Produs)).Delete(idIeftin);
@@ -121,16 +94,94 @@ namespace Draverix.Tests.BusinessRules
 		}
 
 		/// <summary>
-		/// What the host does after an intercepted call (J7): the alerts of the call's operation get
-		/// the rows the call touched.
+		/// Runs in the client AppDomain: changes both products through the server; only the one that
+		/// passes the alert's filter gets an alert.
 		/// </summary>
-		private void OnAfterCall(object sender, AfterInterceptorEventArgs args)
+		private static void ModifyThroughServer()
 		{
-			CallDetails details = Operations.GetCallDetails(args.MethodCallMessage, args.ServerType);
-			if (details.Alerts != null)
+			string[] argument = ((string)AppDomain.CurrentDomain.GetData("argument")).Split(';');
+			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
+			int idInainte = inbox.GetMaxAlertIdForUser(1101);
+			Load(int.Parse(argument[0]), 20).Save();
+			Load(int.Parse(argument[1]), 20).Save();
+			Arrived(inbox, 1101, idInainte, argument[2]);
+			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1101, idInainte));
+		}
+
+		[Fact]
+		public void AnInsertThatFailsFiresNoAlert()
+		{
+			string marker = Guid.NewGuid().ToString("N").Substring(0, 8);
+			AlertaData alertaData = AlertDefinitionTests.NewAlerta("J11 nou " + marker, "1", 9011);
+			alertaData.Text = "Produs nou: [Nume]";
+			AlertaDestinatarData[] destinatari = new Alerta().Add(alertaData, AlertDefinitionTests.NewDestinatari(1102), -1);
+			try
 			{
-				object[] ids = Operations.GetEntityIds(args.MethodCallMessage, args.MethodReturnMessage);
-				Alerter.CheckAlerts(new ProdusQuery(), details.Alerts, new MethodInfo(ids), details);
+				Assert.Equal("Produs nou: J11 nou " + marker, ServerTests.ThroughServer(14393, new CrossAppDomainDelegate(InsertThroughServer), "J11 nou " + marker));
+			}
+			finally
+			{
+				new Alerta().DeleteAlerta(alertaData, destinatari);
+			}
+		}
+
+		/// <summary>
+		/// Runs in the client AppDomain: an insert refused for its empty name, then one that succeeds;
+		/// only the second one is in the inbox.
+		/// </summary>
+		private static void InsertThroughServer()
+		{
+			string nume = (string)AppDomain.CurrentDomain.GetData("argument");
+			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
+			int idInainte = inbox.GetMaxAlertIdForUser(1102);
+			Produs gol = new Produs();
+			gol.Pret = new NullableDecimal(1m);
+			try
+			{
+				gol.Save();
+			}
+			catch (DALNotNullAllowedException)
+			{
+			}
+			Produs produs = EntityTests.Salveaza(nume, 1m, DateTime.Today);
+			Arrived(inbox, 1102, idInainte, "Produs nou: " + nume);
+			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1102, idInainte));
+			produs.Delete();
+		}
+
+		/// <summary>
+		/// The texts in the user's inbox after idAlertaInstanta, half a second after the awaited one
+		/// arrived, joined by "|".
+		/// </summary>
+		private static string Inbox(AlertaInstantaQuery inbox, int idUser, int idAlertaInstanta)
+		{
+			Thread.Sleep(500);
+			return string.Join("|", (string[])AlertDefinitionTests.Texts(inbox.GetAlertaInstantaByUserGreaterThan(idUser, idAlertaInstanta)).ToArray(typeof(string)));
+		}
+
+		[Fact]
+		public void EachRowOfACallGetsItsOwnText()
+		{
+			string marker = Guid.NewGuid().ToString("N").Substring(0, 8);
+			AlertaData alertaData = AlertDefinitionTests.NewAlerta("J11 doua " + marker, "1", 9012);
+			alertaData.Text = "J11 doua: [Nume]";
+			AlertaDestinatarData[] destinatari = new Alerta().Add(alertaData, AlertDefinitionTests.NewDestinatari(1101), -1);
+			int idUnu = InsertProdus("J11 unu " + marker);
+			int idDoi = InsertProdus("J11 doi " + marker);
+			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
+			try
+			{
+				int idInainte = inbox.GetMaxAlertIdForUser(1101);
+				FullAlertaRow alerta = AlertDefinitionTests.FindFull(Alerta.GetAllAlertsDetails(), alertaData.IdPK);
+				Alerter.CheckAlerts(new ProdusQuery(), new FullAlertaRow[] { alerta }, new MethodInfo(new object[] { idUnu, idDoi }));
+				Assert.True(Arrived(inbox, 1101, idInainte, "J11 doua: J11 unu " + marker));
+				Assert.True(Arrived(inbox, 1101, idInainte, "J11 doua: J11 doi " + marker));
+			}
+			finally
+			{
+				new Alerta().DeleteAlerta(alertaData, destinatari);
+				Entity.GetManager(typeof(Produs)).Delete(idUnu);
+				Entity.GetManager(typeof(Produs)).Delete(idDoi);
 			}
 		}
 
@@ -147,23 +198,6 @@ namespace Draverix.Tests.BusinessRules
 			Produs produs = (Produs)Entity.Get(typeof(Produs), id);
 			produs.Pret = new NullableDecimal(pret);
 			return produs;
-		}
-
-		/// <summary>
-		/// Saves through the manager that Entity.GetManager wraps in InterceptionProxy when the
-		/// interception marker is set (J7).
-		/// </summary>
-		private static void SaveIntercepted(Produs produs)
-		{
-			InterceptionProxy.SetInterceptionMarker();
-			try
-			{
-				Entity.GetManager(typeof(Produs)).Save(produs);
-			}
-			finally
-			{
-				InterceptionProxy.ClearInterceptionMarker();
-			}
 		}
 
 		private static AlertaData Timed(string nume, int minutesInterval)

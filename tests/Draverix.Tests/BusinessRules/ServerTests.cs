@@ -44,7 +44,16 @@ namespace Draverix.Tests.BusinessRules
 		[Fact]
 		public void ServerServesEntityCrudRemotely()
 		{
-			// The program runs from a copy of the test output, its config moved from port 8090 to 14391.
+			ThroughServer(14391, new CrossAppDomainDelegate(CrudThroughServer), null);
+		}
+
+		/// <summary>
+		/// Runs the program from a copy of the test output, its config moved from port 8090 to the
+		/// given one, and the work in a client AppDomain whose managers are remote; the work reads
+		/// its argument with AppDomain.GetData("argument") and leaves its result in "result".
+		/// </summary>
+		internal static object ThroughServer(int port, CrossAppDomainDelegate work, string argument)
+		{
 			string director = Path.Combine(Path.GetTempPath(), "J1-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(director);
 			foreach (string fisier in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
@@ -52,7 +61,7 @@ namespace Draverix.Tests.BusinessRules
 				File.Copy(fisier, Path.Combine(director, Path.GetFileName(fisier)), true);
 			}
 			string config = Path.Combine(director, "Draverix.Server.exe.config");
-			File.WriteAllText(config, File.ReadAllText(config).Replace("port=\"8090\"", "port=\"14391\""));
+			File.WriteAllText(config, File.ReadAllText(config).Replace("port=\"8090\"", "port=\"" + port + "\""));
 			ProcessStartInfo start = new ProcessStartInfo("mono", "Draverix.Server.exe");
 			start.WorkingDirectory = director;
 			start.UseShellExecute = false;
@@ -62,9 +71,13 @@ namespace Draverix.Tests.BusinessRules
 			try
 			{
 				string linie = server.StandardOutput.ReadLine();
-				Assert.Equal("Draverix.Server listens on http://127.0.0.1:14391", linie);
+				Assert.Equal("Draverix.Server listens on http://127.0.0.1:" + port, linie);
 				client = AppDomain.CreateDomain("J3 client", null, AppDomain.CurrentDomain.SetupInformation);
-				client.DoCallBack(new CrossAppDomainDelegate(CrudThroughServer));
+				client.SetData("url", "http://127.0.0.1:" + port + "/");
+				client.SetData("argument", argument);
+				client.DoCallBack(new CrossAppDomainDelegate(RegisterClient));
+				client.DoCallBack(work);
+				return client.GetData("result");
 			}
 			finally
 			{
@@ -78,14 +91,18 @@ namespace Draverix.Tests.BusinessRules
 			}
 		}
 
+		private static void RegisterClient()
+		{
+			ChannelServices.RegisterChannel(new HttpClientChannel("J3", new BinaryClientFormatterSinkProvider()), false);
+			Entity.RegisterRemoteClients((string)AppDomain.CurrentDomain.GetData("url"));
+		}
+
 		/// <summary>
 		/// Runs in the client AppDomain: the managers are remote there, so each call carries the
 		/// entity id out of band; the update and the delete must hit only their own row.
 		/// </summary>
 		private static void CrudThroughServer()
 		{
-			ChannelServices.RegisterChannel(new HttpClientChannel("J3", new BinaryClientFormatterSinkProvider()), false);
-			Entity.RegisterRemoteClients("http://127.0.0.1:14391/");
 			Assert.IsType<RemotingProxy>(RemotingServices.GetRealProxy(Entity.GetManager(typeof(Produs))));
 
 			string nume = "J3-" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -32,11 +32,13 @@ namespace Draverix.Tests.DataAccess
 			AlertaDestinatarData[] destinatari = new Alerta().Add(alertaData, AlertDefinitionTests.NewDestinatari(1201), -1);
 			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
 			int idInainte = inbox.GetMaxAlertIdForUser(1201);
-			int idVechi = InsertInstanta(alertaData, "J12 vechi " + marker, DateTime.Now.AddDays(-3));
-			int idNou = InsertInstanta(alertaData, "J12 nou " + marker, DateTime.Now);
+			int instantaVeche = InsertInstanta(alertaData, "J12 vechi " + marker, DateTime.Now.AddDays(-3));
+			int idVechi = inbox.GetMaxAlertIdForUser(1201);
+			int instantaNoua = InsertInstanta(alertaData, "J12 nou " + marker, DateTime.Now);
+			int idNou = inbox.GetMaxAlertIdForUser(1201);
 			try
 			{
-				Assert.Equal(idNou, inbox.GetMaxAlertIdForUser(1201));
+				Assert.True(idVechi > idInainte && idNou > idVechi);
 				Assert.Equal(2, inbox.GetAlertaInstantaByUserGreaterThan(1201, idInainte).Rows.Count);
 				Assert.Equal(1, inbox.GetAlertaInstantaByUserGreaterThan(1201, idVechi).Rows.Count);
 				GenericDataTable byUser = inbox.GetAllAlertaInstantaByUser(1201);
@@ -55,11 +57,52 @@ namespace Draverix.Tests.DataAccess
 			}
 			finally
 			{
-				new AlertaInstantaDAL().Delete(idVechi);
-				new AlertaInstantaDAL().Delete(idNou);
+				new AlertaInstantaDAL().Delete(instantaVeche);
+				new AlertaInstantaDAL().Delete(instantaNoua);
 				new AlertaDestinatar().Delete(destinatari[0].IdPK);
 				new Alerta().DeleteFromTable(alertaData.IdPK);
 			}
+		}
+
+		[Fact]
+		public void TheUnfilteredInboxReadsHoldAnAlertOnceForEachRecipient()
+		{
+			string marker = Guid.NewGuid().ToString();
+			AlertaData alertaData = AlertDefinitionTests.NewAlerta("J12 doi " + marker, "1", 0);
+			alertaData.MinutesInterval = 0;
+			alertaData.StartDate = DateTime.Now.AddDays(1);
+			AlertaDestinatarData[] destinatari = new Alerta().Add(alertaData, AlertDefinitionTests.NewDestinatari(1201, 1202), -1);
+			int instanta = InsertInstanta(alertaData, "J12 doi " + marker, DateTime.Now);
+			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
+			try
+			{
+				Assert.Equal(2, Count(AlertDefinitionTests.Texts(inbox.GetAllAlertaInstanta()), "J12 doi " + marker));
+				inbox.StartRecord = 0;
+				inbox.NoRecords = 1000;
+				Assert.Equal(2, Count(AlertDefinitionTests.Texts(inbox.GetAllAlertaInstantaWithPaging()), "J12 doi " + marker));
+				AlertaInstantaQueryDataRow pentru1202 = inbox.GetAlertaInstantaById(inbox.GetMaxAlertIdForUser(1202));
+				Assert.True(pentru1202.Text == "J12 doi " + marker && pentru1202.IdUser == 1202);
+			}
+			finally
+			{
+				new AlertaInstantaDAL().Delete(instanta);
+				new AlertaDestinatar().Delete(destinatari[0].IdPK);
+				new AlertaDestinatar().Delete(destinatari[1].IdPK);
+				new Alerta().DeleteFromTable(alertaData.IdPK);
+			}
+		}
+
+		private static int Count(System.Collections.ArrayList texts, string text)
+		{
+			int count = 0;
+			foreach (string t in texts)
+			{
+				if (t == text)
+				{
+					count++;
+				}
+			}
+			return count;
 		}
 
 		[Fact]

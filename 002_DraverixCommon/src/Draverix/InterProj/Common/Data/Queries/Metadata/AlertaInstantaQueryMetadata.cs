@@ -6,7 +6,7 @@ namespace Draverix.InterProj.Common.Data.Queries.Metadata
 	/// <summary>
 	/// Members of the V_AlertaInstanta view (fired alerts per user (the alert inbox)). They are filled
 	/// in code; each static field holds a member name, which is also the column name in the
-	/// GenericDataTable.
+	/// GenericDataTable. IdPK keys a stored alert for one of its recipients.
 	/// </summary>
 	[Serializable]
 	public class AlertaInstantaQueryMetadata : QueryMetadata
@@ -22,7 +22,7 @@ namespace Draverix.InterProj.Common.Data.Queries.Metadata
 
 		public AlertaInstantaQueryMetadata() : base(false)
 		{
-			this.MemberDefinitions.Add(new QueryMemberDefinition(IdPK, "IdAlertaInstanta", IdPK, true, DataType.Int, FilterDefinition.NotSupported));
+			this.MemberDefinitions.Add(new QueryMemberDefinition(IdPK, "IdAlertaInstantaDestinatar", IdPK, true, DataType.Int, FilterDefinition.NotSupported));
 			this.MemberDefinitions.Add(new QueryMemberDefinition(IdAlerta, "IdAlerta", IdAlerta, true, DataType.Int, FilterDefinition.NotSupported));
 			this.MemberDefinitions.Add(new QueryMemberDefinition(Nume, "sNumeAlerta", Nume, true, DataType.VarWString, FilterDefinition.NotSupported));
 			this.MemberDefinitions.Add(new QueryMemberDefinition(Text, "sText", Text, true, DataType.VarWString, FilterDefinition.NotSupported));

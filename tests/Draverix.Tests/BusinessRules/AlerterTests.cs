@@ -104,8 +104,7 @@ namespace Draverix.Tests.BusinessRules
 			int idInainte = inbox.GetMaxAlertIdForUser(1101);
 			Load(int.Parse(argument[0]), 20).Save();
 			Load(int.Parse(argument[1]), 20).Save();
-			Arrived(inbox, 1101, idInainte, argument[2]);
-			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1101, idInainte));
+			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1101, idInainte, argument[2]));
 		}
 
 		[Fact]
@@ -144,17 +143,17 @@ namespace Draverix.Tests.BusinessRules
 			{
 			}
 			Produs produs = EntityTests.Salveaza(nume, 1m, DateTime.Today);
-			Arrived(inbox, 1102, idInainte, "Produs nou: " + nume);
-			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1102, idInainte));
+			AppDomain.CurrentDomain.SetData("result", Inbox(inbox, 1102, idInainte, "Produs nou: " + nume));
 			produs.Delete();
 		}
 
 		/// <summary>
-		/// The texts in the user's inbox after idAlertaInstanta, half a second after the awaited one
-		/// arrived, joined by "|".
+		/// The texts in the user's inbox after idAlertaInstanta, half a second after the awaited text
+		/// arrived (or the wait for it ended), joined by "|".
 		/// </summary>
-		private static string Inbox(AlertaInstantaQuery inbox, int idUser, int idAlertaInstanta)
+		private static string Inbox(AlertaInstantaQuery inbox, int idUser, int idAlertaInstanta, string awaited)
 		{
+			Arrived(inbox, idUser, idAlertaInstanta, awaited);
 			Thread.Sleep(500);
 			return string.Join("|", (string[])AlertDefinitionTests.Texts(inbox.GetAlertaInstantaByUserGreaterThan(idUser, idAlertaInstanta)).ToArray(typeof(string)));
 		}

@@ -253,7 +253,16 @@ namespace Draverix.BusinessRules.Alerts
 							break;
 
 						onceAlerts.Dequeue();
-						SendAlert(alert.Text, alert);
+						try
+						{
+							SendAlert(alert.Text, alert);
+						}
+						catch (Exception expt)
+						{
+							// Published rather than thrown, as in the recurring callback: an exception
+							// escaping a timer callback would end the process.
+							ErrorManager.Publish(expt);
+						}
 					}
 
 					// Daca acum toate alertele one time only au fost transmise

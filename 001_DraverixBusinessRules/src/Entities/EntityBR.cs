@@ -472,9 +472,9 @@ namespace Draverix.BusinessRules.Entities
       // load outside files.
       r.DtdProcessing = DtdProcessing.Prohibit;
       r.XmlResolver = null;
-      // Skips anything before the first element; input that contains no element can make this loop
-      // without end.
-      while (r.MoveToContent() != XmlNodeType.Element)
+      // Skips anything before the first element; input that contains no element ends the loop at the
+      // end of the input, and the missing name is then refused.
+      while (r.MoveToContent() != XmlNodeType.Element && r.Read())
       { }
 
       //The root element with name is the function call statement
@@ -700,9 +700,8 @@ namespace Draverix.BusinessRules.Entities
 
     void IEntityManager.Delete(int entityId)
     {
-      // Sets the field, not the property, so a cached entity for another id is kept and is not
-      // reloaded.
-      this.entityId = entityId;
+      // Sets the property, so a cached entity for another id is dropped and not taken for this one.
+      this.EntityId = entityId;
       this.Delete();
     }
 
@@ -753,6 +752,7 @@ namespace Draverix.BusinessRules.Entities
     {
       if (this.entity != null)
         this.entityId = this.entity.EntityId;
+      this.entity = null;
     }
 
     #endregion

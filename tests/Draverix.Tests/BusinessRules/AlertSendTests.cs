@@ -14,7 +14,8 @@ namespace Draverix.Tests.BusinessRules
 {
 	/// <summary>
 	/// The IAlertaEvents hook that the J9 alert names (FullAssemblyName Draverix.Tests): it cancels a
-	/// text that starts with "anuleaza", fails on one that starts with "eroare", and keeps what it sees.
+	/// text that starts with "anuleaza", fails on one that starts with "eroare" (and again in
+	/// OnAlertaError on "eroare in timer"), and keeps what it sees.
 	/// </summary>
 	public class AlertaTestEvents : IAlertaEvents
 	{
@@ -38,6 +39,10 @@ namespace Draverix.Tests.BusinessRules
 		public void OnAlertaError(AlertaStatus status, Exception exception)
 		{
 			Errors.Add(exception.Message);
+			if (exception.Message.StartsWith("eroare in timer"))
+			{
+				throw new ApplicationException("OnAlertaError: " + exception.Message);
+			}
 		}
 	}
 

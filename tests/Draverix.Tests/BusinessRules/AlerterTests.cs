@@ -62,6 +62,34 @@ namespace Draverix.Tests.BusinessRules
 		}
 
 		[Fact]
+		public void AOneTimeAlertThatFailsOnTheTimerLeavesTheLaterOnesToFire()
+		{
+			string marker = Guid.NewGuid().ToString();
+			AlertaInstantaQuery inbox = new AlertaInstantaQuery();
+			int idInainte = inbox.GetMaxAlertIdForUser(1001);
+			// The hook fails on this alert's text and then throws again from OnAlertaError.
+			AlertaData eroare = Timed("eroare in timer " + marker, 0);
+			eroare.StartDate = DateTime.Now.AddSeconds(3);
+			eroare.FullAssemblyName = "Draverix.Tests";
+			eroare.FullTypeName = typeof(AlertaTestEvents).FullName;
+			AlertaData dupa = Timed("J10 dupa eroare " + marker, 0);
+			dupa.StartDate = DateTime.Now.AddSeconds(4);
+			Alerta alerta = new Alerta();
+			AlertaDestinatarData[] destinatariEroare = alerta.Add(eroare, AlertDefinitionTests.NewDestinatari(1001), -1);
+			AlertaDestinatarData[] destinatariDupa = alerta.Add(dupa, AlertDefinitionTests.NewDestinatari(1001), -1);
+			try
+			{
+				Alerter.Initialize(true);
+				Assert.True(Arrived(inbox, 1001, idInainte, dupa.Text));
+			}
+			finally
+			{
+				Delete(eroare, destinatariEroare);
+				Delete(dupa, destinatariDupa);
+			}
+		}
+
+		[Fact]
 		public void OperationAlertsFireForTheAffectedRowsThatPassTheFilter()
 		{
 			string marker = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -72,6 +72,9 @@ namespace Draverix.Tests.BusinessRules
 				}
 			}
 			Assert.Equal(stamp + "-scump", gasit);
+
+			customData = new FunctionCustomData("fara element");
+			Assert.Throws<ApplicationException>(delegate { Entity.GetManager(typeof(Produs)).GetData(new BrowseGridData(), ref customData); });
 		}
 
 		[Fact]

@@ -71,6 +71,8 @@ namespace Draverix.Tests.BusinessRules
 				Assert.Equal("before IProdusManager.Delete delete=True query=False op=0", this.apeluri[4]);
 				Assert.Equal("after Delete ids=" + id, this.apeluri[5]);
 				Assert.Equal(9013, Operations.GetOperationId("IProdusManager", "Delete"));
+				// The proxy clears the manager before each call, so it no longer holds the saved entity.
+				Assert.Null(((IEntity)manager).GetData());
 			}
 			finally
 			{

@@ -5,6 +5,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using NullableTypes;
+using Draverix.BusinessRules.Entities;
 using Draverix.Common.Data;
 using Draverix.Exemplu.Common.Data;
 using Draverix.Exemplu.Common.Data.Metadata;
@@ -39,6 +40,13 @@ namespace Draverix.Tests.BusinessRules
 
 			produs.Delete();
 			Assert.Null(Entity.Get(typeof(Produs), ProdusMetadata.IdPK, produs.EntityId, false));
+
+			// A manager that holds one product and deletes another no longer holds the first.
+			IEntityManager manager = Entity.GetManager(typeof(Produs));
+			Produs altul = EntityTests.Salveaza(nume + "-b", 1m, DateTime.Today);
+			manager.Save(EntityTests.Salveaza(nume + "-a", 1m, DateTime.Today));
+			manager.Delete(altul.EntityId);
+			Assert.False(((EntityBR)manager).IsLoaded);
 		}
 
 		[Fact]

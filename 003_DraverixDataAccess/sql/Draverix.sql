@@ -89,7 +89,7 @@ GO
 CREATE TABLE LanguageText
 (
 	IdLanguageText INT NOT NULL CONSTRAINT PK_LanguageText PRIMARY KEY,
-	sText NVARCHAR(255) NOT NULL,
+	sText NVARCHAR(255) NULL,
 	IdLanguage INT NOT NULL,
 	IdLanguageKey INT NOT NULL,
 	CONSTRAINT FK_LanguageText_Language FOREIGN KEY (IdLanguage) REFERENCES Language (IdLanguage),

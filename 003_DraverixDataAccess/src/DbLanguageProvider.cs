@@ -489,7 +489,7 @@ namespace Draverix.DataAccess
 
 			foreach (System.Data.DataRow row in dataTable.Rows)
 			{
-				((System.Collections.Specialized.StringDictionary)langMsg[row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.LanguageName].ColumnCaption]]).Add((string)row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.LanguageKeyKey].ColumnCaption], (string)row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.Text].ColumnCaption]);
+				((System.Collections.Specialized.StringDictionary)langMsg[row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.LanguageName].ColumnCaption]]).Add((string)row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.LanguageKeyKey].ColumnCaption], row[dbLanguageTextMd.MemberDefinitions[DbLanguageTextTable.Text].ColumnCaption] as string);
 			}
 		}		
 		#endregion

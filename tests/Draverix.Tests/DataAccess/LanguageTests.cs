@@ -17,5 +17,16 @@ namespace Draverix.Tests.DataAccess
 			Assert.Equal("J23.Nicaieri", LanguageProvider.GetString("J23.Nicaieri"));
 			Assert.Equal("Copil în părinte", LanguageProvider.GetString("J23.Copil", "J23P"));
 		}
+
+		#region Faults found
+		/// <summary>
+		/// A text row with an empty (NULL) text stopped the provider from loading any text.
+		/// </summary>
+		[Fact]
+		public void AnEmptyTextFallsBackToTheParentLanguage()
+		{
+			Assert.Equal("Gol în părinte", LanguageProvider.GetString("J23.Gol", "J23C"));
+		}
+		#endregion
 	}
 }

@@ -84,7 +84,7 @@ INSERT INTO QueryStatementDB (IdQueryStatementDB, sQueryXml, sName, IdQueryMetad
 GO
 
 -- J23 (DataAccess/LanguageTests.cs): a child language falling back to its parent; one key has text in
--- both, one only in the parent.
+-- both, one only in the parent, one an empty text in the child.
 INSERT INTO Language (IdLanguage, sName, IdParent) VALUES (2301, N'J23P', NULL)
 INSERT INTO Language (IdLanguage, sName, IdParent) VALUES (2302, N'J23C', 2301)
 INSERT INTO LanguageKey (IdLanguageKey, sKey, sDescription) VALUES (2301, N'J23.Copil', NULL)
@@ -92,4 +92,7 @@ INSERT INTO LanguageKey (IdLanguageKey, sKey, sDescription) VALUES (2302, N'J23.
 INSERT INTO LanguageText (IdLanguageText, sText, IdLanguage, IdLanguageKey) VALUES (2301, N'Text în copil', 2302, 2301)
 INSERT INTO LanguageText (IdLanguageText, sText, IdLanguage, IdLanguageKey) VALUES (2302, N'Copil în părinte', 2301, 2301)
 INSERT INTO LanguageText (IdLanguageText, sText, IdLanguage, IdLanguageKey) VALUES (2303, N'Text în părinte', 2301, 2302)
+INSERT INTO LanguageKey (IdLanguageKey, sKey, sDescription) VALUES (2303, N'J23.Gol', NULL)
+INSERT INTO LanguageText (IdLanguageText, sText, IdLanguage, IdLanguageKey) VALUES (2304, NULL, 2302, 2303)
+INSERT INTO LanguageText (IdLanguageText, sText, IdLanguage, IdLanguageKey) VALUES (2305, N'Gol în părinte', 2301, 2303)
 GO

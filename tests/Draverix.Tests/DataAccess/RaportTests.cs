@@ -202,6 +202,42 @@ namespace Draverix.Tests.DataAccess
 				new CategorieRaportDAL().Delete(idCategorie);
 			}
 		}
+
+		/// <summary>
+		/// The paged reads of a category's reports and generated reports had no ORDER BY, so their
+		/// pages came in whatever order the database gave; like the other paged reads, they now come
+		/// newest first.
+		/// </summary>
+		[Fact]
+		public void PagesOfACategoryComeNewestFirst()
+		{
+			int idCategorie = InsertCategorie("J14 categoria pagini");
+			int idVechi = InsertRaport("J14 vechi", "SELECT 1", idCategorie, 0);
+			int idNou = InsertRaport("J14 nou", "SELECT 1", idCategorie, 0);
+			int generatVechi = InsertGenerat(idVechi);
+			int generatNou = InsertGenerat(idNou);
+			try
+			{
+				RaportQuery rapoarte = new RaportQuery();
+				RaportWithoutTextQuery faraText = new RaportWithoutTextQuery();
+				RaportGeneratQuery generate = new RaportGeneratQuery();
+				rapoarte.NoRecords = faraText.NoRecords = generate.NoRecords = 1;
+				Assert.Equal(idNou, rapoarte.GetAllRaportFromCategorieWithPaging(idCategorie).Rows[0][RaportQueryMetadata.IdPK]);
+				Assert.Equal(idNou, faraText.GetAllRaportWithoutTextWithPaging().Rows[0][RaportWithoutTextQueryMetadata.IdPK]);
+				Assert.Equal(idNou, faraText.GetAllRaportWithoutTextFromCategorieWithPaging(idCategorie).Rows[0][RaportWithoutTextQueryMetadata.IdPK]);
+				Assert.Equal(generatNou, generate.GetAllRaportGeneratFromCategoryWithPaging(idCategorie).Rows[0][RaportGeneratQueryMetadata.IdPK]);
+				generate.StartRecord = 1;
+				Assert.Equal(generatVechi, generate.GetAllRaportGeneratFromCategoryWithPaging(idCategorie).Rows[0][RaportGeneratQueryMetadata.IdPK]);
+			}
+			finally
+			{
+				new RaportGeneratDAL().Delete(generatNou);
+				new RaportGeneratDAL().Delete(generatVechi);
+				new RaportDAL().Delete(idNou);
+				new RaportDAL().Delete(idVechi);
+				new CategorieRaportDAL().Delete(idCategorie);
+			}
+		}
 		#endregion
 
 		private static int InsertCategorie(string nume)
@@ -226,6 +262,20 @@ namespace Draverix.Tests.DataAccess
 			}
 			new RaportDAL().Insert(raport);
 			return raport.IdPK;
+		}
+
+		private static int InsertGenerat(int idRaport)
+		{
+			RaportGeneratData generat = new RaportGeneratData();
+			generat.DBOperationType = DBOperationType.Insert;
+			generat.IdRaport = idRaport;
+			generat.IdUser = 1401;
+			generat.IdSite = 1401;
+			generat.DataStartGenerare = new DateTime(2024, 1, 2);
+			generat.Stare = 1;
+			generat.Setari = new byte[] { 1 };
+			new RaportGeneratDAL().Insert(generat);
+			return generat.IdPK;
 		}
 
 		private static bool Has(GenericDataTable table, int id)

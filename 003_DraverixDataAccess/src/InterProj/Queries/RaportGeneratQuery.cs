@@ -191,9 +191,9 @@ using Draverix.DataAccess.InterProj.Queries.Definitions;
       // get the underlying sql statement 
       RaportGeneratSQLStatement statement        = RaportGeneratSQLStatementFactory.GetSelectStatement();
 
-      // Unlike the paging method above, this query has no ORDER BY applied, so the page contents
-      // depend on the database's row order.
-      using(QueryRunner qr = new QueryRunner(statement.GetAllRaportGeneratFromCategory, base.Filter, StartRecord, NoRecords))
+      // As in the paging method above, the ordering is applied before Filter, StartRecord and
+      // NoRecords limit the rows to one page.
+      using(QueryRunner qr = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaportGeneratFromCategory, metadata), base.Filter, StartRecord, NoRecords))
 			{
         qr.SetParameter(metadata[RaportGeneratQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
 				// execute the call and  get back data

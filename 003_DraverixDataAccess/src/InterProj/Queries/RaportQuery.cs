@@ -193,9 +193,9 @@ namespace Draverix.DataAccess.InterProj.Queries
             GenericDataTable dataTable = null;
 
             RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            // Passes StartRecord and NoRecords but no ORDER BY or filter, unlike the other paging
-            // methods.
-            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromCategory, null, StartRecord, NoRecords))
+            // Passes StartRecord and NoRecords with the ordering but no filter, unlike the other
+            // paging methods.
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportFromCategory, metadata), null, StartRecord, NoRecords))
             {
                 runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
                 dataTable = (GenericDataTable)runner.Execute(metadata);

@@ -50,7 +50,7 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             RaportWithoutTextSQLStatement statement = RaportWithoutTextSQLStatementFactory.GetSelectStatement();
 
-            using (QueryRunner queryRunner = new QueryRunner(statement.GetAllRaportWithoutText, this.Filter, StartRecord, NoRecords))
+            using (QueryRunner queryRunner = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaportWithoutText, metadata), this.Filter, StartRecord, NoRecords))
             {
                 results = queryRunner.Execute(metadata);
             }
@@ -142,7 +142,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             Draverix.Common.Data.GenericDataTable results = null;
 
             RaportWithoutTextSQLStatement statement = RaportWithoutTextSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner queryRunner = new QueryRunner(statement.GetAllRaportWithoutTextFromCategory, this.Filter, StartRecord, NoRecords))
+            using (QueryRunner queryRunner = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaportWithoutTextFromCategory, metadata), this.Filter, StartRecord, NoRecords))
             {
                  queryRunner.SetParameter(metadata[Draverix.InterProj.Common.Data.Queries.Metadata.RaportWithoutTextQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportWithoutTextID);
                  results = queryRunner.Execute(metadata);

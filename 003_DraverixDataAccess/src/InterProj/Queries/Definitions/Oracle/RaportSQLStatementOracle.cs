@@ -82,7 +82,7 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.Oracle
 
 		/// <summary>
 		/// Filters by parent id and orders by IdRaport descending, so the highest id comes first;
-		/// the select list begins with TOP 1 rather than an Oracle row limit.
+		/// NoRecords 1 makes the helper keep only that first row through ROWNUM.
 		/// </summary>
 		public override QueryStatement GetRaportByIdParent
 		{
@@ -90,10 +90,10 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.Oracle
 			{
 				RaportQueryMetadata queryMetadata = new RaportQueryMetadata();
 
-				return new QueryStatement(
+				QueryStatement statement = new QueryStatement(
 					QueryStatement.SelectType.Select,
 					String.Format(
-					"TOP 1 \"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\"",
+					"\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\"",
 					queryMetadata[RaportQueryMetadata.IdPK].ColumnName,
 					queryMetadata[RaportQueryMetadata.Nume].ColumnName,
 					queryMetadata[RaportQueryMetadata.Description].ColumnName,
@@ -111,6 +111,8 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.Oracle
 					new ParameterDefinition(
 					queryMetadata[RaportQueryMetadata.IdRaportParent].ColumnName,
 					System.Data.OracleClient.OracleType.Number));
+				statement.NoRecords = 1;
+				return statement;
 			}
 		}
 

@@ -133,15 +133,15 @@ namespace Draverix.Common.Data
 
 
     /// <summary>
-    /// Sets a member by name through IBindedEntity.GetBindTarget. The instance is cast to
-    /// IBindedEntity, so the cast throws InvalidCastException when the instance does not implement
+    /// Sets a member of the bound Entity by name through IBindedEntity.GetBindTarget. Entity is
+    /// cast to IBindedEntity, so the cast throws InvalidCastException when it does not implement
     /// it.
     /// </summary>
     public void SetPropertyByName(string fieldName,object value)
     {
       Debug.Assert(fieldName != null,"The fieldName wasn't supply.");
 
-      BindTarget target=((IBindedEntity)this).GetBindTarget(fieldName);
+      BindTarget target=((IBindedEntity)this.Entity).GetBindTarget(fieldName);
       if (target==null)
       {
         // An unknown name is an error here rather than being ignored.

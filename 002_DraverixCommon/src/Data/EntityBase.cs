@@ -142,7 +142,7 @@ namespace Draverix.Common.Data
 
 
 		[XmlIgnore]
-		public readonly EntityMemberCollection AdditionalValues = new EntityMemberCollection();
+		public EntityMemberCollection AdditionalValues = new EntityMemberCollection();
 		
 		#endregion
 		
@@ -350,8 +350,13 @@ namespace Draverix.Common.Data
 			// Every field except IdPK is flagged, so saving the clone writes all values as a new
 			// record. For example, AllFieldMask 0b1111 gives 0b1110.
 			obj.FlaggedFieldsMask = this.AllFieldMask & ~IdPKFieldMask;
-			// MemberwiseClone shares the AdditionalValues instance, so these flags are set on the
-			// original's collection as well.
+			// MemberwiseClone shares the AdditionalValues instance, so the clone gets its own
+			// collection with the same values, and these flags stay off the original's.
+			obj.AdditionalValues = new EntityMemberCollection();
+			foreach (string key in this.AdditionalValues.Keys)
+			{
+				obj.AdditionalValues.Add(key, this.AdditionalValues[key]);
+			}
 			obj.AdditionalValues.SetFlaggedFields(true);
 			return obj;
 		}
@@ -785,8 +790,8 @@ namespace Draverix.Common.Data
 				{
 					// da eroare la lookup dupa nume pt NumeColoana_DisplayMember asta ca e schema 
 					bindTarget.DynamicProperty = this.GetDynamicPropertyIndexer();
-					// Reading the value's type throws if the stored value is null.
-					bindTarget.DynamicTypeName = this.AdditionalValues[name].GetType().Name;
+					// A null stored value has no type, so values set through it are not converted.
+					bindTarget.DynamicTypeName = this.AdditionalValues[name] == null ? null : this.AdditionalValues[name].GetType().Name;
 					bindTarget.Entity = this.AdditionalValues;
 				}
 			}

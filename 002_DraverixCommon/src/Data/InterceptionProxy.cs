@@ -128,14 +128,14 @@ namespace Draverix.Common.Data
 
                 ClearInArgs(methodCall);
                 ClearReturnValueAndOutArgs(methodReturn);
-
-                // Restoring sits inside try, so when a hook or clearing throws the marker stays
-                // null for the rest of this logical call.
-                if (b != null)
-                    CallContext.SetData(NeedInterceptionMarker, b);
             }
             finally
             {
+                // Restoring sits in finally, so the marker comes back for the caller even when a
+                // hook or clearing throws.
+                if (b != null)
+                    CallContext.SetData(NeedInterceptionMarker, b);
+
                 // Runs on success and failure; methodReturn is still null when the before-hook or
                 // ExecuteMessage threw.
                 ThreadLocalContextStorage.CheckThreadContext(methodCall, methodReturn);

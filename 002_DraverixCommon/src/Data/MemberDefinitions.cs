@@ -242,6 +242,26 @@ namespace Draverix.Common.Data
 			base.OnClear();
 			this.hashMemberDefinition.Clear();
 		}
+		protected override void OnRemove(int index, Object value)
+		{
+			base.OnRemove(index, value);
+			this.hashMemberDefinition.Remove(((QueryMemberDefinition)value).MemberName);
+		}
+		protected override void OnSet(int index, Object oldValue, Object newValue)
+		{
+			base.OnSet(index, oldValue, newValue);
+			QueryMemberDefinition newMember = (QueryMemberDefinition)newValue;
+			if (((QueryMemberDefinition)oldValue).MemberName != newMember.MemberName)
+			{
+				// A name that another member holds throws here, as in Add, before the list changes.
+				this.hashMemberDefinition.Add(newMember.MemberName, newMember);
+				this.hashMemberDefinition.Remove(((QueryMemberDefinition)oldValue).MemberName);
+			}
+			else
+			{
+				this.hashMemberDefinition[newMember.MemberName] = newMember;
+			}
+		}
 		public int Add(QueryMemberDefinition value)
 		{
 			this.hashMemberDefinition.Add(value.MemberName, value);
@@ -453,10 +473,35 @@ namespace Draverix.Common.Data
     }
     public void Remove (TableMemberDefinition value)
     {
-      // Removes from both stores. Setting through the int indexer or calling Clear bypasses the
-      // name index.
+      // Removes from both stores; RemoveAt, Clear and the int indexer keep the name index through
+      // OnRemove, OnClear and OnSet.
       hashMemberDefinition.Remove(value.MemberName);
       List.Remove(value);
+    }
+    protected override void OnClear()
+    {
+      base.OnClear();
+      hashMemberDefinition.Clear();
+    }
+    protected override void OnRemove(int index, Object value)
+    {
+      base.OnRemove(index, value);
+      hashMemberDefinition.Remove(((TableMemberDefinition)value).MemberName);
+    }
+    protected override void OnSet(int index, Object oldValue, Object newValue)
+    {
+      base.OnSet(index, oldValue, newValue);
+      TableMemberDefinition newMember = (TableMemberDefinition)newValue;
+      if (((TableMemberDefinition)oldValue).MemberName != newMember.MemberName)
+      {
+        // A name that another member holds throws here, as in Add, before the list changes.
+        if (hashMemberDefinition.ContainsKey(newMember.MemberName))
+        {
+          throw new ApplicationException("Member already added.");
+        }
+        hashMemberDefinition.Remove(((TableMemberDefinition)oldValue).MemberName);
+      }
+      hashMemberDefinition[newMember.MemberName] = newMember;
     }
     public bool Contains (TableMemberDefinition value)
     {

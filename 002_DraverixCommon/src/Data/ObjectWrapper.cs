@@ -35,12 +35,9 @@ namespace Draverix.Common.Data
 
         public static void Set(object data)
         {
-            // The existing wrapper is reused and its Data replaced, so any other reference to that
-            // wrapper sees the new value.
-            ObjectWrapper customData = CallContext.GetData(CustomDataKey) as ObjectWrapper;
-            if (customData == null)
-                customData = new ObjectWrapper();
-            customData.Data = data;
+            // A new wrapper each time: a thread or flow that inherited the call context shares the
+            // wrapper it holds, so replacing its Data would change theirs as well.
+            ObjectWrapper customData = new ObjectWrapper(data);
             CallContext.SetData(CustomDataKey, customData);
         }
 

@@ -52,11 +52,13 @@ namespace Draverix.Common.Server
             if (null == section) return;
             filterTypes = new List<Type>();
 
+            Type filterType;
             foreach (TypeFilterElement tfe in section.TypeFilters.FilterTypes)
             {
-                // An unresolvable filter name adds null, which makes IsAssignableFrom throw in
-                // CanAddType.
-                filterTypes.Add(Type.GetType(tfe.Type));
+                filterType = Type.GetType(tfe.Type);
+                // Unresolvable filter names are skipped silently, as the explicit entries below.
+                if (null != filterType)
+                    filterTypes.Add(filterType);
             }
 
             foreach(AssemblyElement ae in section.Assemblies.Assemblies)

@@ -117,9 +117,6 @@ namespace Draverix.Common.Util
 										valueMember	= lowLevelNodes[i].InnerText;
 										break;
 									case FilterDefinitionXml.RepornetQueryMetadataFilterQueryMetadata:
-										// FilterQueryMetadata is read here but never written by
-										// GetFilterXmlForQueryMemberDefinition, so a
-										// write-then-read round trip leaves it null.
 										filterQueryMetadata	= lowLevelNodes[i].InnerText;
 										break;
 								}// switch
@@ -332,6 +329,9 @@ namespace Draverix.Common.Util
 					lookupValueMember.InnerText = qmd.FilterDefinition.LookupDefinition.ValueMember;
 					filterElement.AppendChild(lookupValueMember);
 
+					XmlElement lookupQueryMetadata = doc.CreateElement(FilterDefinitionXml.RepornetQueryMetadataFilterQueryMetadata);
+					lookupQueryMetadata.InnerText = qmd.FilterDefinition.LookupDefinition.QueryMetadata;
+					filterElement.AppendChild(lookupQueryMetadata);
 
 					break;
 			}

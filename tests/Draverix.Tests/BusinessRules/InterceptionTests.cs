@@ -44,6 +44,28 @@ namespace Draverix.Tests.BusinessRules
 			this.apeluri.Add("after " + args.MethodCallMessage.MethodName + " ids=" + (ids.Length == 0 ? "" : ids[0].ToString()));
 		}
 
+		private void Arunca(object sender, BeforeInterceptorEventArgs args)
+		{
+			throw new InvalidOperationException("J7");
+		}
+
+		[Fact]
+		public void InterceptionStaysOnAfterAHandlerThrows()
+		{
+			InterceptionProxy.BeforeCall += new BeforeProxyInterceptor(this.Arunca);
+			InterceptionProxy.SetInterceptionMarker();
+			try
+			{
+				Assert.Throws<InvalidOperationException>(delegate { Entity.GetManager(typeof(Produs)).GetEntityByPK(1); });
+				Assert.IsType<InterceptionProxy>(RemotingServices.GetRealProxy(Entity.GetManager(typeof(Produs))));
+			}
+			finally
+			{
+				InterceptionProxy.ClearInterceptionMarker();
+				InterceptionProxy.BeforeCall -= new BeforeProxyInterceptor(this.Arunca);
+			}
+		}
+
 		[Fact]
 		public void ManagerCallsAreInterceptedAndDescribed()
 		{

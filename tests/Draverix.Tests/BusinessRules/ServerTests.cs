@@ -50,6 +50,21 @@ namespace Draverix.Tests.BusinessRules
 		}
 
 		[Fact]
+		public void EntityClonesAndBindsByName()
+		{
+			Produs produs = new Produs();
+			produs.AdditionalValues.Add("Extra", 1);
+			Produs copie = (Produs)produs.Clone();
+			copie.AdditionalValues["Extra"] = 2;
+			Assert.Equal(1, produs.AdditionalValues["Extra"]);
+			Assert.Empty(produs.GetFlaggedAdditionalFieldNames());
+
+			BindTarget nume = ((IBindedEntity)produs).GetBindTarget(ProdusMetadata.Nume);
+			nume.SetPropertyByName(ProdusMetadata.Pret, "3");
+			Assert.Equal(3m, produs.Pret.ObjectValue);
+		}
+
+		[Fact]
 		public void ServerServesEntityCrudRemotely()
 		{
 			ThroughServer(14391, new CrossAppDomainDelegate(CrudThroughServer), null);

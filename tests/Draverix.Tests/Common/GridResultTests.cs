@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Threading;
 
 using Draverix.Common.Data;
 using Draverix.Tests.DataAccess;
@@ -78,6 +79,28 @@ namespace Draverix.Tests.Common
 			{
 				DataFromGridToDAL.Clear();
 				ChannelServices.UnregisterChannel(channel);
+			}
+		}
+
+		private static void SeteazaInFir()
+		{
+			ObjectWrapper.Set("fir");
+		}
+
+		[Fact]
+		public void CallDataSetInAChildThreadStaysThere()
+		{
+			ObjectWrapper.Set("apel");
+			try
+			{
+				Thread fir = new Thread(new ThreadStart(SeteazaInFir));
+				fir.Start();
+				fir.Join();
+				Assert.Equal("apel", ObjectWrapper.Get());
+			}
+			finally
+			{
+				ObjectWrapper.Clear();
 			}
 		}
 

@@ -66,6 +66,9 @@ namespace Draverix.Tests.Common
 			list.ListDefinition = new ListDefinition(1, "Deschis", 2, "Închis");
 			metadata.MemberDefinitions.Add(new QueryMemberDefinition("Id", "IdJ24", "Cod", false, DataType.Int, new FilterDefinition(FilterDefinitionType.None)));
 			metadata.MemberDefinitions.Add(new QueryMemberDefinition("Stare", "nStare", "Stare", true, DataType.SmallInt, list));
+			FilterDefinition lookup = new FilterDefinition(FilterDefinitionType.Lookup);
+			lookup.LookupDefinition = new LookupDefinition("V_Categorie", "Nume", "IdPK", "Draverix.Exemplu.Common.Data.Metadata.CategorieMetadata, Draverix.Exemplu.Common");
+			metadata.MemberDefinitions.Add(new QueryMemberDefinition("Categorie", "IdCategorie", "Categorie", true, DataType.Int, lookup));
 			metadata.PrimaryKey = metadata.MemberDefinitions["Id"];
 			metadata.TableName2 = "V_J24";
 
@@ -77,6 +80,9 @@ namespace Draverix.Tests.Common
 			ListDefinition listBack = back.MemberDefinitions["Stare"].FilterDefinition.ListDefinition;
 			Assert.Equal(2, listBack.Count);
 			Assert.Equal("Închis", listBack[2]);
+			LookupDefinition lookupBack = back.MemberDefinitions["Categorie"].FilterDefinition.LookupDefinition;
+			Assert.Equal("V_Categorie", lookupBack.ScreenName);
+			Assert.Equal(lookup.LookupDefinition.QueryMetadata, lookupBack.QueryMetadata);
 
 			XmlDocument parameters = new XmlDocument();
 			parameters.LoadXml("<Parameters><Parameter MemberName=\"Grup\" ColumnName=\"sGrup\" ColumnCaption=\"Grup\" Visible=\"True\" DataType=\"VarWString\"><Filter Type=\"None\" /></Parameter></Parameters>");
@@ -84,6 +90,29 @@ namespace Draverix.Tests.Common
 			Assert.Equal("sGrup", parameter.ColumnName);
 			Assert.Equal(DataType.VarWString, parameter.ColumnType);
 			Assert.Equal(FilterDefinitionType.None, parameter.FilterDefinition.FilterDefinitionType);
+		}
+
+		[Fact]
+		public void MemberNamesFollowReplaceRemoveAndClear()
+		{
+			QueryMemberDefinitionCollection members = new QueryMetadata(false).MemberDefinitions;
+			members.Add(new QueryMemberDefinition("Id", "IdJ24", "Cod", false, DataType.Int, FilterDefinition.NotSupported));
+			members[0] = new QueryMemberDefinition("Cod", "sCod", "Cod", true, DataType.VarWString, FilterDefinition.NotSupported);
+			Assert.Equal("sCod", members["Cod"].ColumnName);
+			Assert.False(members.HasMember("Id"));
+			members.RemoveAt(0);
+			members.Add(new QueryMemberDefinition("Cod", "sCod2", "Cod", true, DataType.VarWString, FilterDefinition.NotSupported));
+			Assert.Equal("sCod2", members["Cod"].ColumnName);
+
+			TableMemberDefinitionCollection columns = new TableMemberDefinitionCollection();
+			columns.Add(new TableMemberDefinition("Id", "IdJ24", DataType.Int));
+			columns[0] = new TableMemberDefinition("Cod", "sCod", DataType.VarWString);
+			Assert.Equal("sCod", columns["Cod"].ColumnName);
+			columns.RemoveAt(0);
+			columns.Add(new TableMemberDefinition("Cod", "sCod2", DataType.VarWString));
+			columns.Clear();
+			columns.Add(new TableMemberDefinition("Cod", "sCod3", DataType.VarWString));
+			Assert.Equal("sCod3", columns["Cod"].ColumnName);
 		}
 	}
 }

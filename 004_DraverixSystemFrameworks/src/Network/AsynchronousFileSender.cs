@@ -48,6 +48,8 @@ namespace Draverix.SystemFrameworks.Network
 						
 						// Wait until the chunk is sent
 						allDone.WaitOne();
+						if(state.error != null)
+							throw state.error;
                         
 					} while(state.bytesReaded != 0);
 
@@ -78,12 +80,12 @@ namespace Draverix.SystemFrameworks.Network
 		{
 			fullPath = fileName; //relative path or full path given
 			
-			if(File.Exists(fullPath))
+			if(File.Exists(fullPath) && AsynchronousTcpFileListener.IsInsideFileDirectory(fullPath))
 				return true;
 			
 			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + fileName; //the file should be found in the root directory
 			
-			if(File.Exists(fullPath))
+			if(File.Exists(fullPath) && AsynchronousTcpFileListener.IsInsideFileDirectory(fullPath))
 				return true;
 			
 			//else search in the folder given in the range specified in the file name
@@ -102,7 +104,7 @@ namespace Draverix.SystemFrameworks.Network
 			
 			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + middleFolder + Path.DirectorySeparatorChar + fileName;
 			
-			if(File.Exists(fullPath))
+			if(File.Exists(fullPath) && AsynchronousTcpFileListener.IsInsideFileDirectory(fullPath))
 				return true;
 
 			return false;
@@ -113,13 +115,21 @@ namespace Draverix.SystemFrameworks.Network
             ReadFileStateObject state = (ReadFileStateObject)ar.AsyncState;
 			Stream fs = state.fileStream;
 			                       
-            // Read data from the file. 
-            state.bytesReaded = fs.EndRead(ar);
+			try
+			{
+				// Read data from the file. 
+				state.bytesReaded = fs.EndRead(ar);
             
-			if(state.bytesReaded != 0)
-            {
-				state.clientSocket.Send(state.buffer, (int)state.bytesReaded, SocketFlags.None) ; 
-            }
+				if(state.bytesReaded != 0)
+				{
+					state.clientSocket.Send(state.buffer, (int)state.bytesReaded, SocketFlags.None) ; 
+				}
+			}
+			catch(Exception e)
+			{
+				// e.g. the client left: the sending thread raises it
+				state.error = e;
+			}
 
 			allDone.Set();
 			

@@ -44,6 +44,11 @@ namespace Draverix.SystemFrameworks.Network
         public byte[] buffer = new byte[ReadFileStateObject.BufferSize];
 
         public Socket clientSocket = null;
+
+        /// <summary>
+        /// The error of the last read or send, raised again on the thread that waits for it
+        /// </summary>
+        public Exception error = null;
     }
 
     /// <summary>
@@ -151,7 +156,7 @@ namespace Draverix.SystemFrameworks.Network
         /// Paths are compared in full form and case-insensitively, with a trailing separator on the
         /// base. That separator stops "C:\files" from also admitting "C:\files2\x".
         /// </summary>
-        private static bool IsInsideFileDirectory(string fileFullName)
+        internal static bool IsInsideFileDirectory(string fileFullName)
         {
             string baseDirectory = System.IO.Path.GetFullPath(FILE_DIRECTORY);
             if (!baseDirectory.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
@@ -190,61 +195,76 @@ namespace Draverix.SystemFrameworks.Network
             ReceiveSocketStateObject fileDataReceived = (ReceiveSocketStateObject) ar.AsyncState;
             Socket filehandler = fileDataReceived.fileCommandSocket;
 
-            // Read data from the client file command.
-            int bytesRead = filehandler.EndReceive(ar);
-            // Zero bytes means the peer closed the connection; nothing further is done with it.
-            if ( bytesRead > 0 ) 
+            try
             {
-                // Decoded as ASCII, so bytes above 127 become '?'. Fragments accumulate across
-                // receives.
-                fileDataReceived.commandString.Append(Encoding.ASCII.GetString(fileDataReceived.buffer,0, bytesRead));
-                // A '.' anywhere in the accumulated text ends the command. Until one arrives,
-                // another receive is started on the same buffer.
-                content = fileDataReceived.commandString.ToString();
-                // Check for end-of-command tag. If it is not there, read 
-                // more data.
+                // Read data from the client file command.
+                int bytesRead = filehandler.EndReceive(ar);
+                // Zero bytes means the peer closed the connection; it is closed here too.
+                if ( bytesRead > 0 ) 
+                {
+                    // Decoded as ASCII, so bytes above 127 become '?'. Fragments accumulate across
+                    // receives.
+                    fileDataReceived.commandString.Append(Encoding.ASCII.GetString(fileDataReceived.buffer,0, bytesRead));
+                    // A '.' anywhere in the accumulated text ends the command. Until one arrives,
+                    // another receive is started on the same buffer.
+                    content = fileDataReceived.commandString.ToString();
+                    // Check for end-of-command tag. If it is not there, read 
+                    // more data.
 
-				if (content.IndexOf(".") > -1)
-				{
-					Util.FileCommandType commandType = Util.GetFileCommandTypeFromCommandString(content);
-					string p_FileName = Util.GetFileNameFromCommandString(content);
-					switch (commandType)
+					if (content.IndexOf(".") > -1)
 					{
-						// Send and OperationCompleted commands are accepted but do nothing here.
-						case Util.FileCommandType.Send:
-							break;
-
-						case Util.FileCommandType.Receive:
-							string p_FileFullName;
-							// The file is served only if FindFile locates it and its full path
-							// lies under FILE_DIRECTORY.
-							if (Util.FindFile(p_FileName, content, out p_FileFullName) && IsInsideFileDirectory(p_FileFullName))
-							{
-								FileOperator fileReader;
-								// FileOperator takes the open stream and the client socket. The
-								// upload starts on this callback thread.
-								fileReader = new FileOperator(System.IO.File.OpenRead(p_FileFullName), filehandler, string.Empty, DateTime.Now);
-								fileReader.ExecuteUpload();
-							}
-							else
-							{
-								// not found or outside FILE_DIRECTORY: the client reads the error text
-								filehandler.Send(Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR));
-								filehandler.Shutdown(SocketShutdown.Both);
+						Util.FileCommandType commandType = Util.GetFileCommandTypeFromCommandString(content);
+						string p_FileName = Util.GetFileNameFromCommandString(content);
+						switch (commandType)
+						{
+							// Send and OperationCompleted commands are accepted and only close the connection.
+							case Util.FileCommandType.Send:
 								filehandler.Close();
-							}
-							
-							break;
+								break;
 
-						case Util.FileCommandType.OperationCompleted:
-							break;
-					}
-                } 
-				else 
-				{
-                    // Not all data received. Get more.
-                    filehandler.BeginReceive(fileDataReceived.buffer,0, ReceiveSocketStateObject.BufferSize, System.Net.Sockets.SocketFlags.None, new System.AsyncCallback(ReadCallback), fileDataReceived);
+							case Util.FileCommandType.Receive:
+								string p_FileFullName;
+								// The file is served only if FindFile locates it and its full path
+								// lies under FILE_DIRECTORY.
+								if (Util.FindFile(p_FileName, content, out p_FileFullName) && IsInsideFileDirectory(p_FileFullName))
+								{
+									FileOperator fileReader;
+									// FileOperator takes the open stream and the client socket. The
+									// upload starts on this callback thread.
+									fileReader = new FileOperator(System.IO.File.OpenRead(p_FileFullName), filehandler, string.Empty, DateTime.Now);
+									fileReader.ExecuteUpload();
+								}
+								else
+								{
+									// not found or outside FILE_DIRECTORY: the client reads the error text
+									filehandler.Send(Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR));
+									filehandler.Shutdown(SocketShutdown.Both);
+									filehandler.Close();
+								}
+								
+								break;
+
+							case Util.FileCommandType.OperationCompleted:
+								filehandler.Close();
+								break;
+						}
+                    } 
+					else 
+					{
+                        // Not all data received. Get more.
+                        filehandler.BeginReceive(fileDataReceived.buffer,0, ReceiveSocketStateObject.BufferSize, System.Net.Sockets.SocketFlags.None, new System.AsyncCallback(ReadCallback), fileDataReceived);
+                    }
                 }
+                else
+                {
+                    filehandler.Close();
+                }
+            }
+            catch (Exception eFile)
+            {
+                // a reset connection or a file that cannot be opened or sent ends this client only
+                Trace.WriteLine(eFile.ToString());
+                filehandler.Close();
             }
         }
     }

@@ -94,6 +94,8 @@ namespace Draverix.SystemFrameworks.Network
                     allDone.Reset();
                     stream.BeginRead(readFileSO.buffer, 0, 1024, new AsyncCallback(ReadFileCallback), readFileSO);
                     allDone.WaitOne();
+                    if (readFileSO.error != null)
+                        throw readFileSO.error;
                 } while (readFileSO.bytesReaded != 0);
 
                 Console.WriteLine("File sent !");
@@ -113,11 +115,19 @@ namespace Draverix.SystemFrameworks.Network
             ReadFileStateObject readFileSO = (ReadFileStateObject)ar.AsyncState;
             Stream fs = readFileSO.fileStream;
 
-            readFileSO.bytesReaded = fs.EndRead(ar);
-
-            if (readFileSO.bytesReaded != 0)
+            try
             {
-                readFileSO.clientSocket.Send(readFileSO.buffer, (int)readFileSO.bytesReaded, SocketFlags.None);
+                readFileSO.bytesReaded = fs.EndRead(ar);
+
+                if (readFileSO.bytesReaded != 0)
+                {
+                    readFileSO.clientSocket.Send(readFileSO.buffer, (int)readFileSO.bytesReaded, SocketFlags.None);
+                }
+            }
+            catch (Exception e)
+            {
+                // e.g. the client left: the uploading thread raises it
+                readFileSO.error = e;
             }
 
             allDone.Set();

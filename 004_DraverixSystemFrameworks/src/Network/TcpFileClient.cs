@@ -129,15 +129,24 @@ namespace Draverix.SystemFrameworks.Network
 			public byte[] buffer = new byte[1024];
 			public Stream fileStream;
 			public Socket clientSocket;
+			public Exception error;
 		}
 		private void ReadFileCallback(IAsyncResult ar)
 		{
 			ReadFileStateObject state=(ReadFileStateObject) ar.AsyncState;
 			Stream fileStream=state.fileStream;
-			state.bytesReaded=fileStream.EndRead(ar);
-			if(state.bytesReaded!=0)
+			try
 			{
-				state.clientSocket.Send(state.buffer,(int)state.bytesReaded,SocketFlags.None);
+				state.bytesReaded=fileStream.EndRead(ar);
+				if(state.bytesReaded!=0)
+				{
+					state.clientSocket.Send(state.buffer,(int)state.bytesReaded,SocketFlags.None);
+				}
+			}
+			catch(Exception e)
+			{
+				// e.g. the receiver left: the uploading thread raises it
+				state.error=e;
 			}
 			allDone.Set();
 		}
@@ -158,6 +167,8 @@ namespace Draverix.SystemFrameworks.Network
 						allDone.Reset();
 						inputStream.BeginRead(state.buffer,0,1024,new AsyncCallback(ReadFileCallback),state);
 						allDone.WaitOne();
+						if(state.error!=null)
+							throw state.error;
 					}
 					while(state.bytesReaded!=0);
 						
@@ -186,6 +197,15 @@ namespace Draverix.SystemFrameworks.Network
 			{
 				IPHostEntry ipHostInfo = Dns.GetHostEntry(serverName);
 				IPAddress ipAddress = ipHostInfo.AddressList[0];
+				// the socket below, as the listener, is IPv4: take the first IPv4 address
+				foreach(IPAddress address in ipHostInfo.AddressList)
+				{
+					if(address.AddressFamily == AddressFamily.InterNetwork)
+					{
+						ipAddress = address;
+						break;
+					}
+				}
 				IPEndPoint remoteEP = new IPEndPoint(ipAddress, serverPort);
 				
 				Socket sender=new Socket(AddressFamily.InterNetwork, 
@@ -234,7 +254,13 @@ namespace Draverix.SystemFrameworks.Network
 				byte[] FILE_NOT_FOUND_ERROR = Encoding.ASCII.GetBytes(Constants.FILE_NOT_FOUND_ERROR);
 				if( streamWhereToDownload.Length == FILE_NOT_FOUND_ERROR.Length )
 				{
-					return false;  
+					// a file as long as the error text is told apart by its bytes, where the stream reads them back
+					if(!streamWhereToDownload.CanRead)
+						return false;
+					streamWhereToDownload.Position = 0;
+					streamWhereToDownload.Read(bytes, 0, FILE_NOT_FOUND_ERROR.Length);
+					if(Encoding.ASCII.GetString(bytes, 0, FILE_NOT_FOUND_ERROR.Length) == Constants.FILE_NOT_FOUND_ERROR)
+						return false;  
 				}
 				return true;
 

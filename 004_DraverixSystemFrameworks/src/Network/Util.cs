@@ -83,17 +83,18 @@ namespace Draverix.SystemFrameworks.Network
 		///          1. the file name as given
 		///          2. AsynchronousTcpFileListener directory
 		///          3. AsynchronousTcpFileListener directory, in the subdirectory named in the file command
+		///      A file outside the AsynchronousTcpFileListener directory is not found.
 		/// 
 		///          
 		internal static bool FindFile(string fileName, string fileCommand, out string fullPath)
 		{
 			fullPath = fileName;
 			string ftpfile      = fileName;
-			if (File.Exists(ftpfile)) return true;
+			if (File.Exists(ftpfile) && AsynchronousTcpFileListener.IsInsideFileDirectory(ftpfile)) return true;
 			// file cannot be outside the share folder
 
 			fullPath = ftpfile = AsynchronousTcpFileListener.FILE_DIRECTORY + fileName;
-			if (File.Exists(ftpfile)) return true;
+			if (File.Exists(ftpfile) && AsynchronousTcpFileListener.IsInsideFileDirectory(ftpfile)) return true;
 
 			// Hm... attempt to resolve the file location at the peer will use the server structure model 
 			// files_directory/peaer_number/requested_file.ext
@@ -113,7 +114,7 @@ namespace Draverix.SystemFrameworks.Network
 				return false;
 			}
 			fullPath = AsynchronousTcpFileListener.FILE_DIRECTORY + peer_directory + Path.DirectorySeparatorChar + fileName;
-			if (File.Exists(fullPath)) return true;
+			if (File.Exists(fullPath) && AsynchronousTcpFileListener.IsInsideFileDirectory(fullPath)) return true;
 			
 			return false;
 		}

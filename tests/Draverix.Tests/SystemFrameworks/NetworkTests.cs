@@ -35,6 +35,7 @@ namespace Draverix.Tests.SystemFrameworks
 					raport = new byte[3000];
 					new Random(7).NextBytes(raport);
 					File.WriteAllBytes(Path.Combine(directory, "raport.txt"), raport);
+					File.WriteAllText(Path.Combine(directory, "scurt.txt"), "treisprezece.");
 					File.WriteAllText(Path.Combine(Path.Combine(directory, MonthFolder()), "luna.txt"), "luna");
 					File.WriteAllText(Path.Combine(directory, "../secret.txt"), "secret");
 
@@ -104,6 +105,10 @@ namespace Draverix.Tests.SystemFrameworks
 
 			Assert.False(Client(port, "lipsa.txt").DownloadFile(localPath, DateTime.Now));
 			Assert.False(File.Exists(localPath));
+
+			// as long as the not-found answer, but a file
+			Assert.True(Client(port, "scurt.txt").DownloadFile(localPath, DateTime.Now));
+			Assert.Equal("treisprezece.", File.ReadAllText(localPath));
 		}
 
 		// Faults mended in Network/: a file of the month folder, a name outside FileDirectory
@@ -118,6 +123,53 @@ namespace Draverix.Tests.SystemFrameworks
 			Assert.Equal("luna", Encoding.ASCII.GetString(stream.ToArray()));
 
 			Assert.False(Download(Client(port, "../secret.txt"), new MemoryStream()));
+		}
+
+		/// <summary>
+		/// Fault: the listener left open the connection of a Send command, and that of a file that
+		/// could not be opened, whose error was not caught.
+		/// </summary>
+		[Fact]
+		public void ListenerClosesTheConnectionOfASendCommandOrOfAFileItCannotOpen()
+		{
+			int port = StartListener();
+			Assert.Equal(0, Answer(port, "raport.txt?0;2026_1.Send."));
+			string path = Path.Combine(Path.GetFullPath(ConfigurationManager.AppSettings["FileDirectory"]), "raport.txt");
+			using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				Assert.Equal(0, Answer(port, "raport.txt?0;2026_1.Receive."));
+			}
+		}
+
+		/// <summary>
+		/// Sends a command to the listener; returns the length of the first answer, 0 once the
+		/// listener closes the connection.
+		/// </summary>
+		private static int Answer(int port, string command)
+		{
+			TcpClient client = null;
+			// the listener may still be binding on the first call
+			for (int i = 0; client == null; i++)
+			{
+				try
+				{
+					client = new TcpClient("127.0.0.1", port);
+				}
+				catch (SocketException)
+				{
+					if (i == 50)
+					{
+						throw;
+					}
+					Thread.Sleep(100);
+				}
+			}
+			using (client)
+			{
+				client.Client.ReceiveTimeout = 5000;
+				client.Client.Send(Encoding.ASCII.GetBytes(command));
+				return client.Client.Receive(new byte[1024]);
+			}
 		}
 
 		/// <summary>
@@ -156,12 +208,85 @@ namespace Draverix.Tests.SystemFrameworks
 		public void AsynchronousFileSenderAnswersTheClientsCommand()
 		{
 			StartListener();
+			Assert.Equal("luna", SendWithSender("luna.txt"));
+		}
+
+		/// <summary>
+		/// Fault: a name was first looked up as given, outside FileDirectory, so that a file of the
+		/// working directory hid the served one: the listener refused it and the sender sent it.
+		/// </summary>
+		[Fact]
+		public void AFileOfTheWorkingDirectoryDoesNotHideTheServedOne()
+		{
+			int port = StartListener();
+			File.WriteAllText(Path.Combine(Path.GetFullPath(ConfigurationManager.AppSettings["FileDirectory"]), "umbra.txt"), "servit");
+			File.WriteAllText("umbra.txt", "local");
+			try
+			{
+				MemoryStream stream = new MemoryStream();
+				Assert.True(Download(Client(port, "umbra.txt"), stream));
+				Assert.Equal("servit", Encoding.ASCII.GetString(stream.ToArray()));
+				Assert.Equal("servit", SendWithSender("umbra.txt"));
+			}
+			finally
+			{
+				File.Delete("umbra.txt");
+			}
+		}
+
+		/// <summary>
+		/// Fault: a chunk that could not be sent, the client gone, left the sender waiting for ever.
+		/// </summary>
+		[Fact]
+		public void AsynchronousFileSenderStopsWhenTheClientLeaves()
+		{
+			StartListener();
+			string path = Path.Combine(Path.GetFullPath(ConfigurationManager.AppSettings["FileDirectory"]), "mare.bin");
+			File.WriteAllBytes(path, new byte[32 * 1024 * 1024]);
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				client.Connect((IPEndPoint) listener.LocalEndpoint);
+				Socket handler = listener.AcceptSocket();
+				Exception error = null;
+				Thread thread = new Thread(new ThreadStart(delegate
+				{
+					try
+					{
+						new AsynchronousFileSender().SendFileToClient(handler, "mare.bin?0;2026_1.Receive.");
+					}
+					catch (Exception e)
+					{
+						error = e;
+					}
+				}));
+				thread.Start();
+				client.Receive(new byte[1024]);
+				client.LingerState = new LingerOption(true, 0);
+				client.Close();
+				Assert.True(thread.Join(10000));
+				Assert.NotNull(error);
+			}
+			finally
+			{
+				listener.Stop();
+				File.Delete(path);
+			}
+		}
+
+		/// <summary>
+		/// Serves the command of a TcpFileClient through AsynchronousFileSender; returns what it received.
+		/// </summary>
+		private static string SendWithSender(string fileName)
+		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			try
 			{
 				IAsyncResult accepted = listener.BeginAcceptSocket(null, null);
-				TcpFileClient client = Client(((IPEndPoint) listener.LocalEndpoint).Port, "luna.txt");
+				TcpFileClient client = Client(((IPEndPoint) listener.LocalEndpoint).Port, fileName);
 				Exception error = null;
 				Thread thread = new Thread(new ThreadStart(delegate
 				{
@@ -182,7 +307,7 @@ namespace Draverix.Tests.SystemFrameworks
 				Assert.True(client.DownloadFile(stream, DateTime.Now));
 				thread.Join();
 				Assert.Null(error);
-				Assert.Equal("luna", Encoding.ASCII.GetString(stream.ToArray()));
+				return Encoding.ASCII.GetString(stream.ToArray());
 			}
 			finally
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using Draverix.Common.Data;
 using Draverix.SystemFrameworks.Exceptions.DAL;
 
@@ -263,8 +264,10 @@ namespace Draverix.DataAccess
         }
 
         /// <summary>
-        /// Numbers are parsed only to validate them, and the original text is inlined. Any parse
-        /// failure becomes a DALException whose message is in Romanian.
+        /// Numbers are parsed to validate them; whole numbers are inlined as given and the others
+        /// are written back in invariant form, so a culture's decimal comma or group separator
+        /// never reaches the SQL. Any parse failure becomes a DALException whose message is in
+        /// Romanian.
         /// </summary>
         private string FormatColumnValue(DataType dataType, string value)
         {
@@ -286,16 +289,13 @@ namespace Draverix.DataAccess
                         resValue = value;
                         break;
                     case DataType.Single:
-                        float.Parse(value);
-                        resValue = value;
+                        resValue = float.Parse(value).ToString("R", CultureInfo.InvariantCulture);
                         break;
                     case DataType.Double:
-                        double.Parse(value);
-                        resValue = value;
+                        resValue = double.Parse(value).ToString("R", CultureInfo.InvariantCulture);
                         break;
                     case DataType.Decimal:
-                        decimal.Parse(value);
-                        resValue = value;
+                        resValue = decimal.Parse(value).ToString(CultureInfo.InvariantCulture);
                         break;
 					case DataType.ProviderDataType:
 						resValue = string.Format("'{0}'", value.ToString ().Replace("'", "''"));

@@ -42,11 +42,13 @@ namespace Draverix.DataAccess {
         /// <returns></returns>
         public static QueryStatementManager GetInstance() {
             // Builds a new instance and reloads every definition from the database on each call,
-            // replacing the static instance.
-            instance = new QueryStatementManager();
-            instance.InitAllQuery();
+            // replacing the static instance only once the new one is filled, so a caller on
+            // another thread never gets a half-filled instance.
+            QueryStatementManager manager = new QueryStatementManager();
+            manager.InitAllQuery();
+            instance = manager;
 
-            return instance;
+            return manager;
         }
 
         /// <summary>

@@ -62,6 +62,9 @@ namespace Draverix.DataAccess
                 // The buffer is allocated once and reused for every chunk; a value of 10 bytes
                 // gets a 10-byte buffer, not 32 KB.
                 byte[] data = new byte[System.Math.Min(32 * 1024, length)];
+                // Text is read as a string, which the provider decodes with the column's code page;
+                // the bytes alone carry no encoding.
+                string text = null;
 
                 do
                 {
@@ -82,7 +85,10 @@ namespace Draverix.DataAccess
                         dataReader.Read();
                         // The reader's GetBytes result is ignored; the code relies on exactly size
                         // bytes arriving.
-                        dataReader.GetBytes(0, 0, data, 0, size);
+                        if (dataType == Draverix.Common.Data.DataType.Text)
+                            text = dataReader.GetString(0);
+                        else
+                            dataReader.GetBytes(0, 0, data, 0, size);
                     }
 
                     Draverix.DataAccess.DataAvailableEventArgs result;
@@ -94,7 +100,7 @@ namespace Draverix.DataAccess
                             result = new Draverix.DataAccess.DataAvailableEventArgs(System.Text.Encoding.Unicode.GetString(data, 0, size));
                             break;
                         case Draverix.Common.Data.DataType.Text:
-                            result = new Draverix.DataAccess.DataAvailableEventArgs(System.Text.Encoding.ASCII.GetString(data, 0, size));
+                            result = new Draverix.DataAccess.DataAvailableEventArgs(text);
                             break;
                         default:
                             result = new Draverix.DataAccess.DataAvailableEventArgs(data, size);

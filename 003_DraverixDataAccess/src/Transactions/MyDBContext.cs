@@ -180,8 +180,9 @@ namespace Draverix.DataAccess.Transactions
             try
             {
                 // An owned transaction that was neither committed nor rolled back is rolled back
-                // here, so leaving a using block early undoes its work.
-                if (connection.State != ConnectionState.Closed && IsTransactionOwner && !IsTransactionCommitedOrRollbacked)
+                // here, so leaving a using block early undoes its work. When beginning it failed
+                // there is none to roll back.
+                if (connection.State != ConnectionState.Closed && IsTransactionOwner && !IsTransactionCommitedOrRollbacked && transaction != null)
                     Rollback();
             }
             finally

@@ -13,8 +13,8 @@ namespace Draverix.DataAccess.Transactions
 	public class TransactionalCache
 	{
 		/// <summary>
-		/// This table is shared across threads. Inserts happen under lockObject, while reads and
-		/// Remove are not locked.
+		/// This table is shared across threads. Inserts and Remove happen under lockObject, while
+		/// reads are not locked.
 		/// </summary>
 		private static Hashtable transactionsCaches = new Hashtable();
 		private static object lockObject = new object();
@@ -112,7 +112,10 @@ namespace Draverix.DataAccess.Transactions
 			int transactionId = MyDbContext.GetCurrentTransactionId();
 			Debug.Assert(transactionId == this.transactionId, "Transaction ids are different");
 			this.perTransactionCache.Clear();
-			transactionsCaches.Remove(this.transactionId);
+			lock (lockObject)
+			{
+				transactionsCaches.Remove(this.transactionId);
+			}
 			CheckStatus();
 		}
 

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
+using System.Threading;
 
 using Draverix.Common.Data;
 using Draverix.DataAccess;
@@ -98,6 +100,22 @@ namespace Draverix.Tests.Common
 			{
 				FilterCondition condition = Condition((ConditionType)c[0], (DataType)c[1], (string)c[2], (string)c[3]);
 				Assert.Equal((string)c[4], Database.ParseFilter(new Filter(new FilterCondition[] { condition })));
+			}
+		}
+
+		[Fact]
+		public void NumbersAreWrittenWithADecimalPointWhateverTheCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("ro-RO");
+			try
+			{
+				Assert.Equal("[c] > 1.5", Database.ParseFilter(new Filter(new FilterCondition[] { Condition(ConditionType.GreatherThan, DataType.Decimal, "1,5", null) })));
+				Assert.Equal("[c] < 2.25", Database.ParseFilter(new Filter(new FilterCondition[] { Condition(ConditionType.LessThan, DataType.Double, "2,25", null) })));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 

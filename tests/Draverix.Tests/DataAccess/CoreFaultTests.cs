@@ -103,6 +103,32 @@ namespace Draverix.Tests.DataAccess
 		}
 
 		[Fact]
+		public void TwoDeletesWithTheirHooksRunInOneBatch()
+		{
+			int[] ids = new int[] { TestArticolQuery.Adauga("F6", "F6-A", null, 1), TestArticolQuery.Adauga("F6", "F6-B", null, 2) };
+			TableMetadata tabel = new TableMetadata();
+			tabel.TableName = "TestArticol";
+			TableMemberDefinition cheie = new TableMemberDefinition("IdPK", "IdTestArticol", DataType.Int);
+			tabel.MemberDefinitions.Add(cheie);
+			tabel.PrimaryKey = cheie;
+			using (MyDbContext context = MyDbContext.GetDbContext())
+			{
+				context.BeginBatch();
+				foreach (int id in ids)
+				{
+					DeleteTableCommand delete = new DeleteTableCommand(context);
+					delete.TableMetadata = tabel;
+					delete.PrimaryKeyValue = id;
+					delete.DalEvents = DefaultDalEventsSqlServer.Instance;
+					delete.Execute();
+				}
+				context.EndBatch();
+				context.Commit();
+			}
+			Assert.Equal(0, new TestArticolQuery().Count(TestArticolQueryMetadata.Grup, "F6"));
+		}
+
+		[Fact]
 		public void OracleLimitsThePageAfterSorting()
 		{
 			DatabaseHelper oracle = (DatabaseHelper)Activator.CreateInstance(typeof(Database).Assembly.GetType("Draverix.DataAccess.OracleDatabaseHelper"));

@@ -2,6 +2,7 @@ using System.IO;
 using System.Text;
 
 using Draverix.Common.Data;
+using Draverix.DataAccess;
 using Draverix.DataAccess.SQLStatements.NonQuery;
 using Xunit;
 
@@ -42,7 +43,7 @@ namespace Draverix.Tests.DataAccess
 			info.Version = GenericDal.UpdateBlob(info);
 			info.BlobColumnName = "sNotaAnsi";
 			info.DataType = DataType.Text;
-			info.NewValue = "scurt";
+			info.NewValue = "scurt, café";
 			Assert.Equal(4, GenericDal.UpdateSmallBlob(info));
 
 			TestArticolQuery query = new TestArticolQuery();
@@ -52,10 +53,13 @@ namespace Draverix.Tests.DataAccess
 			StringWriter writer = new StringWriter();
 			query.GetBlob(id, "sNota", writer);
 			Assert.Equal(nota.ToString(), writer.ToString());
+			writer = new StringWriter();
+			query.GetBlob(id, "sNotaAnsi", DataType.Text, new DataAvailableEventHandler(new TextWriterData(writer).WriteDataAvailableEventHandler));
+			Assert.Equal("scurt, café", writer.ToString());
 			Assert.Equal(imagine, query.GetSmallBlob(id, "bImagine"));
 			object[] valori = query.GetSmallBlobs(id, "sNota", "sNotaAnsi");
 			Assert.Equal(nota.ToString(), valori[0]);
-			Assert.Equal("scurt", valori[1]);
+			Assert.Equal("scurt, café", valori[1]);
 		}
 	}
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Threading;
 
 using Draverix.Common.Data;
 using Draverix.DataAccess;
@@ -30,6 +32,36 @@ namespace Draverix.Tests.DataAccess
 			table = QueryStatementManager.GetAllRowsByQueryMetadataName("J22ArticolMetadata");
 			Assert.True(table.Rows.Count >= 2);
 			Assert.Equal("V_TestArticol", table.Metadata.TableName2);
+		}
+
+		[Fact]
+		public void StoredQueriesAreFoundFromSeveralThreadsAtOnce()
+		{
+			Exception error = null;
+			Thread[] threads = new Thread[4];
+			for (int i = 0; i < threads.Length; i++)
+			{
+				threads[i] = new Thread(delegate()
+				{
+					try
+					{
+						for (int j = 0; j < 10; j++)
+						{
+							QueryStatementManager.GetQueryStatement("J22ArticoleDinGrup");
+						}
+					}
+					catch (Exception ex)
+					{
+						error = ex;
+					}
+				});
+				threads[i].Start();
+			}
+			foreach (Thread thread in threads)
+			{
+				thread.Join();
+			}
+			Assert.Null(error);
 		}
 	}
 }

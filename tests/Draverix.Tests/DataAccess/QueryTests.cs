@@ -1,8 +1,13 @@
+using System;
 using System.Data;
+using System.Globalization;
+using System.Threading;
 
 using Draverix.Common.Data;
 using Draverix.DataAccess.SQLStatements.NonQuery;
 using Draverix.DataAccess.SQLStatements.Queries;
+using Draverix.Exemplu.Common.Data.Metadata;
+using Draverix.Exemplu.DataAccess.Queries;
 using Draverix.SystemFrameworks.Exceptions.DAL;
 using Xunit;
 
@@ -90,8 +95,87 @@ namespace Draverix.Tests.DataAccess
 			tabel.MemberDefinitions.Add(cod);
 			new UpdateTableFunctions().UpdateOneColumnWhereAnotherColumn(tabel, cantitate, 9, cod, "J17-A");
 			Assert.Equal(9, new TestArticolQuery().Max(TestArticolQueryMetadata.Cantitate, TestArticolQueryMetadata.Grup, "J17"));
+			new UpdateTableFunctions().UpdateOneColumnWhereAnotherColumn(tabel, cod, "J17-Z", cod, "J17-A");
+			Assert.True(new TestArticolQuery().Exists(TestArticolQueryMetadata.Cod, "J17-Z"));
 			Assert.Equal(1, new GenericDal().DeleteByColumnName(TestArticolQueryMetadata.Cod, "J17-B", metadata));
 			Assert.Equal(1, new TestArticolQuery().Count(TestArticolQueryMetadata.Grup, "J17"));
+		}
+
+		[Fact]
+		public void ARunnersRangeStaysOffTheCallersStatement()
+		{
+			TestArticolQuery.Insereaza("J17R", "J17R-A", null, 1);
+			TestArticolQuery.Insereaza("J17R", "J17R-B", null, 2);
+			TestArticolQuery.Insereaza("J17R", "J17R-C", null, 3);
+			QueryStatement statement = new QueryStatement(QueryStatement.SelectType.Select, "sCod", "TestArticol", "sGrup = @@Grup", "sCod");
+			using (QueryRunner runner = new QueryRunner(statement, null, 1, 1))
+			{
+				runner.SetParameter("Grup", "J17R");
+				Assert.Equal(1, runner.Execute((QueryMetadata)null).Rows.Count);
+			}
+			using (QueryRunner runner = new QueryRunner(statement, null))
+			{
+				runner.SetParameter("Grup", "J17R");
+				Assert.Equal(3, runner.Execute((QueryMetadata)null).Rows.Count);
+			}
+		}
+
+		[Fact]
+		public void ASmallBlobOrARowReadLeavesTheQueryAsItWas()
+		{
+			int id = TestArticolQuery.Adauga("J16B", "J16B-A", null, 1);
+			TestArticolQuery.Adauga("J16B", "J16B-B", null, 2);
+			TestArticolQuery query = new TestArticolQuery();
+			Assert.Null(query.GetSmallBlob(id, "sNota"));
+			Assert.Equal(2, query.ByColumnValue(TestArticolQueryMetadata.Grup, "J16B").Rows.Count);
+			query.NoRecords = 1;
+			Assert.Equal(2, query.ByColumnValue(TestArticolQueryMetadata.Grup, "J16B").AllRowsCount);
+
+			query = new TestArticolQuery();
+			Assert.True(query.Exists(TestArticolQueryMetadata.Cod, "J16B-A"));
+			query.NoRecords = 1;
+			Assert.Equal(2, query.ByColumnValue(TestArticolQueryMetadata.Grup, "J16B").AllRowsCount);
+		}
+
+		[Fact]
+		public void TheVersionFilterKeepsRowsOfAValidVersion()
+		{
+			TestArticolQuery.Adauga("J16V", "J16V-A", null, 1);
+			TestArticolQuery query = new TestArticolQuery();
+			query.Filter = query.VersionFilter();
+			Assert.Equal(1, query.ByColumnValue(TestArticolQueryMetadata.Grup, "J16V").Rows.Count);
+		}
+
+		[Fact]
+		public void AKeyEndingTheSortIsNotSortedTwice()
+		{
+			TestArticolQuery query = new TestArticolQuery();
+			query.OrderBy = "sCod, IdTestArticol";
+			Assert.Equal("sCod, IdTestArticol", query.OrderByWithKey());
+		}
+
+		[Fact]
+		public void InValuesOfDateAndDecimalColumnsAreWrittenAsTheirType()
+		{
+			DateTime data = new DateTime(2001, 2, 3, 10, 11, 12);
+			using (NonQueryRunner runner = new NonQueryRunner(new NonQueryStatement("INSERT INTO Produs (nVersion, sNume, nPret, dDataIntrare) VALUES (1, @sNume, @nPret, @dDataIntrare)", null)))
+			{
+				runner.SetParameter("sNume", "J16 IN " + DateTime.Now.Ticks);
+				runner.SetParameter("nPret", 4.37m);
+				runner.SetParameter("dDataIntrare", data);
+				runner.Execute();
+			}
+			Assert.Equal(1, new ProdusQuery().GetAllRowsByColumnValueIn(ProdusMetadata.DataIntrare, new object[] { data }).Rows.Count);
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("ro-RO");
+			try
+			{
+				Assert.Equal(1, new ProdusQuery().GetAllRowsByColumnValueIn(ProdusMetadata.Pret, new object[] { 4.37m }).Rows.Count);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

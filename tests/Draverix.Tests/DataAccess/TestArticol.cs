@@ -131,5 +131,15 @@ namespace Draverix.Tests.DataAccess
 		{
 			return GetRowByColumnValue(true, null, paramValues);
 		}
+
+		public Filter VersionFilter()
+		{
+			return BuildFilterForVersion("nVersion");
+		}
+
+		public string OrderByWithKey()
+		{
+			return ApplyOrderByToQueryStatement(new QueryStatement(), this.QueryMetadataProperty).OrderBy;
+		}
 	}
 }

@@ -51,6 +51,22 @@ AS
 	SELECT sCod, nCantitate FROM TestArticol WHERE sGrup = @sGrup ORDER BY sCod FOR XML AUTO, ROOT('Articole')
 GO
 
+-- The hooks that DefaultDalEventsSqlServer runs around a delete (DataAccess/CoreFaultTests.cs); both
+-- let the delete go on.
+CREATE PROCEDURE DAL_OnBeforeDelete
+	@sTabel NVARCHAR(128),
+	@Id INT
+AS
+	RETURN 0
+GO
+
+CREATE PROCEDURE DAL_OnAfterDelete
+	@sTabel NVARCHAR(128),
+	@Id INT
+AS
+	RETURN 0
+GO
+
 CREATE TABLE TestSecventa
 (
 	IdTestSecventa INT NOT NULL CONSTRAINT PK_TestSecventa PRIMARY KEY

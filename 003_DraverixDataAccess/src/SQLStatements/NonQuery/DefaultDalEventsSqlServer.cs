@@ -56,9 +56,10 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
         }
         private void AppendExecBefore(DataChangeCommand command, StringBuilder strCommand, string spName, string pkValue)
         {
-            // Only the before hooks declare @RC, so each after hook relies on a before hook
-            // earlier in the same batch.
-            strCommand.Append("\n\tDECLARE @RC INT");
+            // Only the before hooks declare @RC, so each after hook relies on its command's before
+            // hook. The command's hash code, without its sign bit, ends the name, so several
+            // commands appended to one batch each declare their own variable.
+            strCommand.AppendFormat("\n\tDECLARE @RC{0} INT", command.GetHashCode() & int.MaxValue);
             AppendExec(command, strCommand, spName, pkValue);
         }
         private void AppendExec(DataChangeCommand command, StringBuilder strCommand, string spName)
@@ -73,7 +74,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
             {
                 pkValue = command.PrimaryKeyValue.ToString();
             }
-            strCommand.Append("\n\tEXEC @RC = ");
+            strCommand.AppendFormat("\n\tEXEC @RC{0} = ", command.GetHashCode() & int.MaxValue);
             strCommand.Append(spName);
             // The table name is put between single quotes as a string literal; the key value is
             // added without quotes.
@@ -81,7 +82,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
             strCommand.Append(command.TableMetadata.TableName);
             strCommand.Append("', ");
             strCommand.Append(pkValue);
-            strCommand.Append(";\n\tIF(@RC <> 0) RETURN;\n\t");
+            strCommand.AppendFormat(";\n\tIF(@RC{0} <> 0) RETURN;\n\t", command.GetHashCode() & int.MaxValue);
         }
 
 	}

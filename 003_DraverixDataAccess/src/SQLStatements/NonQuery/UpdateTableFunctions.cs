@@ -41,16 +41,16 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 			if (!isOk1 || !isOk2)
 				throw new Exception("Error in UpdateOneColumnWhereAnotherColumn: Member column not found in tablemetadata.MemberDefinitions.");
 
-			// For table T, columns A and B this yields "Update T SET A = @A WHERE (B = @B)";
-			// updating and filtering on the same column would share one parameter name.
-			String updateText = "Update {0} SET {1} = @{1} WHERE ({2} = @{2})";
+			// For table T, columns A and B this yields "Update T SET A = @A WHERE (B = @WhereB)",
+			// so updating and filtering on the same column still take two parameters.
+			String updateText = "Update {0} SET {1} = @{1} WHERE ({2} = @Where{2})";
 			NonQueryRunner nonQueryRunner = new NonQueryRunner(new NonQueryStatement(string.Format(updateText,
 				tabela.TableName,
 				ColumnToUpdate.ColumnName,
 				ColumnWhereUpdate.ColumnName), null));
 			try
 			{
-				nonQueryRunner.SetParameter(ColumnWhereUpdate.ColumnName, whereValue);
+				nonQueryRunner.SetParameter("Where" + ColumnWhereUpdate.ColumnName, whereValue);
 				nonQueryRunner.SetParameter(ColumnToUpdate.ColumnName, newValue);
 				nonQueryRunner.Execute();
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Draverix.Common.Data;
@@ -86,7 +87,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             int versionHigh = 3;
 
             FilterCondition fcVersionLow = new FilterCondition();
-            fcVersionLow.ConditionType = ConditionType.LessOrEqual;
+            fcVersionLow.ConditionType = ConditionType.GreaterThanOrEqual;
             fcVersionLow.ColumnType = DataType.Integer;
             fcVersionLow.ColumnName = FilterColumnName;
             fcVersionLow.LogicalOperator = LogicalOperator.And;
@@ -114,7 +115,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
                 queryStatementClone.OrderBy = OrderBy;
                 if (queryMetadata.PrimaryKey != null && queryMetadata.PrimaryKey.ColumnName != null &&
                     queryMetadata.PrimaryKey.ColumnName != String.Empty &&
-                    queryStatementClone.OrderBy.ToUpper().IndexOf(queryMetadata.PrimaryKey.ColumnName.ToUpper()	+ " ") == -1)
+                    (queryStatementClone.OrderBy.Replace(",", " ") + " ").ToUpper().IndexOf(queryMetadata.PrimaryKey.ColumnName.ToUpper()	+ " ") == -1)
                 {
                     queryStatementClone.OrderBy = queryStatementClone.OrderBy + ", " + queryMetadata.PrimaryKey.ColumnName + " DESC";
 
@@ -149,7 +150,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             {
                 if (queryMetadata.PrimaryKey != null && queryMetadata.PrimaryKey.ColumnName != null &&
                     queryMetadata.PrimaryKey.ColumnName != String.Empty &&
-                    OrderBy.ToUpper().IndexOf(queryMetadata.PrimaryKey.ColumnName.ToUpper() + " ") == -1)
+                    (OrderBy.Replace(",", " ") + " ").ToUpper().IndexOf(queryMetadata.PrimaryKey.ColumnName.ToUpper() + " ") == -1)
                 {
                     OrderBy = OrderBy + ", " + queryMetadata.PrimaryKey.ColumnName + " DESC";
 
@@ -524,9 +525,10 @@ namespace Draverix.DataAccess.SQLStatements.Queries
         {
             object[] paramValues = new object[]{memberName, columnValue};		            
             string fields = string.Join(", ", blobColumnNames);
-            NoRecords = 1;
-            selectType = QueryStatement.SelectType.SelectWithoutCount;
             QueryStatement statement = CreateQueryStatement(fields, String.Empty, And, paramValues);
+            // The one row and the select type go on this statement only, not on the query object.
+            statement.NoRecords = 1;
+            statement.Type = QueryStatement.SelectType.SelectWithoutCount;
 
             using (QueryRunner queryRunner = CreateQueryRunner(statement, paramValues))
             {
@@ -628,8 +630,8 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             }
 
             string fields = Database.GetParameterFieldList(metadata);
-            this.selectType = QueryStatement.SelectType.SelectWithoutCount;
             QueryStatement statement = CreateQueryStatement(fields, string.Empty, And, paramValues);
+            statement.Type = QueryStatement.SelectType.SelectWithoutCount;
             statement.NoRecords = 1;
 
             IDataRow result;
@@ -820,6 +822,8 @@ namespace Draverix.DataAccess.SQLStatements.Queries
                 {
                     case DataType.Char:
                     case DataType.VarChar:
+                    case DataType.String:
+                    case DataType.Guid:
                         sb.Append('\'');
                         sb.Append(Convert.ToString(o).Replace("'", "''"));
                         sb.Append("',");
@@ -830,8 +834,14 @@ namespace Draverix.DataAccess.SQLStatements.Queries
                         sb.Append(Convert.ToString(o).Replace("'", "''"));
                         sb.Append("',");
                         break;
+                    case DataType.Date:
+                    case DataType.DateTime:
+                        sb.Append("CONVERT(DATETIME, '");
+                        sb.Append(Convert.ToDateTime(o).ToString("yyyyMMdd HH:mm:ss.fff", CultureInfo.InvariantCulture));
+                        sb.Append("'),");
+                        break;
                     default:
-                        sb.Append(o);
+                        sb.Append(Convert.ToString(o, CultureInfo.InvariantCulture));
                         sb.Append(",");
                         break;
                 }

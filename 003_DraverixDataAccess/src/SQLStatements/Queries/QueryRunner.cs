@@ -189,8 +189,14 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 		{
 			Debug.Assert(inputQueryStatement != null);
 
-			// clone the input.
+			// clone the input; a range given to the constructor goes on the copy only, so the
+			// caller's statement keeps its own.
 			queryStatement = inputQueryStatement.Clone();
+			if (noRecords > 0)
+			{
+				queryStatement.StartRecord = startRecord;
+				queryStatement.NoRecords = noRecords;
+			}
 			this.filter = filter;
 
 			// Reading the grid context before building the SQL matters: a true result means grid
@@ -390,12 +396,9 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 		private void CtorRecordRangeSetter(QueryStatement queryStatement, int startRecord, int noRecords)
 		{
 			// A zero or negative page size leaves the statement's own range unchanged. This must
-			// run before CtorSetter clones the statement so the clone has the range.
+			// run before CtorSetter, which puts the range on its copy of the statement.
 			if (noRecords > 0)
 			{
-				queryStatement.StartRecord = startRecord;
-				queryStatement.NoRecords = noRecords;
-
 				this.startRecord = startRecord;
 				this.noRecords = noRecords;
 			}
@@ -445,8 +448,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 		/// </summary>
 		public QueryRunner(QueryStatement queryStatement, Draverix.Common.Data.Filter filter, int startRecord, int noRecords)
 		{
-			// Range first, clone second: CtorSetter copies the statement after the range has been
-			// set on it.
+			// Range first, clone second: CtorSetter puts the range on its copy of the statement.
 			CtorRecordRangeSetter(queryStatement, startRecord, noRecords);
 			CtorSetter(queryStatement, filter);
 		}

@@ -356,9 +356,9 @@ namespace Draverix.DataAccess.Transactions.Logging
                     commandsHolder = cnInfo._commandsNotInATransaction;
                 }
                 int cmdCode = cmd.GetHashCode();
-                // The holder stores CommandInfo objects, not int codes, so this Contains check
-                // compares against the wrong type.
-                Debug.Assert(commandsHolder.Contains(cmdCode), "Command not found");
+                // The holder stores CommandInfo objects, not int codes; the entry with this code is
+                // looked for below, so here the holder only has to hold some command.
+                Debug.Assert(commandsHolder.Count > 0, "Command not found");
 
                 CommandInfo cmdInfoFound = null;
                 // The loop keeps the last unfinished entry with a matching hash code, so when a

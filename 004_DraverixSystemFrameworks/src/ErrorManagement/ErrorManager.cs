@@ -89,7 +89,7 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 			PublishInternal(ex, callingAssembly);
 
 			// Check if the report URL was provided, if not there is no need to proceed even further
-			if(AppSettings.ErrorSettings.ReportUrl.Length == 0)
+			if(AppSettings.ErrorSettings == null || AppSettings.ErrorSettings.ReportUrl.Length == 0)
 			{
 				Trace.WriteLine("ReportURL is missing.");
 				return false;

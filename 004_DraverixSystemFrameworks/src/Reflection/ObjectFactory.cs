@@ -122,10 +122,9 @@ namespace Draverix.SystemFrameworks.Reflection
                 bool gasit = false;
                 foreach (Assembly assembly in assemblies)
                 {
-                    // This is a prefix match on FullName: "Foo" also matches "Foo.Bar,
-                    // Version=...". The first loaded assembly whose name starts with assemblyName
-                    // wins.
-                    if (assembly.FullName.StartsWith(assemblyName))
+                    // assemblyName is the simple or the full name: "Foo" matches "Foo, Version=..."
+                    // but not "Foo.Bar, Version=...". The first loaded assembly of that name wins.
+                    if (assembly.FullName == assemblyName || assembly.GetName().Name == assemblyName)
                     {
                         asm = assembly;
                         gasit = true;

@@ -28,7 +28,10 @@ namespace Draverix.SystemFrameworks.Reflection
 			PropertyInfo[]	infos = reflectType.GetProperties();
 			for (int i = 0; i < infos.Length; i++)
 			{
-				infos[i].SetValue(objectToReflect, hashProps[infos[i].Name], null); 
+				if (infos[i].CanWrite)
+				{
+					infos[i].SetValue(objectToReflect, hashProps[infos[i].Name], null); 
+				}
 			}
 		}
 		public static object GetProperty(object objectToReflect, string nameOfProperty)

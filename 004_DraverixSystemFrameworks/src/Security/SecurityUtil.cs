@@ -32,7 +32,7 @@ namespace Draverix.SystemFrameworks.Security
 			TripleCSP.Mode = CipherMode.ECB;
       
 			ICryptoTransform Encryptor = TripleCSP.CreateEncryptor();
-			byte[] Buffer = Encoding.ASCII.GetBytes(Plaintext);
+			byte[] Buffer = Encoding.UTF8.GetBytes(Plaintext);
 			return Convert.ToBase64String(Encryptor.TransformFinalBlock(Buffer, 0, Buffer.Length));
 		}
 
@@ -61,7 +61,7 @@ namespace Draverix.SystemFrameworks.Security
       
 			ICryptoTransform Decryptor = TripleCSP.CreateDecryptor();  
 			byte[] Buffer = Convert.FromBase64String(base64Text);
-			return Encoding.ASCII.GetString(Decryptor.TransformFinalBlock(Buffer, 0, Buffer.Length));
+			return Encoding.UTF8.GetString(Decryptor.TransformFinalBlock(Buffer, 0, Buffer.Length));
 		}
 	}
 }

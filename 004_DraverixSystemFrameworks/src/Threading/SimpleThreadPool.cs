@@ -132,8 +132,8 @@ namespace Draverix.SystemFrameworks.Threading
                 // The GCHandle would be release in the dequeue process (see ProcessQueue())
                 item.GCHandle = System.Runtime.InteropServices.GCHandle.Alloc(item);
                 
-                Win32API.PostQueuedCompletionStatus(hCompletionPort, 0, item, ref unusedOverlapped);
-                lastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                // The last error is read only when the post fails; a successful post leaves it as it was.
+                lastError = Win32API.PostQueuedCompletionStatus(hCompletionPort, 0, item, ref unusedOverlapped) ? 0 : System.Runtime.InteropServices.Marshal.GetLastWin32Error();
                 if (lastError != 0)
                 {
                     // enqueue fail

@@ -112,6 +112,35 @@ namespace Draverix.Tests.SystemFrameworks
 		}
 
 		/// <summary>
+		/// Fault: without the ErrorManagement section Report threw a NullReferenceException instead of
+		/// giving false.
+		/// </summary>
+		[Fact]
+		public void ReportWithoutErrorSettingsGivesFalse()
+		{
+			string config = Path.GetTempFileName();
+			File.WriteAllText(config, "<?xml version=\"1.0\"?><configuration />");
+			AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+			setup.ConfigurationFile = config;
+			AppDomain domain = AppDomain.CreateDomain("J30 fara setari", null, setup);
+			try
+			{
+				domain.DoCallBack(new CrossAppDomainDelegate(ReportWithoutSettings));
+				Assert.Equal(false, domain.GetData("raportat"));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				File.Delete(config);
+			}
+		}
+
+		private static void ReportWithoutSettings()
+		{
+			AppDomain.CurrentDomain.SetData("raportat", ErrorManager.Report(new ApplicationException("fara setari")));
+		}
+
+		/// <summary>
 		/// An exception as the program reports it: thrown, with its own short stack trace.
 		/// </summary>
 		private static Exception Thrown(string message)

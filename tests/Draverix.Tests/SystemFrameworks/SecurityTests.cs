@@ -77,6 +77,17 @@ namespace Draverix.Tests.SystemFrameworks
 		}
 
 		/// <summary>
+		/// Fault: the text was taken as ASCII, so its accented letters came back as question marks. ASCII
+		/// text still encrypts as before, so what was already encrypted still decrypts.
+		/// </summary>
+		[Fact]
+		public void EncryptedTextKeepsItsAccentedLetters()
+		{
+			Assert.Equal("Parolă: ședință", SecurityUtil.DecryptString(SecurityUtil.EncryptString("Parolă: ședință")));
+			Assert.Equal("hERZkSJPV5M9DMjuufnlYHUoxJ2fG2T3IvA0iHg7cWbUpU4vmsHzqhWPIqnYXmFnmkmr8iOj0Rnx/wJ9NBPtAw==", SecurityUtil.EncryptString("Data Source=127.0.0.1,14330;User ID=sa;Password=draverix"));
+		}
+
+		/// <summary>
 		/// Runs an account tool and gives its exit code (useradd: 9 when the account exists).
 		/// </summary>
 		private static int Run(string program, string arguments, string input)

@@ -110,6 +110,44 @@ namespace Draverix.Tests.SystemFrameworks
 			Assert.Equal(3, ((IntArrayList) ObjectFactory.CreateObject("Draverix.SystemFrameworks", "Draverix.SystemFrameworks.Collections.IntArrayList", new int[] { 4, 5, 6 })).Count);
 		}
 
+		/// <summary>
+		/// Fault: SetProperties also set the read-only properties, and the first of them threw.
+		/// </summary>
+		[Fact]
+		public void SetPropertiesLeavesTheReadOnlyPropertiesAlone()
+		{
+			Exception source = new Exception("sursa");
+			source.HelpLink = "ajutor.html";
+			Exception copy = new Exception("copia");
+			PropertiesUtil.SetProperties(copy, PropertiesUtil.GetProperties(source));
+			Assert.Equal("ajutor.html", copy.HelpLink);
+			Assert.Equal("copia", copy.Message);
+		}
+
+		/// <summary>
+		/// Fault: the loaded assembly was found by the start of its name. A new domain loads
+		/// System.Runtime before System, so that was taken for System, and the type was not in it.
+		/// </summary>
+		[Fact]
+		public void CreateObjectTakesTheLoadedAssemblyOfThatName()
+		{
+			AppDomain domain = AppDomain.CreateDomain("J41 ObjectFactory", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				domain.DoCallBack(new CrossAppDomainDelegate(CreateARegexOfSystem));
+				Assert.Equal("a+", domain.GetData("creat"));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		private static void CreateARegexOfSystem()
+		{
+			AppDomain.CurrentDomain.SetData("creat", ObjectFactory.CreateObject("System", "System.Text.RegularExpressions.Regex", "a+", true).ToString());
+		}
+
 		[Fact]
 		public void DiagnosticsAndPlatformHelpersWork()
 		{

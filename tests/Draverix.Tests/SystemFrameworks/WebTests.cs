@@ -67,11 +67,31 @@ public class Probe : WebService
 		[Fact]
 		public void BaseProxyCallsAWebServiceThatReadsSessionApplicationAndRequest()
 		{
+			Assert.Equal("7 ro:Salut ../css/a.css", CallProbe("/App"));
+		}
+
+		/// <summary>
+		/// Fault: at the site's root the application path "/" ends in the slash that the code cut after
+		/// it, so the first letter of the folder was cut too (no resource manager found) and the folder
+		/// was counted once more in the relative path.
+		/// </summary>
+		[Fact]
+		public void AnApplicationAtTheSiteRootFindsItsResourcesAndPaths()
+		{
+			Assert.Equal("7 ro:Salut ../css/a.css", CallProbe("/"));
+		}
+
+		/// <summary>
+		/// Serves the probe in the folder Sub of a new site, as the given application, and gives what
+		/// its Citeste("Salut") answers.
+		/// </summary>
+		private static string CallProbe(string application)
+		{
 			string site = Path.Combine(Path.GetTempPath(), "draverix-web-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(site, "Sub"));
 			File.WriteAllText(Path.Combine(site, "web.config"), "<?xml version=\"1.0\"?><configuration><system.web><compilation debug=\"true\" /></system.web></configuration>");
 			File.WriteAllText(Path.Combine(Path.Combine(site, "Sub"), "Probe.asmx"), ProbeAsmx);
-			AspNetTestHost host = AspNetTestHost.Start("/App", site);
+			AspNetTestHost host = AspNetTestHost.Start(application, site);
 			// Mono's web service client, once created in a domain other than the process's first,
 			// leaves that domain's config reads empty: it gets a domain of its own.
 			AppDomain client = AppDomain.CreateDomain("WebTestsClient", null, AppDomain.CurrentDomain.SetupInformation);
@@ -79,7 +99,7 @@ public class Probe : WebService
 			{
 				ProbeProxy proxy = (ProbeProxy) client.CreateInstanceAndUnwrap(typeof(ProbeProxy).Assembly.FullName, typeof(ProbeProxy).FullName);
 				proxy.Url = host.Url + "Sub/Probe.asmx";
-				Assert.Equal("7 ro:Salut ../css/a.css", proxy.Citeste("Salut"));
+				return proxy.Citeste("Salut");
 			}
 			finally
 			{

@@ -101,6 +101,7 @@ namespace Draverix.SystemFrameworks.Remoting.Cookie
 			ci.DateCreated = DateTime.Now;
 			ci.RealCookie = new Hashtable();
 			cookies.Add(aCookieId, ci);
+			context.Set(CookieConstants.COOKIE_STRING, aCookieId);
 
 			
 			ServerCookie realCookie;

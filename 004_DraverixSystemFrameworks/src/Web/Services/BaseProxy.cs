@@ -102,7 +102,7 @@ namespace Draverix.SystemFrameworks.Web.Services
 				if(separator > 0)
 				{
 					string key = line.Substring(0, separator);
-					string value = line.Substring(separator + 2);
+					string value = line.Substring(separator + 1).TrimStart();
 					headers[key] = value;
 				}
 			}

@@ -39,8 +39,9 @@ namespace Draverix.SystemFrameworks.Web.Session
             {
                 string strCurrentApplication = ctx.Request.ApplicationPath.ToUpper();
                 string strFullPath = ctx.Request.CurrentExecutionFilePath.ToUpper();
-                // The + 1 also drops the slash after the application path.
-                strFullPath = strFullPath.Remove(0, (strCurrentApplication.Length + 1));
+                // The + 1 also drops the slash after the application path, which ends in it only
+                // at the site root ("/").
+                strFullPath = strFullPath.Remove(0, (strCurrentApplication.TrimEnd('/').Length + 1));
                 string strFirstSubApplication = null;
                 int nIndex = strFullPath.IndexOf("/");
                 if (nIndex == -1)

@@ -29,7 +29,7 @@ namespace Draverix.SystemFrameworks.Web.Util
             string path = request.CurrentExecutionFilePath.ToUpper();
             string root = request.ApplicationPath.ToUpper();
 
-            string fileName = path.Replace(root + "/", "");
+            string fileName = path.Remove(0, root.TrimEnd('/').Length + 1);
             int noOfLevels = 0;
             for (int k = 0; k < fileName.Length; k++)
             {

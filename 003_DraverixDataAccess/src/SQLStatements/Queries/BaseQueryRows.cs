@@ -834,6 +834,10 @@ namespace Draverix.DataAccess.SQLStatements.Queries
                         sb.Append(Convert.ToString(o).Replace("'", "''"));
                         sb.Append("',");
                         break;
+                    case DataType.Boolean:
+                        // Written as 1 or 0 for bit columns, as the filters write them.
+                        sb.Append(Convert.ToBoolean(o) ? "1," : "0,");
+                        break;
                     case DataType.Date:
                     case DataType.DateTime:
                         sb.Append("CONVERT(DATETIME, '");

@@ -80,13 +80,13 @@ namespace Draverix.BusinessRules.Alerts
 
                 // Bit 1 of Tip stores the alert; bit 2 e-mails it. They are independent, so Tip 3
                 // does both and Tip 0 does neither.
-                if (((int)alertInfo.Row.Tip & 1) != 0)
+                if ((alertInfo.Row.Tip & AlertType.SaveInDB) != 0)
                 {
                     Alerta.SaveAlertInDB(alertInfo.Text, alertInfo.Row);
                     status |= AlertaStatus.Saved;
                 }
 
-                if (((int)alertInfo.Row.Tip & 2) != 0)
+                if ((alertInfo.Row.Tip & AlertType.SendEmail) != 0)
                 {
                     Alerta.SendEmail(alertInfo.Text, alertInfo.Row);
                     status |= AlertaStatus.Sent;

@@ -1,5 +1,6 @@
 using System;
 
+using Draverix.Common;
 using Draverix.DataAccess.Transactions;
 using Draverix.SystemFrameworks.Remoting;
 using Draverix.SystemFrameworks.Email;
@@ -142,7 +143,7 @@ namespace Draverix.BusinessRules.Alerts
         {
             using (MyDbContext dbcontext = MyDbContext.GetDbContext())
             {
-                if (idAlerta == -1)
+                if (idAlerta == Constants.MissingId)
                 {
                     // A non-null state is SOAP-serialized into ParametersXML; with a null state
                     // ParametersXML is left as given.
@@ -153,7 +154,7 @@ namespace Draverix.BusinessRules.Alerts
 
                 for (int i = 0; i < alertaDestinatardata.Length; i++)
                 {
-                    if (idAlerta == -1)
+                    if (idAlerta == Constants.MissingId)
                         alertaDestinatardata[i].IdAlerta = alertadata.IdPK;
                     else alertaDestinatardata[i].IdAlerta = idAlerta;
                     new AlertaDestinatarDAL().Insert(alertaDestinatardata[i]);
@@ -219,7 +220,7 @@ namespace Draverix.BusinessRules.Alerts
             }
             else
             {
-                idFiltru = -1;
+                idFiltru = Constants.MissingId;
             }
             new AlertaDAL().Delete(alertaId);
             if (idFiltru > 0)
@@ -243,7 +244,7 @@ namespace Draverix.BusinessRules.Alerts
             }
             else
             {
-                idFiltru = -1;
+                idFiltru = Constants.MissingId;
             }
             new AlertaDAL().Delete(alertaId);
             if (idFiltru > 0)

@@ -274,7 +274,7 @@ namespace Draverix.BusinessRules.Alerts
 					}
 
 					// One-shot timer set to fire when the head alert falls due.
-					onceTimer.Change(onceSpan, TimeSpan.FromMilliseconds(-1));
+					onceTimer.Change(onceSpan, Timeout.InfiniteTimeSpan);
 				}
 			}
 

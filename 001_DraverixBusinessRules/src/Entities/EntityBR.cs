@@ -396,8 +396,7 @@ namespace Draverix.BusinessRules.Entities
     /// <returns>QueryCommand instance configured for operating on entity specified, or null if entity type is not registered</returns>
     protected static GenericQuery GetQuery(Type businessType)
     {
-      GenericQuery query = (GenericQuery)TypeCache.GetQuery(businessType);
-      return query;
+      return (GenericQuery)TypeCache.GetQuery(businessType);
     }
 
     /// <summary>
@@ -524,8 +523,7 @@ namespace Draverix.BusinessRules.Entities
     /// <returns></returns>
     public static Entity[] GetAllEntities(Type businessType)
     {
-      Entity[] entities = GetQuery(businessType).GetEntitiesAll();
-      return entities;
+      return GetQuery(businessType).GetEntitiesAll();
     }
     #endregion
 

@@ -1113,12 +1113,10 @@ namespace Draverix.BusinessRules.Entities
             /// <param name="entities">An array of entities to add to the virtual space</param>
             public void AddEntities(BaseEntity[] entities)
             {
-                BaseEntity e = null;
                 lock (Space)
                 {
-                    foreach (BaseEntity be in entities)
+                    foreach (BaseEntity e in entities)
                     {
-                        e = be;
                         // Ids of zero or below are replaced with new negative ids; positive ids
                         // are kept, and duplicates are not checked.
                         if (e.EntityId <= 0)

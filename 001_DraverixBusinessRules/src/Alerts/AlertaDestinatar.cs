@@ -16,21 +16,20 @@ namespace Draverix.BusinessRules.Alerts
 		{
 		}
 
-        public int Add(AlertaDestinatarData alertaData)
+        public int Add(AlertaDestinatarData alertaDestinatarData)
         {
             // Returns the value produced by the DAL insert.
-            return new AlertaDestinatarDAL().Insert(alertaData);
+            return new AlertaDestinatarDAL().Insert(alertaDestinatarData);
         }
 
-        public void Modify(AlertaDestinatarData alertaData)
+        public void Modify(AlertaDestinatarData alertaDestinatarData)
         {
-            new AlertaDestinatarDAL().Update(alertaData);
+            new AlertaDestinatarDAL().Update(alertaDestinatarData);
         }
 
-        public void Delete(int alertaId)
+        public void Delete(int alertaDestinatarId)
         {
-            // Despite the parameter name, this deletes a recipient row by its own key.
-            new AlertaDestinatarDAL().Delete(alertaId);
+            new AlertaDestinatarDAL().Delete(alertaDestinatarId);
         }
 
         public static AlertaDestinatarQueryDataRow[] GetAllAlertsDestinatar()

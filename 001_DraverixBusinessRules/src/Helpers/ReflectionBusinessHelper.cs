@@ -61,13 +61,13 @@ namespace Draverix.BusinessRules.Helpers
 		/// <returns>The QueryMetadata object for the queryType bound to the entity.</returns>
 		public static QueryMetadata GetQueryMetadata(BaseEntity baseEnt)
 		{
-			Type daType = baseEnt.QueryType;
+			Type queryType = baseEnt.QueryType;
 			// A QueryType equal to BaseQuery itself also fails, because IsSubclassOf excludes the
 			// type itself.
-			if (!daType.IsSubclassOf(typeof(BaseQuery)))
-				throw new ApplicationException(daType.FullName + " nu este subclasa a BaseQuery");
+			if (!queryType.IsSubclassOf(typeof(BaseQuery)))
+				throw new ApplicationException(queryType.FullName + " nu este subclasa a BaseQuery");
 
-			return ((BaseQuery)(ObjectFactory.CreateObject(daType))).QueryMetadataProperty;
+			return ((BaseQuery)(ObjectFactory.CreateObject(queryType))).QueryMetadataProperty;
 		}
 
 		#endregion GetQueryMetadata 

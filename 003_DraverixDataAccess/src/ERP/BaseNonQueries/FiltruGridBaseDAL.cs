@@ -33,7 +33,7 @@ namespace Draverix.DataAccess.ERP.BaseNonQueries
 			int rowsAffected = 0;
             MyDbContext context = MyDbContext.GetDbContext(true);
 
-            using (MyDbContext context1 = context)
+            using (context)
             {
                 try
                 {

@@ -32,7 +32,7 @@ public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
 	FiltruGridMetadata filtrugridMetaData = new FiltruGridMetadata();
 	 currentInstance = filtrugridData;
 	
-	int flag, parserIndex;
+	int flaggedFieldCount, parserIndex;
 		FiltruGridData.FieldNamesMask fieldNamesMask = (FiltruGridData.FieldNamesMask)0;
 	// Set and cleared fields are merged so that one name list covers both; a field that is only
 	// cleared still gets a slot.
@@ -42,11 +42,11 @@ public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
 	// line up with the value checks below. With no bits set it yields the zero-valued name or a
 	// number instead of an empty list.
 	FlaggedFieldNames = fieldNamesMask.ToString("F").Split(',');
-	flag = FlaggedFieldNames.Length;
+	flaggedFieldCount = FlaggedFieldNames.Length;
 	//Parse the Flaged field names
-	FlaggedFieldValues = new object[flag];
+	FlaggedFieldValues = new object[flaggedFieldCount];
 	parserIndex = 0;
-	while (parserIndex < flag)
+	while (parserIndex < flaggedFieldCount)
 	{
 		// Trim is needed because the flags format puts a space after each comma.
 		FlaggedFieldNames[parserIndex] = 

@@ -34,11 +34,11 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
             // "F" formats the flags as comma-separated names, e.g. "IdPK, Nume"; Trim below strips
             // the space after each comma.
             FlaggedFieldNames = fieldsMask.ToString("F").Split(new char[] { ',' });
-            int aux = FlaggedFieldNames.Length;
-            FlaggedFieldValues = new object[aux];
+            int flaggedFieldCount = FlaggedFieldNames.Length;
+            FlaggedFieldValues = new object[flaggedFieldCount];
             int i = 0;
             // Each flag name is replaced with its metadata member name.
-            for (; i < aux; i++)
+            for (; i < flaggedFieldCount; i++)
             {
                 FlaggedFieldNames[i] = meta[FlaggedFieldNames[i].Trim()].MemberName;
             }

@@ -34,7 +34,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 
             currentInstance = alertaData;
 
-            int i, j;
+            int flaggedFieldCount, j;
 
             // Both masks are combined into one set. A field flagged in either one gets exactly one
             // name slot.
@@ -45,11 +45,11 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
             // give "IdPK, Nume, Autor". The value checks below must follow that same order, or
             // names and values fall out of step.
             FlaggedFieldNames = changedFields.ToString("F").Split(',');
-            i = FlaggedFieldNames.Length;
-            FlaggedFieldValues = new object[i];
+            flaggedFieldCount = FlaggedFieldNames.Length;
+            FlaggedFieldValues = new object[flaggedFieldCount];
 
             j = 0;
-            while (j < i)
+            while (j < flaggedFieldCount)
             {
                 // Enum flag names are turned into metadata member names. Trim removes the space
                 // left after each comma by Split.

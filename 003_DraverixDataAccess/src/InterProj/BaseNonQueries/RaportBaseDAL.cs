@@ -43,55 +43,55 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 				FlaggedFieldNames[i]=currentMetadata[FlaggedFieldNames[i].Trim()].MemberName;
 			}
 
-			int z = 0;
+			int valueIndex = 0;
 			
 			if ((RaportData.FieldNamesMask.IdPK & currentInstance.fieldNamesMask) != 0L)
 			{
 				
-				FlaggedFieldValues[z] = currentInstance.IdPK;
-				++z;
+				FlaggedFieldValues[valueIndex] = currentInstance.IdPK;
+				++valueIndex;
 			}
 			if ((RaportData.FieldNamesMask.Nume & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
-				FlaggedFieldValues[z] = currentInstance.Nume;
-				++z;
+				FlaggedFieldValues[valueIndex] = currentInstance.Nume;
+				++valueIndex;
 			}
 			if ((RaportData.FieldNamesMask.Description & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
-				FlaggedFieldValues[z] = currentInstance.Description;
-				++z;
+				FlaggedFieldValues[valueIndex] = currentInstance.Description;
+				++valueIndex;
 			}
 			if ((RaportData.FieldNamesMask.Text & (currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask)) != 0L)
 			{
-				FlaggedFieldValues[z] = currentInstance.Text;
-				++z;
+				FlaggedFieldValues[valueIndex] = currentInstance.Text;
+				++valueIndex;
 			}
 			// A nullable column marked null gets a null value, which takes precedence over an
 			// assigned value for the same field.
 			if ((RaportData.FieldNamesMask.IdCategorieRaport & currentInstance.nullFieldNamesMask) != 0L)
 			{
-				FlaggedFieldValues[z] = null;
-				++z;
+				FlaggedFieldValues[valueIndex] = null;
+				++valueIndex;
 			}
 			else
 			{
 				if ((RaportData.FieldNamesMask.IdCategorieRaport & currentInstance.fieldNamesMask) != 0L)
 				{
-					FlaggedFieldValues[z] = currentInstance.IdCategorieRaport;
-					++z;
+					FlaggedFieldValues[valueIndex] = currentInstance.IdCategorieRaport;
+					++valueIndex;
 				}
 			}
 			if ((RaportData.FieldNamesMask.IdRaportParent & currentInstance.nullFieldNamesMask) != 0L)
 			{
-				FlaggedFieldValues[z] = null;
-				++z;
+				FlaggedFieldValues[valueIndex] = null;
+				++valueIndex;
 			}
 			else
 			{
 				if ((RaportData.FieldNamesMask.IdRaportParent & currentInstance.fieldNamesMask) != 0L)
 				{
-					FlaggedFieldValues[z] = currentInstance.IdRaportParent;
-					++z;
+					FlaggedFieldValues[valueIndex] = currentInstance.IdRaportParent;
+					++valueIndex;
 				}
 			}
 		}

@@ -60,12 +60,12 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			j = 0;
 			if (((long)currentInstance.fieldNamesMask & 1L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((int)currentInstance.IdPK);
+				FlaggedFieldValues[j] = currentInstance.IdPK;
 				j++;
 			}
 			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.Nume);
+				FlaggedFieldValues[j] = currentInstance.Nume;
 				j++;
 			}
 			// A null flag takes priority over the value flag. The slot gets null even when the
@@ -78,7 +78,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 4L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.Tip);
+				FlaggedFieldValues[j] = currentInstance.Tip;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 8L) != 0 )
@@ -89,12 +89,12 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 8L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.Autor);
+				FlaggedFieldValues[j] = currentInstance.Autor;
 				j++;
 			}
 			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 16L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.Text);
+				FlaggedFieldValues[j] = currentInstance.Text;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 32L) != 0 )
@@ -105,7 +105,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 32L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((int)currentInstance.IdPOperation);
+				FlaggedFieldValues[j] = currentInstance.IdPOperation;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 64L) != 0 )
@@ -116,7 +116,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 64L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.IdFiltru);
+				FlaggedFieldValues[j] = currentInstance.IdFiltru;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 128L) != 0 )
@@ -127,7 +127,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 128L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((int)currentInstance.MinutesInterval);
+				FlaggedFieldValues[j] = currentInstance.MinutesInterval;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 256L) != 0 )
@@ -138,22 +138,22 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 256L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((DateTime)currentInstance.StartDate);
+				FlaggedFieldValues[j] = currentInstance.StartDate;
 				j++;
 			}
 			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 512L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.FullTypeName);
+				FlaggedFieldValues[j] = currentInstance.FullTypeName;
 				j++;
 			}
 			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 1024L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.FullAssemblyName);
+				FlaggedFieldValues[j] = currentInstance.FullAssemblyName;
 				j++;
 			}
 			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2048L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((string)currentInstance.ParametersXML);
+				FlaggedFieldValues[j] = currentInstance.ParametersXML;
 				j++;
 			}
 			if (((long)currentInstance.nullFieldNamesMask & 4096L) != 0 )
@@ -164,7 +164,7 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
 			else
 			if (((long)currentInstance.fieldNamesMask & 4096L) != 0 )
 			{
-				FlaggedFieldValues[j] = ((int)currentInstance.IdAlertaCategorie);
+				FlaggedFieldValues[j] = currentInstance.IdAlertaCategorie;
 				j++;
 			}
 		}

@@ -22,7 +22,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
             using (QueryRunner runner = new QueryRunner(queryString.GetAllRaport, null))
             {
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             SetNullToTextField(dataTable);
             return dataTable;
@@ -37,7 +37,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
             using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaport, metadata), Filter, StartRecord, NoRecords))
             {
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             // The Text column is cleared from list results, so callers must load it through
             // GetRaportById.
@@ -180,7 +180,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromCategory, null))
             {
                 runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             return dataTable;
         }
@@ -198,7 +198,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportFromCategory, metadata), null, StartRecord, NoRecords))
             {
                 runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             return dataTable;
         }
@@ -216,7 +216,7 @@ namespace Draverix.DataAccess.InterProj.Queries
                 runner.SetParameter(metadata[RaportRestraintQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
                 runner.SetParameter(metadata[RaportRestraintQueryMetadata.Nume].ColumnName, numeRaport);
 
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             return dataTable;
         }
@@ -230,7 +230,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
             using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportWithTextNotNull, null))
             {
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             SetNullToTextField(dataTable);
             return dataTable;
@@ -246,7 +246,7 @@ namespace Draverix.DataAccess.InterProj.Queries
             RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
             using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportWithTextNotNull, metadata), this.Filter, StartRecord, NoRecords))
             {
-                dataTable = (GenericDataTable)runner.Execute(metadata);
+                dataTable = runner.Execute(metadata);
             }
             SetNullToTextField(dataTable);
             return dataTable;

@@ -19,8 +19,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaport, null))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(statement.GetAllRaport, null))
             {
                 dataTable = runner.Execute(metadata);
             }
@@ -34,8 +34,8 @@ namespace Draverix.DataAccess.InterProj.Queries
             RaportQueryMetadata metadata = new RaportQueryMetadata();
 
             GenericDataTable dataTable = null;
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaport, metadata), Filter, StartRecord, NoRecords))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaport, metadata), Filter, StartRecord, NoRecords))
             {
                 dataTable = runner.Execute(metadata);
             }
@@ -51,10 +51,10 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             RaportQueryDataRow dataRow = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
             // The runner is disposed in the finally block, and this also runs on the early return
             // of null when no row is found.
-            QueryRunner runner = new QueryRunner(queryString.GetRaportById, null);
+            QueryRunner runner = new QueryRunner(statement.GetRaportById, null);
 
             try
             {
@@ -117,8 +117,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             RaportQueryDataRow dataRow = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            QueryRunner runner = new QueryRunner(queryString.GetRaportByIdParent, null);
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            QueryRunner runner = new QueryRunner(statement.GetRaportByIdParent, null);
 
             try
             {
@@ -176,8 +176,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromCategory, null))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(statement.GetAllRaportFromCategory, null))
             {
                 runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
                 dataTable = runner.Execute(metadata);
@@ -192,10 +192,10 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
             // Passes StartRecord and NoRecords with the ordering but no filter, unlike the other
             // paging methods.
-            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportFromCategory, metadata), null, StartRecord, NoRecords))
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaportFromCategory, metadata), null, StartRecord, NoRecords))
             {
                 runner.SetParameter(metadata[RaportQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
                 dataTable = runner.Execute(metadata);
@@ -210,8 +210,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportFromNumeRaportAndCategory, null))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(statement.GetAllRaportFromNumeRaportAndCategory, null))
             {
                 runner.SetParameter(metadata[RaportRestraintQueryMetadata.IdCategorieRaport].ColumnName, categorieRaportID);
                 runner.SetParameter(metadata[RaportRestraintQueryMetadata.Nume].ColumnName, numeRaport);
@@ -227,8 +227,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(queryString.GetAllRaportWithTextNotNull, null))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(statement.GetAllRaportWithTextNotNull, null))
             {
                 dataTable = runner.Execute(metadata);
             }
@@ -243,8 +243,8 @@ namespace Draverix.DataAccess.InterProj.Queries
 
             GenericDataTable dataTable = null;
 
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(queryString.GetAllRaportWithTextNotNull, metadata), this.Filter, StartRecord, NoRecords))
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            using (QueryRunner runner = new QueryRunner(ApplyOrderByToQueryStatement(statement.GetAllRaportWithTextNotNull, metadata), this.Filter, StartRecord, NoRecords))
             {
                 dataTable = runner.Execute(metadata);
             }
@@ -273,8 +273,8 @@ namespace Draverix.DataAccess.InterProj.Queries
         /// </summary>
         public int GetNextAvailableId()
         {
-            RaportSQLStatement queryString = RaportSQLStatementFactory.GetSelectStatement();
-            QueryStatement query = queryString.GetMaxId;
+            RaportSQLStatement statement = RaportSQLStatementFactory.GetSelectStatement();
+            QueryStatement query = statement.GetMaxId;
             int result = 0;
             using (QueryRunner runner = new QueryRunner(query))
             {

@@ -35,10 +35,10 @@ namespace Draverix.DataAccess.InterProj.Queries
    
             POperationMethodQueryRow row;
 
-            int _IdPOperation;
-            int _Method;
-            int _Assembly;
-            int _ForAlerts;
+            int idPOperationOrdinal;
+            int methodOrdinal;
+            int assemblyOrdinal;
+            int forAlertsOrdinal;
             
 
             using (QueryRunner runner = new QueryRunner(stmtProvider.GetOperationsMethods))
@@ -46,10 +46,10 @@ namespace Draverix.DataAccess.InterProj.Queries
                 IDataReader reader = runner.Execute();
                 // Ordinals are resolved once, by column name from the metadata, before the read
                 // loop, so column order in the SQL does not matter.
-                _IdPOperation = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.IdPOperation].ColumnName);
-                _Method = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.Method].ColumnName);
-                _Assembly = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.Assembly].ColumnName);
-                _ForAlerts = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.ForAlerts].ColumnName);
+                idPOperationOrdinal = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.IdPOperation].ColumnName);
+                methodOrdinal = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.Method].ColumnName);
+                assemblyOrdinal = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.Assembly].ColumnName);
+                forAlertsOrdinal = reader.GetOrdinal(_meta[POperationMethodQueryMetadata.ForAlerts].ColumnName);
 
                 while (reader.Read())
                 {
@@ -57,10 +57,10 @@ namespace Draverix.DataAccess.InterProj.Queries
                     
                     // These typed getters throw on DBNull, so the query must return non-null
                     // values for all four columns.
-                    row.IdOperation = reader.GetInt32(_IdPOperation);
-                    row.Method = reader.GetString(_Method);
-                    row.Assembly = reader.GetString(_Assembly);
-                    row.ForAlerts = reader.GetBoolean(_ForAlerts);
+                    row.IdOperation = reader.GetInt32(idPOperationOrdinal);
+                    row.Method = reader.GetString(methodOrdinal);
+                    row.Assembly = reader.GetString(assemblyOrdinal);
+                    row.ForAlerts = reader.GetBoolean(forAlertsOrdinal);
                     operations.Add(row);
 
                     

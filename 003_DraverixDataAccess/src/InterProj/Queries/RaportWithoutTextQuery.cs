@@ -77,27 +77,27 @@ namespace Draverix.DataAccess.InterProj.Queries
                 System.Data.IDataReader reader = queryRunner.Execute();
                 // Ordinals are resolved before Read so each column is looked up by name only once;
                 // GetOrdinal throws if the view lacks a column.
-                int Idpk = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdPK].ColumnName);
-                int Nume = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.Nume].ColumnName);
-                int Description = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.Description].ColumnName);
-                int IdCategorieRaport = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdCategorieRaport].ColumnName);
-                int NumeCategorie = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.NumeCategorie].ColumnName);
-                int IdRaportParent = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdRaportParent].ColumnName);
+                int idPKOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdPK].ColumnName);
+                int numeOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.Nume].ColumnName);
+                int descriptionOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.Description].ColumnName);
+                int idCategorieRaportOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdCategorieRaport].ColumnName);
+                int numeCategorieOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.NumeCategorie].ColumnName);
+                int idRaportParentOrdinal = reader.GetOrdinal(metadata[RaportWithoutTextQueryMetadata.IdRaportParent].ColumnName);
                 if (reader.Read())
                 {
                     results = new Draverix.InterProj.Common.Data.Queries.Row.RaportWithoutTextQueryDataRow();
-                    results.IdPK = reader.GetInt32(Idpk);
+                    results.IdPK = reader.GetInt32(idPKOrdinal);
                     // Nume, Description and NumeCategorie are read with GetString, which throws on
                     // a database NULL, so these columns must be non-null.
-                    results.Nume = reader.GetString(Nume);
-                    results.Description = reader.GetString(Description);
-                    results.IdCategorieRaport = reader.GetInt32(IdCategorieRaport);
-                    results.NumeCategorie = reader.GetString(NumeCategorie);
+                    results.Nume = reader.GetString(numeOrdinal);
+                    results.Description = reader.GetString(descriptionOrdinal);
+                    results.IdCategorieRaport = reader.GetInt32(idCategorieRaportOrdinal);
+                    results.NumeCategorie = reader.GetString(numeCategorieOrdinal);
                     // Only the parent id may be NULL; when it is, IdRaportParent keeps the row's
                     // default value.
-                    if (!reader.IsDBNull(IdRaportParent))
+                    if (!reader.IsDBNull(idRaportParentOrdinal))
                     {
-                        results.IdRaportParent = reader.GetInt32(IdRaportParent);
+                        results.IdRaportParent = reader.GetInt32(idRaportParentOrdinal);
                     }
                 }
                 else

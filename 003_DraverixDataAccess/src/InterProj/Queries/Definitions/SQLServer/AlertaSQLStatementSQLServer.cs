@@ -79,10 +79,10 @@ namespace Draverix.DataAccess.InterProj.Queries.Definitions.SQLServer
                 // The key column comes from the view metadata while the table name comes from the
                 // table metadata, so both must use the same key column name.
                 string whereClause = string.Format("\"{0}\"=@{0}", qm.PrimaryKey.ColumnName);
-                string havingClause = string.Empty;
+                string orderByClause = string.Empty;
 
                 return new QueryStatement(QueryStatement.SelectType.Select,
-                    fieldList, fromClause, whereClause, havingClause);
+                    fieldList, fromClause, whereClause, orderByClause);
             }
         }
 

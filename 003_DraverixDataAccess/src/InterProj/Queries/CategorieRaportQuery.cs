@@ -78,23 +78,23 @@ namespace Draverix.DataAccess.InterProj.Queries
 				CategorieRaportSQLStatementFactory.GetSelectStatement();
 			QueryRunner queryRunner = 
 				new QueryRunner(sqlStatement.GetCategorieRaportById, null);
-			IDataReader metaDataReader = null;
+			IDataReader dataReader = null;
 			try
 			{
 				queryRunner.SetParameter(
 					qmd[CategorieRaportQueryMetadata.IdPK].ColumnName, categorieRaportID);
-				metaDataReader = queryRunner.Execute();
+				dataReader = queryRunner.Execute();
 				// Ordinals are resolved before Read, so a missing column fails even when there are
 				// no rows.
-				int indexIdPK = metaDataReader.GetOrdinal(
+				int indexIdPK = dataReader.GetOrdinal(
 					qmd[CategorieRaportQueryMetadata.IdPK].ColumnName);
-				int indexNumeCategorie = metaDataReader.GetOrdinal(
+				int indexNumeCategorie = dataReader.GetOrdinal(
 					qmd[CategorieRaportQueryMetadata.NumeCategorie].ColumnName);
-				if (metaDataReader.Read())
+				if (dataReader.Read())
 				{
 					dataRow = new CategorieRaportQueryDataRow();
-					dataRow.IdPK = metaDataReader.GetInt32(indexIdPK);
-					dataRow.NumeCategorie = metaDataReader.GetString(indexNumeCategorie);
+					dataRow.IdPK = dataReader.GetInt32(indexIdPK);
+					dataRow.NumeCategorie = dataReader.GetString(indexNumeCategorie);
 				}
 				else 
 				{
@@ -123,21 +123,21 @@ namespace Draverix.DataAccess.InterProj.Queries
 				CategorieRaportSQLStatementFactory.GetSelectStatement();
 			QueryRunner queryRunner = 
 				new QueryRunner(sqlStatement.GetCategorieRaportByNumeCategorie, null);
-			IDataReader metaDataReader = null;
+			IDataReader dataReader = null;
 			try
 			{
 				queryRunner.SetParameter(
 					qmd[CategorieRaportQueryMetadata.NumeCategorie].ColumnName, numeCategorie);
-				metaDataReader = queryRunner.Execute();
-				int indexIdPK = metaDataReader.GetOrdinal(
+				dataReader = queryRunner.Execute();
+				int indexIdPK = dataReader.GetOrdinal(
 					qmd[CategorieRaportQueryMetadata.IdPK].ColumnName);
-				int indexNumeCategorie = metaDataReader.GetOrdinal(
+				int indexNumeCategorie = dataReader.GetOrdinal(
 					qmd[CategorieRaportQueryMetadata.NumeCategorie].ColumnName);
-				if (metaDataReader.Read())
+				if (dataReader.Read())
 				{
 					dataRow = new CategorieRaportQueryDataRow();
-					dataRow.IdPK = metaDataReader.GetInt32(indexIdPK);
-					dataRow.NumeCategorie = metaDataReader.GetString(indexNumeCategorie);
+					dataRow.IdPK = dataReader.GetInt32(indexIdPK);
+					dataRow.NumeCategorie = dataReader.GetString(indexNumeCategorie);
 				}
 				else
 				{

@@ -58,111 +58,111 @@ namespace Draverix.DataAccess.InterProj.BaseNonQueries
             }
 
 			j = 0;
-			if (((long)currentInstance.fieldNamesMask & 1L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.IdPK) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.IdPK;
 				j++;
 			}
-			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2L) != 0 )
+			if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & AlertaData.FieldNamesMask.Nume) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.Nume;
 				j++;
 			}
 			// A null flag takes priority over the value flag. The slot gets null even when the
 			// field's value bit is also set.
-			if (((long)currentInstance.nullFieldNamesMask & 4L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.Tip) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 4L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.Tip) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.Tip;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 8L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.Autor) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 8L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.Autor) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.Autor;
 				j++;
 			}
-			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 16L) != 0 )
+			if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & AlertaData.FieldNamesMask.Text) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.Text;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 32L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.IdPOperation) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 32L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.IdPOperation) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.IdPOperation;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 64L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.IdFiltru) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 64L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.IdFiltru) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.IdFiltru;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 128L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.MinutesInterval) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 128L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.MinutesInterval) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.MinutesInterval;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 256L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.StartDate) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 256L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.StartDate) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.StartDate;
 				j++;
 			}
-			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 512L) != 0 )
+			if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & AlertaData.FieldNamesMask.FullTypeName) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.FullTypeName;
 				j++;
 			}
-			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 1024L) != 0 )
+			if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & AlertaData.FieldNamesMask.FullAssemblyName) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.FullAssemblyName;
 				j++;
 			}
-			if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2048L) != 0 )
+			if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & AlertaData.FieldNamesMask.ParametersXML) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.ParametersXML;
 				j++;
 			}
-			if (((long)currentInstance.nullFieldNamesMask & 4096L) != 0 )
+			if ((currentInstance.nullFieldNamesMask & AlertaData.FieldNamesMask.IdAlertaCategorie) != 0 )
 			{
 				FlaggedFieldValues[j] = null;
 				j++;
 			}
 			else
-			if (((long)currentInstance.fieldNamesMask & 4096L) != 0 )
+			if ((currentInstance.fieldNamesMask & AlertaData.FieldNamesMask.IdAlertaCategorie) != 0 )
 			{
 				FlaggedFieldValues[j] = currentInstance.IdAlertaCategorie;
 				j++;

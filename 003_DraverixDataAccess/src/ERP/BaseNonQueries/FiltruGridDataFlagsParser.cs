@@ -57,49 +57,49 @@ public FiltruGridDataFlagsParser(FiltruGridData filtrugridData)
 		
 	//Parse the Flaged field values
 	parserIndex = 0;
-	if (((long)currentInstance.fieldNamesMask & 1) != 0)
+	if ((currentInstance.fieldNamesMask & FiltruGridData.FieldNamesMask.IdPK) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.IdPK;
 		++parserIndex;
 	}
-	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 2) != 0)
+	if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & FiltruGridData.FieldNamesMask.NumeGrid) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.NumeGrid;
 		++parserIndex;
 	}
-	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 4) != 0)
+	if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & FiltruGridData.FieldNamesMask.NumeFiltru) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.NumeFiltru;
 		++parserIndex;
 	}
 	// A cleared field takes precedence over a set value, so the slot holds null even if the same
 	// bit is also in fieldNamesMask.
-	if (((long)currentInstance.nullFieldNamesMask & 8) != 0)
+	if ((currentInstance.nullFieldNamesMask & FiltruGridData.FieldNamesMask.Tip) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = null;
 		++parserIndex;
 	}
 	else
 	{
-		if (((long)currentInstance.fieldNamesMask & 8) != 0)
+		if ((currentInstance.fieldNamesMask & FiltruGridData.FieldNamesMask.Tip) != 0)
 		{
 			FlaggedFieldValues[parserIndex] = currentInstance.Tip;
 			++parserIndex;
 		}
 	}
-	if ((((long)currentInstance.fieldNamesMask | (long)currentInstance.nullFieldNamesMask) & 16) != 0)
+	if (((currentInstance.fieldNamesMask | currentInstance.nullFieldNamesMask) & FiltruGridData.FieldNamesMask.Filtru) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = currentInstance.Filtru;
 		++parserIndex;
 	}
-	if (((long)currentInstance.nullFieldNamesMask & 32) != 0)
+	if ((currentInstance.nullFieldNamesMask & FiltruGridData.FieldNamesMask.IdUser) != 0)
 	{
 		FlaggedFieldValues[parserIndex] = null;
 		++parserIndex;
 	}
 	else
 	{
-		if (((long)currentInstance.fieldNamesMask & 32) != 0)
+		if ((currentInstance.fieldNamesMask & FiltruGridData.FieldNamesMask.IdUser) != 0)
 		{
 			FlaggedFieldValues[parserIndex] = currentInstance.IdUser;
 			++parserIndex;

@@ -172,7 +172,7 @@ namespace Draverix.DataAccess.InterProj.Queries
         }
 
         /// <summary>
-        /// Unlike the other paged methods, the ordering from the metadata is applied before paging,
+        /// The ordering from the metadata is applied before paging, as in the other paged methods,
         /// so page boundaries follow a defined order.
         /// </summary>
         public Draverix.Common.Data.GenericDataTable GetAllRaportWithoutTextWithTextNotNullWithPaging()

@@ -34,37 +34,37 @@ namespace Draverix.SystemFrameworks.Remoting.Cookie
 		public static ServerCookie GetCookie()
 		{
 			IContextStorage context = ContextStorageFactory.GetContext(ContextStorageFactory.ContextType.Thread);
-			object aCockieId = context.Get(CookieConstants.COOKIE_STRING);
+			object aCookieId = context.Get(CookieConstants.COOKIE_STRING);
 
-			if (aCockieId == null)
+			if (aCookieId == null)
 			{
 				throw new InvalidOperationException("Cookie Id not found in the context");
 			}
-			if (aCockieId is System.Guid && currentCookieLocation == CookieLocation.Client || aCockieId is System.Collections.Hashtable && currentCookieLocation == CookieLocation.Server)
+			if (aCookieId is System.Guid && currentCookieLocation == CookieLocation.Client || aCookieId is System.Collections.Hashtable && currentCookieLocation == CookieLocation.Server)
 			{
 				throw new InvalidOperationException("The CookieLocation configuration aren't in sync with the cookie type");
 			}
 		
-			ServerCookie realCookie;
+			ServerCookie cookie;
 
 			if (currentCookieLocation == CookieLocation.Client)
 			{
-				 realCookie = new ServerCookie();
-				realCookie.realCookie = (Hashtable) aCockieId;
+				 cookie = new ServerCookie();
+				cookie.realCookie = (Hashtable) aCookieId;
 			} 
 			else 
 			{ 
-				if (!cookies.ContainsKey(aCockieId))
+				if (!cookies.ContainsKey(aCookieId))
 				{
-					throw new InvalidOperationException("Cookie not found for Cookie Id " + aCockieId.ToString());
+					throw new InvalidOperationException("Cookie not found for Cookie Id " + aCookieId.ToString());
 				}
-				CookieInformation ci = (CookieInformation) cookies[aCockieId]; 
+				CookieInformation ci = (CookieInformation) cookies[aCookieId]; 
 
-				realCookie = new ServerCookie();
-				realCookie.realCookie = ci.RealCookie;
+				cookie = new ServerCookie();
+				cookie.realCookie = ci.RealCookie;
 			}
 
-			return realCookie;
+			return cookie;
 		}
 
 		/// <summary>
@@ -104,11 +104,11 @@ namespace Draverix.SystemFrameworks.Remoting.Cookie
 			context.Set(CookieConstants.COOKIE_STRING, aCookieId);
 
 			
-			ServerCookie realCookie;
-			realCookie = new ServerCookie();
-			realCookie.realCookie = ci.RealCookie;
+			ServerCookie cookie;
+			cookie = new ServerCookie();
+			cookie.realCookie = ci.RealCookie;
 
-			return realCookie;
+			return cookie;
 		}
 
 		/// <summary>

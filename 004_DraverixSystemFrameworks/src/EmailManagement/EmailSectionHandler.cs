@@ -83,11 +83,11 @@ namespace Draverix.SystemFrameworks.EmailManagement
 
 				return emailSettings;
 			}
-			catch(Exception topic)
+			catch(Exception ex)
 			{
 				// Every failure, including the ApplicationExceptions above, is wrapped here with
 				// the section node. The original exception is kept as the inner exception.
-				throw new System.Configuration.ConfigurationException("Error loading the EmailConfiguration section !", topic, section);
+				throw new System.Configuration.ConfigurationException("Error loading the EmailConfiguration section !", ex, section);
 			}
 		}
 	}

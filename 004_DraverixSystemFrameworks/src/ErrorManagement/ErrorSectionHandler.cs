@@ -111,13 +111,13 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 			settings.UserApplicationDataFolder = bool.Parse(Util.ReadSetting(section, UserApplicationDataFolder, bool.FalseString));
 			if(settings.UserApplicationDataFolder)
 			{
-				string dummy = string.Empty;
+				string separator = string.Empty;
 				// Adds a separator only when OutputFile lacks a leading one. Example:
 				// "App\err.log" becomes "<LocalAppData>\App\err.log".
 				if(!settings.OutputFile.StartsWith(Path.DirectorySeparatorChar.ToString()))
-					dummy = Path.DirectorySeparatorChar.ToString();
+					separator = Path.DirectorySeparatorChar.ToString();
 
-				settings.OutputFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + dummy + settings.OutputFile;
+				settings.OutputFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + separator + settings.OutputFile;
 				// Creates the file's parent directory so a later write into it does not fail.
 				// CreateDirectory does nothing when the directory already exists.
 				DirectoryInfo di = Directory.GetParent(settings.OutputFile);

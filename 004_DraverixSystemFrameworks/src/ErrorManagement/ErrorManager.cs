@@ -106,10 +106,10 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 				// be null.
 				bugTracker.Report(GetLastError(), additionalValues);
 			}
-			catch(Exception ex2)
+			catch(Exception reportException)
 			{
 				// Log the failure to publish the exception in a more suitable place
-				PublishInternal(ex2, Assembly.GetExecutingAssembly());
+				PublishInternal(reportException, Assembly.GetExecutingAssembly());
 
 				// PublishInternal never calls Report, so logging this failure cannot loop back
 				// here.

@@ -70,7 +70,7 @@ namespace Draverix.SystemFrameworks.ErrorManagement
 				}
                                 
 				// read the Mode setting
-				errMgtSettings.Mode = (ErrorManagementMode) (Util.ReadSetting(section, ERRORMANAGEMENT_MODE, ERRORMANAGEMENT_MODE_DEFAULT) ? 1 : 0);
+				errMgtSettings.Mode = Util.ReadSetting(section, ERRORMANAGEMENT_MODE, ERRORMANAGEMENT_MODE_DEFAULT) ? ErrorManagementMode.On : ErrorManagementMode.Off;
 
 				// read the ErrorOutputFileSettings
 				ReadErrorOutputFileSettings(errMgtSettings, section);

@@ -47,8 +47,8 @@ namespace Draverix.SystemFrameworks.DatabaseManagement
 
 				DatabaseManagementSettings settings = new DatabaseManagementSettings();
 
-				string connectionString = System.Convert.ToString(Util.ReadSetting(section,CONNECTIONSTRING,string.Empty));
-				bool criptat = System.Convert.ToBoolean(Util.ReadSetting(section,CRIPTAT, false));
+				string connectionString = Util.ReadSetting(section,CONNECTIONSTRING,string.Empty);
+				bool criptat = Util.ReadSetting(section,CRIPTAT, false);
 
 				if(connectionString == string.Empty)
 				{

@@ -253,7 +253,7 @@ namespace Draverix.SystemFrameworks
             {
                 //serial[serial.Length - i - 1] parseaza pe rand de la dreapta la stanga
                 //apoi 64 transforma din A-Z in 1-26
-                int remainder = (int)((int)(serial[serial.Length - i - 1])) - 64;  
+                int remainder = serial[serial.Length - i - 1] - 64;  
 
                 // Each letter is weighted by 26 to the power of its position from the right.
                 // Example: "AD" gives 4 * 1 + 1 * 26 = 30.

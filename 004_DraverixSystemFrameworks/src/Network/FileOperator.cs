@@ -104,7 +104,7 @@ namespace Draverix.SystemFrameworks.Network
             }
             finally
             {
-                if (streamFN != null) ((IDisposable)streamFN).Dispose();
+                if (streamFN != null) streamFN.Dispose();
             }
 
             return null;

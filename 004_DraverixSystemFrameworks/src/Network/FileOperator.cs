@@ -92,7 +92,7 @@ namespace Draverix.SystemFrameworks.Network
                 do
                 {
                     allDone.Reset();
-                    stream.BeginRead(readFileSO.buffer, 0, 1024, new AsyncCallback(ReadFileCallback), readFileSO);
+                    stream.BeginRead(readFileSO.buffer, 0, ReadFileStateObject.BufferSize, new AsyncCallback(ReadFileCallback), readFileSO);
                     allDone.WaitOne();
                     if (readFileSO.error != null)
                         throw readFileSO.error;

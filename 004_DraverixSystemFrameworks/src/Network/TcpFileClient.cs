@@ -126,7 +126,7 @@ namespace Draverix.SystemFrameworks.Network
 		{
 			public long bytesReaded;
 			public long fileLength;
-			public byte[] buffer = new byte[1024];
+			public byte[] buffer = new byte[SIZE_BUFFER];
 			public Stream fileStream;
 			public Socket clientSocket;
 			public Exception error;
@@ -165,7 +165,7 @@ namespace Draverix.SystemFrameworks.Network
 					do
 					{
 						allDone.Reset();
-						inputStream.BeginRead(state.buffer,0,1024,new AsyncCallback(ReadFileCallback),state);
+						inputStream.BeginRead(state.buffer,0,SIZE_BUFFER,new AsyncCallback(ReadFileCallback),state);
 						allDone.WaitOne();
 						if(state.error!=null)
 							throw state.error;

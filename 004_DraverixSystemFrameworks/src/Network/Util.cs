@@ -49,10 +49,10 @@ namespace Draverix.SystemFrameworks.Network
 		{
 			// the type stands between the last two '.', the file name may hold '.' too
 			int headerEnd = fileCommand.LastIndexOf(".", fileCommand.Length - 2);
-			string FileCommandType = fileCommand.Substring(headerEnd + 1, fileCommand.Length - headerEnd -2);
-			if (FileCommandType == Util.FileCommandType.Receive.ToString()) return Util.FileCommandType.Receive;
-			else if (FileCommandType == Util.FileCommandType.Send.ToString()) return Util.FileCommandType.Send;
-			else if (FileCommandType == Util.FileCommandType.OperationCompleted.ToString()) return Util.FileCommandType.OperationCompleted;
+			string commandTypeName = fileCommand.Substring(headerEnd + 1, fileCommand.Length - headerEnd -2);
+			if (commandTypeName == Util.FileCommandType.Receive.ToString()) return Util.FileCommandType.Receive;
+			else if (commandTypeName == Util.FileCommandType.Send.ToString()) return Util.FileCommandType.Send;
+			else if (commandTypeName == Util.FileCommandType.OperationCompleted.ToString()) return Util.FileCommandType.OperationCompleted;
 			else throw new ApplicationException("Unknown file command type");
 		}
 		internal static byte [] CreateSendFileCommmand(string fileName, DateTime date)

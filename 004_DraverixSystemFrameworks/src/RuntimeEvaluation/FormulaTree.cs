@@ -126,13 +126,13 @@ namespace Draverix.SystemFrameworks.RuntimeEvaluation
 
 		public XmlDocument GetXml()
 		{
-			XmlDocument reader = new XmlDocument();
-			XmlNode formulaArray = reader.CreateElement("Formule");
-			reader.AppendChild(formulaArray);
+			XmlDocument doc = new XmlDocument();
+			XmlNode formulaArray = doc.CreateElement("Formule");
+			doc.AppendChild(formulaArray);
 			
-			BuildXmlNode(root, formulaArray, reader); 
+			BuildXmlNode(root, formulaArray, doc); 
 
-			return reader;
+			return doc;
 		}
 
 

@@ -17,7 +17,7 @@ namespace Draverix.SystemFrameworks.RuntimeEvaluation
         const string namespaceName="DALRALINNamespaceCode";
         const string className="DALRALINClassCode";
         const string methodName="Evaluate";
-		const string methodName2="EvaluateFormula";
+		const string formulaMethodName="EvaluateFormula";
 
 
 		public EvaluatorCS(HybridDictionary parametersDefinitions)
@@ -180,7 +180,7 @@ namespace Draverix.SystemFrameworks.RuntimeEvaluation
 				throw new ApplicationException("Expresia nu este compilata!");
 			}
 			if(_methodEvaluateFormula==null){
-				_methodEvaluateFormula=_Compiled.GetType().GetMethod(methodName2,new Type[]{typeof(DataSet),typeof(string),typeof(int)});
+				_methodEvaluateFormula=_Compiled.GetType().GetMethod(formulaMethodName,new Type[]{typeof(DataSet),typeof(string),typeof(int)});
 			}
 				
 			 return (DataRow) _methodEvaluateFormula.Invoke(_Compiled,new object[] {dataSet,formula,IdPersonal}); 
@@ -394,7 +394,7 @@ namespace {0}
 									methodName,
 									functions,
 									GetPersonalOutRows(),
-									methodName2,
+									formulaMethodName,
 									GetSwitchBlockForFormulaInternalCalculate()
 								);
 

@@ -41,8 +41,7 @@ namespace Draverix.SystemFrameworks
 		/// <param name="message"></param>
 		public static void NotNull(string message,object arg)
 		{
-			string sMessage = message;
-			NotNull(sMessage,new object[] { arg } );
+			NotNull(message,new object[] { arg } );
 		}
 
 		/// <summary>

@@ -325,8 +325,7 @@ namespace Draverix.SystemFrameworks.Diagnostics
 				SourceString.Append( ")" );
 			}
 			
-			StackInfoItem Item = new StackInfoItem( FuncString.ToString(), SourceString.ToString() );
-			return Item;
+			return new StackInfoItem( FuncString.ToString(), SourceString.ToString() );
 		}
 	}
 }

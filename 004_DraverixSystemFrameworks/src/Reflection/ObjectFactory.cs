@@ -82,9 +82,7 @@ namespace Draverix.SystemFrameworks.Reflection
             // the object itself.
             ObjectHandle objHandle = Activator.CreateInstance(assemblyName, objectName);
 
-            object remoteObject = objHandle.Unwrap();
-
-			return remoteObject;
+			return objHandle.Unwrap();
 		}
 
 		/// <summary>
@@ -143,9 +141,7 @@ namespace Draverix.SystemFrameworks.Reflection
                         {
                             ObjectHandle objHandle = Activator.CreateInstance(assemblyName, objectName);
 
-                            object remoteObject = objHandle.Unwrap();
-
-                            return remoteObject;
+                            return objHandle.Unwrap();
                         }
                         Type tempType = asm.GetType(objectName);
                         return Activator.CreateInstance(tempType, new object[] { Param });

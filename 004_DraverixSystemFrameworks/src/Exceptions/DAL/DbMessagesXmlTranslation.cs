@@ -45,8 +45,6 @@ namespace Draverix.SystemFrameworks.Exceptions.DAL
 			}
 
 			Assembly assemblyEntry=Assembly.GetEntryAssembly();
-			Assembly assemblyCaling=Assembly.GetCallingAssembly();
-			Assembly assemblyExecuting=Assembly.GetExecutingAssembly();
 
 			Stream xmlResourceStream=null;
 			if(assemblyEntry != null)

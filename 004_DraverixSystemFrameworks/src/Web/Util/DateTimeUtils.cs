@@ -12,8 +12,7 @@ namespace Draverix.SystemFrameworks.Web.Util
 			DateTime dt = DateTime.MinValue;
 			try
 			{
-				string strJsDateTime = jsDateTime;
-				string[] arrDateComps = strJsDateTime.Split(new char[]{' ' , ':'});
+				string[] arrDateComps = jsDateTime.Split(new char[]{' ' , ':'});
 				int iYear = int.Parse(arrDateComps[7]);
 				int iDay = int.Parse(arrDateComps[2]);
 				int iHour = int.Parse(arrDateComps[3]);

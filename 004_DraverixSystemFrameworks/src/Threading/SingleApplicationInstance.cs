@@ -31,11 +31,11 @@ namespace Draverix.SystemFrameworks.Threading
         {
             try
             {
-                bool value;
-                // value is createdNew. False means another process already created a mutex with
+                bool createdNew;
+                // False means another process already created a mutex with
                 // this name, and the mutex is not owned, so its existence alone is the signal.
-                mutex = new System.Threading.Mutex(false, uniqueName, out value);
-                if (value)
+                mutex = new System.Threading.Mutex(false, uniqueName, out createdNew);
+                if (createdNew)
                 {
                     lockFile = new FileStream(Path.Combine(Path.GetTempPath(), uniqueName + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                     try
@@ -44,11 +44,11 @@ namespace Draverix.SystemFrameworks.Threading
                     }
                     catch (IOException)
                     {
-                        value = false;
+                        createdNew = false;
                     }
                 }
 
-                if (value == false)
+                if (createdNew == false)
                 {
                     Close();
                     if(message != null )

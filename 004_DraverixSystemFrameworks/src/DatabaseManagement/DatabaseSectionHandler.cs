@@ -29,7 +29,7 @@ namespace Draverix.SystemFrameworks.DatabaseManagement
 		{
 			//pentru notare resouce-urilor ca resource global
 			resourceManager = new ResourceManager(
-				GetType().Namespace+".SystemFrameworkssText", 
+				GetType().Namespace+".SystemFrameworksText", 
 				GetType().Assembly);
 		}	
 

@@ -5,10 +5,10 @@ using System.Data.SqlClient;
 
 namespace Draverix.DataAccess.Transactions.Wrappers 
 {
-	public class SqlTransactionWrapper1 : AbstractTransactionWrapper
+	public class SqlTransactionWrapper : AbstractTransactionWrapper
 	{
 	
-		public SqlTransactionWrapper1(IDbTransaction transaction) : base(transaction)
+		public SqlTransactionWrapper(IDbTransaction transaction) : base(transaction)
 		{			
 		}			
 

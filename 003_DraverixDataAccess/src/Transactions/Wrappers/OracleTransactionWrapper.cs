@@ -6,12 +6,12 @@ using System.Data.SqlClient;
 namespace Draverix.DataAccess.Transactions.Wrappers
 {
 	/// <summary>
-	/// Summary description for OracleTransactionWrapper1.
+	/// Summary description for OracleTransactionWrapper.
 	/// </summary>
-	public class OracleTransactionWrapper1 : AbstractTransactionWrapper
+	public class OracleTransactionWrapper : AbstractTransactionWrapper
 	{
 		#region Constructors
-		public OracleTransactionWrapper1(IDbTransaction transaction) : base(transaction) {}
+		public OracleTransactionWrapper(IDbTransaction transaction) : base(transaction) {}
 		#endregion
 
 		#region Private Methods

@@ -157,7 +157,7 @@ namespace Draverix.DataAccess
 			reader = new OracleDataReaderWrapper(reader);
             if(metadata != null)
             {
-                reader = new DataReaderWrapper2(reader, metadata);
+                reader = new MetadataDataReaderWrapper(reader, metadata);
             }
             return reader; 
 		}

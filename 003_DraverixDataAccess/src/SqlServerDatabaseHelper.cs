@@ -236,7 +236,7 @@ namespace Draverix.DataAccess
         {
             if (metadata == null)
                 return reader;
-            return new Draverix.DataAccess.SQLStatements.Queries.DataReaderWrapper2(reader, metadata);
+            return new Draverix.DataAccess.SQLStatements.Queries.MetadataDataReaderWrapper(reader, metadata);
         }
 
         #region DbDataAdapter

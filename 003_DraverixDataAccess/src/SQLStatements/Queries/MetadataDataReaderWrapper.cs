@@ -8,9 +8,9 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 	/// Reader handed out for a query with metadata. Callers look columns up by the metadata
 	/// ColumnName, so the provider reader is passed through as it is.
 	/// </summary>
-	public class DataReaderWrapper2 : DataReaderWrapper
+	public class MetadataDataReaderWrapper : DataReaderWrapper
 	{
-		public DataReaderWrapper2(IDataReader reader, QueryMetadata metadata)
+		public MetadataDataReaderWrapper(IDataReader reader, QueryMetadata metadata)
 			: base(reader)
 		{
 		}

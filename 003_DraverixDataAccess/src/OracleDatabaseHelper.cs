@@ -54,7 +54,7 @@ namespace Draverix.DataAccess
                 {
                     // Buffer is at most 32K and never larger than the LOB; an empty LOB gives a
                     // zero-length buffer and the loop ends at once.
-                    byte[] buffer = new byte[Math.Min(32768, lob.Length)];// 32K
+                    byte[] buffer = new byte[Math.Min(DataAvailableEventArgs.ChunkSize, lob.Length)];// 32K
                     int byteRead;
                     for (long offset = 0; offset < lob.Length && (byteRead = lob.Read(buffer, 0, buffer.Length)) > 0; offset += byteRead)
                     {

@@ -61,7 +61,7 @@ namespace Draverix.DataAccess
                 int size = 0;
                 // The buffer is allocated once and reused for every chunk; a value of 10 bytes
                 // gets a 10-byte buffer, not 32 KB.
-                byte[] data = new byte[System.Math.Min(32 * 1024, length)];
+                byte[] data = new byte[System.Math.Min(Draverix.DataAccess.DataAvailableEventArgs.ChunkSize, length)];
                 // Text is read as a string, which the provider decodes with the column's code page;
                 // the bytes alone carry no encoding.
                 string text = null;
@@ -73,7 +73,7 @@ namespace Draverix.DataAccess
                     parReadPointer.Value = parPointer.Value;
                     // Example: length 70000 gives chunks of 32768, 32768 and 4464 bytes; the last
                     // chunk is whatever remains.
-                    size = offset + 32 * 1024 >= length ? length - offset : 32 * 1024;
+                    size = offset + Draverix.DataAccess.DataAvailableEventArgs.ChunkSize >= length ? length - offset : Draverix.DataAccess.DataAvailableEventArgs.ChunkSize;
                     // For NText the chunk size in bytes is halved to characters, so a 32768-byte
                     // chunk reads 16384 characters.
                     parSize.Value = dataType == Draverix.Common.Data.DataType.NText ? size / 2 : size;
@@ -180,7 +180,7 @@ namespace Draverix.DataAccess
                     System.Data.SqlDbType parType = Draverix.DataAccess.SqlServerDatabaseHelper.GetProviderType(dataType);
                     // The parameter type comes from GetProviderType, so a data type other than
                     // Blob, Text or NText throws here, before any data is written.
-                    System.Data.SqlClient.SqlParameter parBytes = new System.Data.SqlClient.SqlParameter("@Bytes", parType, 32 * 1024);
+                    System.Data.SqlClient.SqlParameter parBytes = new System.Data.SqlClient.SqlParameter("@Bytes", parType, Draverix.DataAccess.DataAvailableEventArgs.ChunkSize);
                     commandUpdateData.Parameters.Add(parBytes);
 
                     int offset = 0;

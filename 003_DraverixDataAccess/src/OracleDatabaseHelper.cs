@@ -280,7 +280,7 @@ namespace Draverix.DataAccess
                 args.Append(member.ColumnName);
                 args.Append(", ");
                 args_1.Append(":");
-                args_1.Append('o');
+                args_1.Append(ParametersDataRow.OutMarker);
                 args_1.Append(member.MemberName);
                 args_1.Append(", ");
             }

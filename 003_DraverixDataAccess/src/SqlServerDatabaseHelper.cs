@@ -352,7 +352,7 @@ END;";
             foreach (Draverix.Common.Data.QueryMemberDefinition queryMemberDef in metadata.MemberDefinitions)
             {
                 strOutput.Append("@");
-                strOutput.Append('o');
+                strOutput.Append(Draverix.DataAccess.SQLStatements.Queries.ParametersDataRow.OutMarker);
                 strOutput.Append(queryMemberDef.MemberName);
                 strOutput.Append(" = [");
                 strOutput.Append(queryMemberDef.ColumnName);

@@ -119,22 +119,22 @@ namespace Draverix.DataAccess
 
                         using (OracleLob lob = r.GetOracleLob(0))
                         {
-                            // The callback fills d; a Count of zero ends the stream, so the first
-                            // call may give no data at all.
-                            DataAvailableEventArgs d = new DataAvailableEventArgs(new byte[0], 0);
-                            dataAvailable(null, d);
-                            while (d.Count > 0)
+                            // The callback fills dataArgs; a Count of zero ends the stream, so the
+                            // first call may give no data at all.
+                            DataAvailableEventArgs dataArgs = new DataAvailableEventArgs(new byte[0], 0);
+                            dataAvailable(null, dataArgs);
+                            while (dataArgs.Count > 0)
                             {
                                 if (dataType == DataType.Image)
                                 {
-                                    lob.Write(d.ByteData, 0, d.Count);
+                                    lob.Write(dataArgs.ByteData, 0, dataArgs.Count);
                                 }
                                 else
                                 {
-                                    byte[] dataToWrite = Encoding.Unicode.GetBytes(d.StringData);
+                                    byte[] dataToWrite = Encoding.Unicode.GetBytes(dataArgs.StringData);
                                     lob.Write(dataToWrite, 0, dataToWrite.Length);
                                 }
-                                dataAvailable(null, d);
+                                dataAvailable(null, dataArgs);
                             }
                         }
                     }
@@ -274,19 +274,19 @@ namespace Draverix.DataAccess
             StringBuilder args = new StringBuilder();
             // Builds "col1, col2 INTO :oMember1, :oMember2"; with no members the final Remove
             // would go below zero and throw.
-            StringBuilder args_1 = new StringBuilder(" INTO ");
+            StringBuilder intoArgs = new StringBuilder(" INTO ");
             foreach (QueryMemberDefinition member in metadata.MemberDefinitions)
             {
                 args.Append(member.ColumnName);
                 args.Append(", ");
-                args_1.Append(":");
-                args_1.Append(ParametersDataRow.OutMarker);
-                args_1.Append(member.MemberName);
-                args_1.Append(", ");
+                intoArgs.Append(":");
+                intoArgs.Append(ParametersDataRow.OutMarker);
+                intoArgs.Append(member.MemberName);
+                intoArgs.Append(", ");
             }
-            args.Remove((int)args.Length - 2, 2);
-            args_1.Remove((int)args_1.Length - 2, 2);
-            return args.Append(args_1).ToString();
+            args.Remove(args.Length - 2, 2);
+            intoArgs.Remove(intoArgs.Length - 2, 2);
+            return args.Append(intoArgs).ToString();
         }
 
 
@@ -303,28 +303,28 @@ namespace Draverix.DataAccess
             override
             string GetStatementForFilter(QueryStatement statement, Filter filter)
         {
-            StringBuilder builder1 = new StringBuilder("SELECT ");
+            StringBuilder builder = new StringBuilder("SELECT ");
             if (statement.Type == QueryStatement.SelectType.SelectDistinct)
             {
-                builder1.Append("DISTINCT ");
+                builder.Append("DISTINCT ");
             }
-            builder1.Append(statement.Fields);
-            this.AppendFromAndWhere(statement, builder1, filter);
+            builder.Append(statement.Fields);
+            this.AppendFromAndWhere(statement, builder, filter);
             if (statement.OrderBy.Length > 0)
             {
-                builder1.Append(" ORDER BY ");
-                builder1.Append(statement.OrderBy);
+                builder.Append(" ORDER BY ");
+                builder.Append(statement.OrderBy);
             }
             if (statement.NoRecords > 0)
             {
                 // ROWNUM limit is StartRecord + NoRecords, e.g. 20 + 10 keeps at most 30 rows and
                 // skipping the first 20 is left to the caller; the ordered select is wrapped so
                 // the limit applies to the sorted rows.
-                builder1.Insert(0, "SELECT * FROM (");
-                builder1.Append(") WHERE ROWNUM <= ");
-                builder1.Append(statement.StartRecord + statement.NoRecords);
+                builder.Insert(0, "SELECT * FROM (");
+                builder.Append(") WHERE ROWNUM <= ");
+                builder.Append(statement.StartRecord + statement.NoRecords);
             }
-            return builder1.ToString();
+            return builder.ToString();
         }
 	}
 }

@@ -74,10 +74,10 @@ namespace Draverix.DataAccess
 					hashSequenceCurrentByTable.Add(tableName, seq);
 					// With a cache size of 20 and a first value of 1000, the limit is 1019, so
 					// 1000 to 1019 are served from memory.
-					hashSequenceLimitByTable.Add(tableName, seq + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - 1);
+					hashSequenceLimitByTable.Add(tableName, seq + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - INCREMENT_SEQUENCEVALUE);
 					// The check runs after the entries are added, so when it throws the table
 					// stays cached with a bad limit.
-					if (ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - 1 < 0)
+					if (ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - INCREMENT_SEQUENCEVALUE < 0)
 					{
 						throw new Exception("SequenceSizeCached must be greather than increment sequence value.");
 					}
@@ -87,16 +87,16 @@ namespace Draverix.DataAccess
 					int currentValue = (int)hashSequenceCurrentByTable[tableName];
 					// Returns current+1 only while current is below the limit; at the limit a new
 					// block is read from the database.
-					if (currentValue <= (int)hashSequenceLimitByTable[tableName] - 1)
+					if (currentValue <= (int)hashSequenceLimitByTable[tableName] - INCREMENT_SEQUENCEVALUE)
 					{
-						seq = (int)hashSequenceCurrentByTable[tableName] + 1;
+						seq = (int)hashSequenceCurrentByTable[tableName] + INCREMENT_SEQUENCEVALUE;
 						hashSequenceCurrentByTable[tableName] = seq;
 					}
 					else
 					{
 						seq = NextValue(tableName, currentValue);
 						hashSequenceCurrentByTable[tableName] = seq;
-						hashSequenceLimitByTable[tableName] = seq + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - 1;
+						hashSequenceLimitByTable[tableName] = seq + ApplicationConfiguration.AppSettings.DbSettings.SequenceSizeCached - INCREMENT_SEQUENCEVALUE;
 					}
 				}
 

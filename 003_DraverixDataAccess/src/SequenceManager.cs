@@ -248,12 +248,12 @@ namespace Draverix.DataAccess
 					// already used.
 					if (hashSequenceCurrentByTable.Contains(tableName))
 					{
-						int tmp = (int)hashSequenceCurrentByTable[tableName];
-						tmp++;
+						int nextCachedValue = (int)hashSequenceCurrentByTable[tableName];
+						nextCachedValue++;
 						//sincronizeaza modificarile aduse din alta sesiune in trans aceluiasi client
-						if (value < tmp)
+						if (value < nextCachedValue)
 						{
-							value = tmp;
+							value = nextCachedValue;
 						}
 					}
 					else

@@ -399,8 +399,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                     IDbDataParameter parameter = command.CreateParameter();
                     if (postfix == null)
                     {
-                        int vv = parameter.GetHashCode() & int.MaxValue;
-                        postfix = vv.ToString();
+                        postfix = (parameter.GetHashCode() & int.MaxValue).ToString();
                     }
                     parameter.ParameterName = Database.ParameterPrefix + "nVersion" + postfix;
                     parameter.DbType = DbType.Int32;

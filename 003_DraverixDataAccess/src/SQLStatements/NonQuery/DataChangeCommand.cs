@@ -404,7 +404,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
                     parameter.ParameterName = Database.ParameterPrefix + "nVersion" + postfix;
                     parameter.DbType = DbType.Int32;
                     parameter.Direction = ParameterDirection.Input;
-                    rowVersionValue = 1;
+                    rowVersionValue = DALConstants.INITIAL_VALUE_FOR_VERSIONCOLUMN;
                     parameter.Value = rowVersionValue;//1
                     command.Parameters.Add(parameter);
                     updateFields.AppendFormat(", {1}{0}{2}", "nVersion", Database.IdentifierPrefix, Database.IdentifierSufix);

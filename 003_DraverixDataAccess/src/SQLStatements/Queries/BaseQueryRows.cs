@@ -293,8 +293,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             statement.From = functionCall;
             using (QueryRunner queryRunner = CreateQueryRunner(statement, parameters))
             {
-                GenericDataTable resultData = queryRunner.Execute(this.queryMetadata);
-                return resultData;
+                return queryRunner.Execute(this.queryMetadata);
             }
         }
 
@@ -437,8 +436,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             QueryStatement statement = CreateQueryStatement(fields, where, logicalOperator, paramValues);
             using (QueryRunner queryRunner = CreateQueryRunner(statement, paramValues))
             {
-                GenericDataTable resultData = queryRunner.Execute(metadata);	
-                return resultData;
+                return queryRunner.Execute(metadata);
             }
         }
 

@@ -232,7 +232,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
             {
                 string memberName = paramValues[2 * i] as string;
 
-                if ( (object)memberName == null)
+                if (memberName == null)
                 {
                     throw new ApplicationException(
                         "Parametrul " + (2 * i) + " este null sau nu este string.!!");

@@ -137,14 +137,13 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
         /// </summary>
         public static int UpdateBlob(string tableName, string pkColumnName, int entityId, int version, string blobColumnName, DataType dataType, DataAvailableEventHandler dataAvailable)
         {
-            int newVersion = Database.SetBlob(tableName,
+            return Database.SetBlob(tableName,
                             blobColumnName,
                             dataType,
                             pkColumnName,
                             entityId,
                             version,
                             dataAvailable);
-            return newVersion;
         }
         public static int UpdateSmallBlob(UpdateBlobInfo updateBlobInfo)
         {

@@ -146,9 +146,7 @@ namespace Draverix.DataAccess.Transactions
             if (transaction == null)
                 throw new InvalidOperationException("You aren't in a transaction");
 
-            int id = transaction.GetHashCode();
-
-            return id;
+            return transaction.GetHashCode();
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ namespace Draverix.DataAccess.Transactions
 		{
 			Debug.Assert(MyDbContext.ContextHasTransaction(), "Context not found");
 			int transactionId = MyDbContext.GetCurrentTransactionId();
-			TransactionalCache result = TransactionalCache.GetInstance(transactionId);
-			return result;
+			return TransactionalCache.GetInstance(transactionId);
 		}
 
 		/// <summary>
@@ -76,8 +75,7 @@ namespace Draverix.DataAccess.Transactions
 		private static TransactionalCache GetExistingInstance(int transactionId)
 		{
 			Debug.Assert(transactionsCaches.ContainsKey(transactionId), "TransactionCache not found");
-			TransactionalCache result = (TransactionalCache) transactionsCaches[transactionId];
-			return result;
+			return (TransactionalCache) transactionsCaches[transactionId];
 		}
 
 		/// <summary>

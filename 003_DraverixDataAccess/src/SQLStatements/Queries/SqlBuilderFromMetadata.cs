@@ -73,8 +73,6 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 		{
 			System.Text.StringBuilder sb = new StringBuilder();
 
-			MemberDefinitionBase md;
-
 			if (tableName != null && tableName.Length > 0)
 			{
 				// With a table name, each column reads prefix, table, suffix, separator, then the
@@ -83,10 +81,9 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 			}
 			foreach (MemberDefinitionBase member in memberDefinitions)
 			{
-				md = member;
 				sb.Append(tableName);
 				sb.Append(Database.IdentifierPrefix);
-				sb.Append(md.ColumnName);
+				sb.Append(member.ColumnName);
 				sb.Append(Database.IdentifierSufix);
 				sb.Append(", ");
 			}

@@ -117,7 +117,7 @@ namespace Draverix.DataAccess.Transactions.Logging
             try
             {
                 // Acquire the writer lock.
-                databaseLock.AcquireWriterLock(-1);
+                databaseLock.AcquireWriterLock(Timeout.Infinite);
                 // write all connection info to a file
                 int cnCode = cn.GetHashCode();
                 Debug.Assert(_log.ContainsKey(cnCode), "Connection not found while trying to log about exception");

@@ -169,12 +169,12 @@ namespace Draverix.DataAccess.Transactions.Logging
         /// </summary>
         private string GetInfoForConnection(ConnectionInfo cnInfo)
         {
-            StringBuilder temp = new StringBuilder();
-            temp.Append("----->Closing connection " + cnInfo);
+            StringBuilder info = new StringBuilder();
+            info.Append("----->Closing connection " + cnInfo);
 
             for (int i = 0; i < cnInfo._commandsNotInATransaction.Count; i++)
             {
-                temp.Append("\nCommands \n " + cnInfo._commandsNotInATransaction[i].ToString());
+                info.Append("\nCommands \n " + cnInfo._commandsNotInATransaction[i].ToString());
             }
 
             for (int j = 0; j < cnInfo._transactions.Count; j++)
@@ -182,10 +182,10 @@ namespace Draverix.DataAccess.Transactions.Logging
                 TransactionInfo tran = (TransactionInfo)cnInfo._transactions.GetByIndex(j);
                 for (int k = 0; k < tran._commandsInTransaction.Count; k++)
                 {
-                    temp.Append("\nCommands \n " + ((CommandInfo)tran._commandsInTransaction[k])._commandInfo);
+                    info.Append("\nCommands \n " + ((CommandInfo)tran._commandsInTransaction[k])._commandInfo);
                 }
             }
-            return temp.ToString();
+            return info.ToString();
         }
 
 

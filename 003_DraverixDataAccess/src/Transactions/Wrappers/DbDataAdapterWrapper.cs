@@ -62,18 +62,18 @@ namespace Draverix.DataAccess.Transactions.Wrappers
 			return result;
 		}
 
-		public new int Fill(DataSet ds, string str)
+		public new int Fill(DataSet ds, string srcTable)
 		{
 			_connectionWrapper.LogCommandBeforeExecute(this.SelectCommand);
-			int result = _adapter.Fill(ds, str);
+			int result = _adapter.Fill(ds, srcTable);
 			_connectionWrapper.LogCommandAfterExecute(this.SelectCommand);
 			return result;
 		}
 
-		public new int Fill(DataSet ds, int i1, int i2, string str)
+		public new int Fill(DataSet ds, int startRecord, int maxRecords, string srcTable)
 		{
 			_connectionWrapper.LogCommandBeforeExecute(this.SelectCommand);
-			int result = _adapter.Fill(ds, i1, i2, str);
+			int result = _adapter.Fill(ds, startRecord, maxRecords, srcTable);
 			_connectionWrapper.LogCommandAfterExecute(this.SelectCommand);
 			return result;
 		}

@@ -72,11 +72,11 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 		{
 			// Each Execute gets its own context and disposes it, whether the command succeeds or
 			// fails.
-			MyDbContext d = MyDbContext.GetDbContext(false);
+			MyDbContext dbContext = MyDbContext.GetDbContext(false);
 			try
 			{
 				AbstractCommandWrapper cmd = 
-					d.CreateCommand() as AbstractCommandWrapper;
+					dbContext.CreateCommand() as AbstractCommandWrapper;
 
 				// as anonymous block may contain SQL comments or 
 				// parameter identifiers in text: --@and @Identifier'@Param' need to specify command type as text
@@ -93,8 +93,8 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 			}
 			finally
 			{
-				if (d != null)
-					d.Dispose();
+				if (dbContext != null)
+					dbContext.Dispose();
 			}
 		}
 

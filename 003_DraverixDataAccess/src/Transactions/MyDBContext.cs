@@ -213,9 +213,9 @@ namespace Draverix.DataAccess.Transactions
         /// </summary>
         ~MyDbContext()
         {
-            string aux = GetHashCode() + " DbContext not closed " + contextCreationStackTrace;
-            ErrorManager.Publish(new Exception(aux));
-            Debug.Assert(false, aux);
+            string message = GetHashCode() + " DbContext not closed " + contextCreationStackTrace;
+            ErrorManager.Publish(new Exception(message));
+            Debug.Assert(false, message);
         }
 
         /// <summary>
@@ -242,9 +242,9 @@ namespace Draverix.DataAccess.Transactions
             object connectionObj = contextStorage.Get(CONNECTION);
             if (connectionObj == null)
             {
-                IDbConnection aux = CreateNewConnection();
-                contextStorage.Set(CONNECTION, aux);
-                connection = aux;
+                IDbConnection newConnection = CreateNewConnection();
+                contextStorage.Set(CONNECTION, newConnection);
+                connection = newConnection;
                 LogMessageInDb("MyDbContext ctor - !!!!!!!!!!!! new connection - hashcode " + connection.GetHashCode());
             }
             else

@@ -26,19 +26,19 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 		{
 			// Both columns must belong to the table's metadata; this also keeps arbitrary names
 			// out of the formatted SQL.
-			bool isOk1 = false, isOk2 = false;
+			bool updateColumnFound = false, whereColumnFound = false;
 			foreach (MemberDefinitionBase mem in tabela.MemberDefinitions)
 			{
 				if (ColumnToUpdate == mem)
 				{
-					isOk1 = true;
+					updateColumnFound = true;
 				}
 				if (ColumnWhereUpdate == mem)
 				{
-					isOk2 = true;
+					whereColumnFound = true;
 				}
 			}
-			if (!isOk1 || !isOk2)
+			if (!updateColumnFound || !whereColumnFound)
 				throw new Exception("Error in UpdateOneColumnWhereAnotherColumn: Member column not found in tablemetadata.MemberDefinitions.");
 
 			// For table T, columns A and B this yields "Update T SET A = @A WHERE (B = @WhereB)",

@@ -92,23 +92,23 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 
 			if (RowVersion)
 			{
-				IDbDataParameter param2 = command.CreateParameter();
-				param2.Direction = ParameterDirection.Input;
-				param2.ParameterName= Database.ParameterPrefix + "nVersion" + pid;
-				param2.DbType = DbType.Int32;
-				param2.Value = RowVersionValue;										
-				command.Parameters.Add(param2);
+				IDbDataParameter versionParam = command.CreateParameter();
+				versionParam.Direction = ParameterDirection.Input;
+				versionParam.ParameterName= Database.ParameterPrefix + "nVersion" + pid;
+				versionParam.DbType = DbType.Int32;
+				versionParam.Value = RowVersionValue;										
+				command.Parameters.Add(versionParam);
 
 				// A table name that already ends with the identifier suffix is taken as already
 				// quoted and is not wrapped again.
 				if (TableMetadata.TableName.EndsWith(Database.IdentifierSufix))
 					deleteText.AppendFormat("DELETE FROM {0} WHERE {4}{1}{5} = @{1}{3} AND {4}{2}{5} = {3}",
 						TableMetadata.TableName, TableMetadata.PrimaryKey.ColumnName, "nVersion",
-						param2.ParameterName, Database.IdentifierPrefix, Database.IdentifierSufix);//ugly
+						versionParam.ParameterName, Database.IdentifierPrefix, Database.IdentifierSufix);//ugly
 				else
 					deleteText.AppendFormat("DELETE FROM {4}{0}{5} WHERE {4}{1}{5} = @{1}{3} AND {4}{2}{5} = {3}",
 						TableMetadata.TableName, TableMetadata.PrimaryKey.ColumnName, "nVersion",
-						param2.ParameterName, Database.IdentifierPrefix, Database.IdentifierSufix);//ugly
+						versionParam.ParameterName, Database.IdentifierPrefix, Database.IdentifierSufix);//ugly
 			
 			}
 			else

@@ -15,7 +15,7 @@ namespace Draverix.DataAccess.SQLStatements.NonQuery
 	{
 		/// <summary>
 		/// Defaults to false and is set only through the private property, so only the primary-key
-		/// branch is reachable from the code shown.
+		/// branch is reachable.
 		/// </summary>
 		bool rowVersion;
 		/// <summary>

@@ -90,8 +90,7 @@ namespace Draverix.DataAccess.SQLStatements.Queries
     }
 
     /// <summary>
-    /// Member 3 is a column name only, with no value; the sort comes from the name, judging by the
-    /// method name.
+    /// Member 3 is a column name only, with no value; the rows are sorted by that column.
     /// </summary>
     protected QueryRow[] GetQueryRowsByColumnValueAndOrderBy(String memberName1, object columnValue1, String memberName2, object columnValue2, String memberName3)
     {

@@ -607,15 +607,15 @@ namespace Draverix.DataAccess.SQLStatements.Queries
 				Debug.WriteLine(string.Format("Executing command count({0}): {1}", command.GetHashCode(), ToLine(cmdC.CommandText)));
 
 				SetCommandParameters(cmdC, Parameters, queryStatement);
-				object cnttmp = cmdC.ExecuteScalar();
+				object countValue = cmdC.ExecuteScalar();
 
-				if (cnttmp == null)
+				if (countValue == null)
 				{
 					throw new ArgumentException("ExecuteScalar for sql counting return value null");
 				}
 				else
 				{
-					count = int.Parse(cnttmp.ToString());
+					count = int.Parse(countValue.ToString());
 				}
 			}
 			return count;

@@ -109,11 +109,11 @@ namespace Draverix.Common.Data
 
             Debug.WriteLine(String.Format("INVOKE ({0}): {1} - {2}", this.GetHashCode(), target.GetType(), methodCall.MethodBase));            
 
-            object b = CallContext.GetData(NeedInterceptionMarker);
+            object marker = CallContext.GetData(NeedInterceptionMarker);
 
             // The marker is blanked during the call so objects fetched inside the target method
             // are returned unwrapped, and is restored afterwards for the caller.
-            if (b != null)
+            if (marker != null)
                 CallContext.SetData(NeedInterceptionMarker, null);
             
             // Clearing runs before the before-hook, so handlers see the arguments already cleared.
@@ -133,8 +133,8 @@ namespace Draverix.Common.Data
             {
                 // Restoring sits in finally, so the marker comes back for the caller even when a
                 // hook or clearing throws.
-                if (b != null)
-                    CallContext.SetData(NeedInterceptionMarker, b);
+                if (marker != null)
+                    CallContext.SetData(NeedInterceptionMarker, marker);
 
                 // Runs on success and failure; methodReturn is still null when the before-hook or
                 // ExecuteMessage threw.
@@ -150,8 +150,8 @@ namespace Draverix.Common.Data
             {
                 // The cast assumes the target implements IEntity and GetData returns an Entity; it
                 // is only reached when a BeforeCall handler is subscribed.
-                IEntity entityClass = (IEntity)target;
-                beforeCall(target, new BeforeInterceptorEventArgs(methodCall, target.GetType(), (Entity)entityClass.GetData()));
+                IEntity entity = (IEntity)target;
+                beforeCall(target, new BeforeInterceptorEventArgs(methodCall, target.GetType(), (Entity)entity.GetData()));
             }
         }
 

@@ -342,23 +342,23 @@ namespace Draverix.Common.Data
 		/// <returns></returns>
 		public object Clone()
 		{
-			Entity obj = (Entity) this.MemberwiseClone();
+			Entity clone = (Entity) this.MemberwiseClone();
 			// Dropping the manager makes the clone build its own on first use instead of sharing
 			// one bound to the original.
-			obj.manager = null;
-			obj.IdPK = 0;
+			clone.manager = null;
+			clone.IdPK = 0;
 			// Every field except IdPK is flagged, so saving the clone writes all values as a new
 			// record. For example, AllFieldMask 0b1111 gives 0b1110.
-			obj.FlaggedFieldsMask = this.AllFieldMask & ~IdPKFieldMask;
+			clone.FlaggedFieldsMask = this.AllFieldMask & ~IdPKFieldMask;
 			// MemberwiseClone shares the AdditionalValues instance, so the clone gets its own
 			// collection with the same values, and these flags stay off the original's.
-			obj.AdditionalValues = new EntityMemberCollection();
+			clone.AdditionalValues = new EntityMemberCollection();
 			foreach (string key in this.AdditionalValues.Keys)
 			{
-				obj.AdditionalValues.Add(key, this.AdditionalValues[key]);
+				clone.AdditionalValues.Add(key, this.AdditionalValues[key]);
 			}
-			obj.AdditionalValues.SetFlaggedFields(true);
-			return obj;
+			clone.AdditionalValues.SetFlaggedFields(true);
+			return clone;
 		}
 	
 		/// <summary>

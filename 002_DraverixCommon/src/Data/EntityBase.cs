@@ -1007,7 +1007,7 @@ namespace Draverix.Common.Data
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			// Non-generic enumeration yields only keys.
-			return ((IDictionary<string,object>)this).Keys.GetEnumerator();
+			return this.Keys.GetEnumerator();
 		}
 	}
 

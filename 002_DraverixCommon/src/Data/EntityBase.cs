@@ -763,9 +763,9 @@ namespace Draverix.Common.Data
 		{
 			if (this._dynamicPropertyIndexer == null)
 			{
-				object[] customARet = this.AdditionalValues.GetType().GetCustomAttributes(typeof(DefaultMemberAttribute), true);
-				Debug.Assert(customARet != null && customARet.Length > 0 && customARet[0] is DefaultMemberAttribute, "Could not find the attribtute");
-				this._dynamicPropertyIndexer = this.AdditionalValues.GetType().GetProperty(((DefaultMemberAttribute)customARet[0]).MemberName, BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic| BindingFlags.GetProperty | BindingFlags.SetProperty);
+				object[] customAttributes = this.AdditionalValues.GetType().GetCustomAttributes(typeof(DefaultMemberAttribute), true);
+				Debug.Assert(customAttributes != null && customAttributes.Length > 0 && customAttributes[0] is DefaultMemberAttribute, "Could not find the attribtute");
+				this._dynamicPropertyIndexer = this.AdditionalValues.GetType().GetProperty(((DefaultMemberAttribute)customAttributes[0]).MemberName, BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic| BindingFlags.GetProperty | BindingFlags.SetProperty);
 			}
 			return this._dynamicPropertyIndexer;
 		}

@@ -158,39 +158,33 @@ namespace Draverix.Common.Util
 			string projectName;
 			string brName;
 			string typeName;
-			Type type;
 			
 			ParseEntityTypeName(entityTypeName, out projectName, out brName);
 
 			typeName = entityTypeName + ", " + "Draverix." + projectName + ".Common";
-			type = GetType(typeName);
-			return type;
+			return GetType(typeName);
 		}
 		public static Type GetBrowseType(string brFullTypeName)
 		{
 			string projectName;
 			string brName;
 			string typeName;
-			Type type;
 			
 			ParseEntityTypeName(brFullTypeName, out projectName, out brName);
 
 			typeName = projectName + "Web.Entities.List" + brName + ", " + projectName + "Web";
-			type = GetType(typeName);
-			return type;
+			return GetType(typeName);
 		}
 		public static Type GetDetailType(string brFullTypeName)
 		{
 			string projectName;
 			string brName;
 			string typeName;
-			Type type;
 			
 			ParseEntityTypeName(brFullTypeName, out projectName, out brName);
 
 			typeName = projectName + "Web.Entities.Detail" + brName + ", " + projectName + "Web";
-			type = GetType(typeName);
-			return type;
+			return GetType(typeName);
 		}
 		
 		public static string GetInterfaceName(string brClassName)
@@ -221,8 +215,7 @@ namespace Draverix.Common.Util
 		private static Type GetQueryType(string projectName, string entityName)
 		{
 			string queryTypeName = "Draverix." + projectName + ".DataAccess.Queries." + entityName + "Query, " + "Draverix." + projectName + ".DataAccess";
-			Type type = GetType(queryTypeName);
-			return type;
+			return GetType(queryTypeName);
 		}
 
 		public static Type GetType(string fullTypeName)

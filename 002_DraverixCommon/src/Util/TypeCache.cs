@@ -156,10 +156,10 @@ namespace Draverix.Common.Util
 		public static Type GetEntityType(string entityTypeName)
 		{
 			string projectName;
-			string brName;
+			string entityName;
 			string typeName;
 			
-			ParseEntityTypeName(entityTypeName, out projectName, out brName);
+			ParseEntityTypeName(entityTypeName, out projectName, out entityName);
 
 			typeName = entityTypeName + ", " + "Draverix." + projectName + ".Common";
 			return GetType(typeName);

@@ -253,7 +253,7 @@ namespace Draverix.Common.Data
         #endregion
         private static string[] GetListDefinitionValues(ListDefinition listDefinition, string searchedValue)
         {
-            ArrayList a = new ArrayList();
+            ArrayList matchingValues = new ArrayList();
 
             // Trim applies to the search text only; list entries are matched as stored, lowercased
             // in the current culture.
@@ -262,12 +262,12 @@ namespace Draverix.Common.Data
             {
                 if (row[ListDefinition.DisplayMember].ToString().ToLower().StartsWith(searchedValue)
                     || row[ListDefinition.ValueMember].ToString().ToLower().StartsWith(searchedValue))
-                    a.Add(row[ListDefinition.ValueMember].ToString());
+                    matchingValues.Add(row[ListDefinition.ValueMember].ToString());
             }
-            if (a.Count > 0)
+            if (matchingValues.Count > 0)
             {
-                string[] ret = new string[a.Count];
-                a.CopyTo(ret);
+                string[] ret = new string[matchingValues.Count];
+                matchingValues.CopyTo(ret);
                 return ret;
             }
             else

@@ -151,14 +151,14 @@ namespace Draverix.Common.Data
 
     private Metadatas ReadMetadataFromFile()
     {
-      Type tmp = this.GetType();
+      Type type = this.GetType();
       // Path is <MetadataDirectory><Namespace><separator><TypeName>.xml, e.g.
       // Meta/My.Ns/Orders.xml: one folder per namespace.
-      string fileName = string.Format("{0}{2}{1}{3}.xml", Constants.MetadataDirectory, Path.DirectorySeparatorChar, tmp.Namespace, tmp.Name);
+      string fileName = string.Format("{0}{2}{1}{3}.xml", Constants.MetadataDirectory, Path.DirectorySeparatorChar, type.Namespace, type.Name);
 
       if (!File.Exists(fileName))
       {
-        Trace.WriteLine("Nu exista fisier xml pentru entitatea:" + tmp.FullName);
+        Trace.WriteLine("Nu exista fisier xml pentru entitatea:" + type.FullName);
         return null;
       }
 

@@ -296,9 +296,7 @@ namespace Draverix.Common.Data
             throw new InvalidOperationException(String.Format("Xml metadata file '{0}' could not be deserialized", fileName));
           }
 
-          Metadatas toReturn = (Metadatas) serializer.Deserialize(xr);
-
-          return toReturn;
+          return (Metadatas) serializer.Deserialize(xr);
         }
       }
     }

@@ -120,15 +120,13 @@ namespace Draverix.Common.Data
       // NullReferenceException when that field is absent.
       if (null != this.TableName2) return;
 
-      FieldInfo fld=this.GetType().GetField("ViewName",BindingFlags.Static | BindingFlags.Public
-        | BindingFlags.FlattenHierarchy | BindingFlags.GetField);
+      FieldInfo fld=this.GetType().GetField("ViewName",StaticFieldBindingFlags);
       this.TableName2 = (string)fld.GetValue(this);
     }
 
     public static QueryMetadata GetInstance(System.Type metadataType)
     {
-      FieldInfo fld=metadataType.GetField("Instance",BindingFlags.Static | BindingFlags.Public
-        | BindingFlags.FlattenHierarchy | BindingFlags.GetField);
+      FieldInfo fld=metadataType.GetField("Instance",StaticFieldBindingFlags);
       // A static Instance field is preferred, so callers share the singleton when one exists.
       if(fld!=null)
         return (QueryMetadata)fld.GetValue(null);

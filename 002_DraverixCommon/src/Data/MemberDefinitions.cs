@@ -310,12 +310,12 @@ namespace Draverix.Common.Data
 		{
 			get
 			{
-				QueryMemberDefinition query = this.hashMemberDefinition[memberName];
-				if (query == null)
+				QueryMemberDefinition member = this.hashMemberDefinition[memberName];
+				if (member == null)
 				{
 					throw new ApplicationException("Member \"" + memberName + "\" does not exist in collection.");
 				}
-				return query;
+				return member;
 			}
 		}
 

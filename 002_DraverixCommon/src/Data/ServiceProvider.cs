@@ -39,20 +39,20 @@ namespace Draverix.Common.Data
                 Type serviceType;
                 Type serviceProviderType;
                 ITNIServiceProvider serviceProvider;
-                foreach (ServiceImplementation ii in section.Services)
+                foreach (ServiceImplementation implementation in section.Services)
                 {
                     // Type.GetType without an assembly-qualified name only searches the calling
                     // assembly and mscorlib, so configured names normally need to carry the
                     // assembly.
-                    serviceType = Type.GetType(ii.ServiceType);
-                    serviceProviderType = Type.GetType(ii.ServiceTypeProvider);
+                    serviceType = Type.GetType(implementation.ServiceType);
+                    serviceProviderType = Type.GetType(implementation.ServiceTypeProvider);
                     if (null == serviceType)
                     {
-                        throw new ApplicationException(string.Format("Type \"{0}\" cannot be loaded!", ii.ServiceType));
+                        throw new ApplicationException(string.Format("Type \"{0}\" cannot be loaded!", implementation.ServiceType));
                     }
                     if (null == serviceProviderType)
                     {
-                        throw new ApplicationException(string.Format("Type \"{0}\" cannot be loaded!", ii.ServiceTypeProvider));
+                        throw new ApplicationException(string.Format("Type \"{0}\" cannot be loaded!", implementation.ServiceTypeProvider));
                     }
                     // The provider type needs a public parameterless constructor; a type that does
                     // not implement ITNIServiceProvider fails the cast and is reported instead of

@@ -80,8 +80,7 @@ namespace Draverix.Common.Data
         {
             get
             {
-                ServiceImplementationCollection services = (ServiceImplementationCollection)this["Services"];
-                return services;
+                return (ServiceImplementationCollection)this["Services"];
             }
         }
 

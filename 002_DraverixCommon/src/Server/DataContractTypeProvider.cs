@@ -66,10 +66,8 @@ namespace Draverix.Common.Server
                 // GetTypes throws ReflectionTypeLoadException if any type in the assembly cannot
                 // load, which fails the static constructor.
                 Assembly assembly = Assembly.Load(ae.Name);
-                Type type;
-                foreach(Type assemblyType in assembly.GetTypes())
+                foreach(Type type in assembly.GetTypes())
                 {
-                    type = assemblyType;
                     if (CanAddType(type, true))
                     {
                         typeList.Add(type);

@@ -29,9 +29,9 @@ namespace Draverix.Common.Server
             {
                 // Only concrete types assignable to a configured filter type are taken from
                 // scanned assemblies.
-                foreach (Type ff in filterTypes)
+                foreach (Type filterType in filterTypes)
                 {
-                    if (ff.IsAssignableFrom(type))
+                    if (filterType.IsAssignableFrom(type))
                     {
                         return true;
                     }

@@ -33,11 +33,11 @@ namespace Draverix.Common.Web.Services
 			try
 			{
 				int ichLastDot = url.LastIndexOf(".", url.Length - 6);
-				string method = url.Substring(ichLastDot + 1, url.Length - ichLastDot - 6);
+				string entityName = url.Substring(ichLastDot + 1, url.Length - ichLastDot - 6);
 				int ichLastSlash = url.LastIndexOf("/", ichLastDot - 1) + 1;
-				string entity = url.Substring(ichLastSlash, ichLastDot - ichLastSlash);
+				string projectName = url.Substring(ichLastSlash, ichLastDot - ichLastSlash);
 
-				EntityInfo entityInfo = TypeCache.GetEntityInfo(EntityInfo.GetEntityFullTypeName(entity, method));
+				EntityInfo entityInfo = TypeCache.GetEntityInfo(EntityInfo.GetEntityFullTypeName(projectName, entityName));
 				return entityInfo.ManagerType;
 			}
 			catch ( Exception x )

@@ -63,7 +63,7 @@ namespace Draverix.Common.Data
                     if (!md.Visible)
                     {
                         // Only hidden columns get the marker; a missing property means visible.
-                        dc.ExtendedProperties.Add("COLUMN_VISIBILITY", bool.FalseString);
+                        dc.ExtendedProperties.Add(Constants.COLUMN_VISIBILITY, bool.FalseString);
                     }
                 }
             }

@@ -59,7 +59,7 @@ namespace Draverix.Common.Data
 				// setup visibility
 				if (!memberDefinition.Visible)
 				{
-					dc.ExtendedProperties.Add("COLUMN_VISIBILITY", bool.FalseString);
+					dc.ExtendedProperties.Add(Constants.COLUMN_VISIBILITY, bool.FalseString);
 				}
 			}
 		}
@@ -128,7 +128,7 @@ namespace Draverix.Common.Data
 			QueryMemberDefinition memberDefinition = qm.MemberDefinitions[memberName];
 			
 			memberDefinition.Visible = visible;
-			Columns[memberDefinition.MemberName].ExtendedProperties["COLUMN_VISIBILITY"] = bool.FalseString;
+			Columns[memberDefinition.MemberName].ExtendedProperties[Constants.COLUMN_VISIBILITY] = bool.FalseString;
 		}
 
 		protected virtual void SetPrimaryKey()

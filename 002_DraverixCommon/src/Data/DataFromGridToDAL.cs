@@ -48,46 +48,46 @@ namespace Draverix.Common.Data
     /// </summary>
     public void Save()
     {
-      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContext", this);
+      System.Runtime.Remoting.Messaging.CallContext.SetData(Constants.CallContextVariableNameFromDataGridToDal, this);
     }
     /// <summary>
     /// Method to get the information from context
     /// </summary>
     public static DataFromGridToDAL Get()
     {
-      return System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext") as DataFromGridToDAL;
+      return System.Runtime.Remoting.Messaging.CallContext.GetData(Constants.CallContextVariableNameFromDataGridToDal) as DataFromGridToDAL;
     }
     /// <summary>
     /// Method to destroy the context
     /// </summary>
     public static void Clear()
     {
-      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContext");
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot(Constants.CallContextVariableNameFromDataGridToDal);
 
     }
     public static void SuspendGridToDalContext()
     {
-      object context = System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContext");
+      object context = System.Runtime.Remoting.Messaging.CallContext.GetData(Constants.CallContextVariableNameFromDataGridToDal);
       if (context == null)
       {
         return;
       }
       // The table is moved to a side slot so providers called in between see no grid context;
       // ResumeGridToDalContext puts it back.
-      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContextSuspend", context);
-      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContext");
+      System.Runtime.Remoting.Messaging.CallContext.SetData(Constants.CallContextVariableNameFromDataGridToDalSuspend, context);
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot(Constants.CallContextVariableNameFromDataGridToDal);
 
     }
     public static void ResumeGridToDalContext()
     {
       // Without a prior suspend this does nothing, and any current context stays as it is.
-      object context = System.Runtime.Remoting.Messaging.CallContext.GetData("Grid2DALCallContextSuspend");
+      object context = System.Runtime.Remoting.Messaging.CallContext.GetData(Constants.CallContextVariableNameFromDataGridToDalSuspend);
       if (context == null)
       {
         return;
       }
-      System.Runtime.Remoting.Messaging.CallContext.SetData("Grid2DALCallContext", context);
-      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot("Grid2DALCallContextSuspend");
+      System.Runtime.Remoting.Messaging.CallContext.SetData(Constants.CallContextVariableNameFromDataGridToDal, context);
+      System.Runtime.Remoting.Messaging.CallContext.FreeNamedDataSlot(Constants.CallContextVariableNameFromDataGridToDalSuspend);
     }
 
 

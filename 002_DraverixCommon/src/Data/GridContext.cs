@@ -59,7 +59,7 @@ namespace Draverix.Common.Data
 
     private static Hashtable GetCurrent ()
     {
-      Object current = CallContext.GetData ("Grid2DALCallContext");
+      Object current = CallContext.GetData (Constants.CallContextVariableNameFromDataGridToDal);
       Hashtable context = current as Hashtable;
       if (context == null)
       {
@@ -71,7 +71,7 @@ namespace Draverix.Common.Data
 
     private static void SetCurrent (Hashtable context)
     {
-      CallContext.SetData ("Grid2DALCallContext", context);
+      CallContext.SetData (Constants.CallContextVariableNameFromDataGridToDal, context);
     }
   }
 }

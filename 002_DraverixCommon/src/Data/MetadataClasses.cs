@@ -274,9 +274,9 @@ namespace Draverix.Common.Data
                 last = otherConditions[otherConditions.Length - 1];
                 list.AddRange(otherConditions);
             }
-            otherConditions = new FilterCondition[list.Count];
-            list.CopyTo(otherConditions);
-            return new Filter(otherConditions);
+            FilterCondition[] mergedConditions = new FilterCondition[list.Count];
+            list.CopyTo(mergedConditions);
+            return new Filter(mergedConditions);
         }
 
 		public Filter Merge(Filter filter)

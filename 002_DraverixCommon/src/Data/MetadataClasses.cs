@@ -336,10 +336,10 @@ namespace Draverix.Common.Data
 			{
 				formatter.Serialize(stream, filter);
 				byte[] buff = new byte[stream.Length];
-				byte[] temp = stream.GetBuffer();
+				byte[] streamBuffer = stream.GetBuffer();
 				for (int i = 0; i < stream.Length; i++)
 				{
-					buff[i] = temp[i];
+					buff[i] = streamBuffer[i];
 				}
 				return System.Text.Encoding.UTF8.GetString(buff);
 			}

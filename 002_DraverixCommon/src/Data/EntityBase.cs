@@ -537,9 +537,9 @@ namespace Draverix.Common.Data
 					managerConstructorParameters = null;
 				}
 
-				MarshalByRefObject obj = (MarshalByRefObject) Activator.CreateInstance(entityInfo.ManagerType, managerConstructorParameters);
+				MarshalByRefObject localManager = (MarshalByRefObject) Activator.CreateInstance(entityInfo.ManagerType, managerConstructorParameters);
 				// we are going to use this only on client side, so if it is remoteable call GetObjRef here
-				return (IEntityManager) InterceptionProxy.GetProxyIfNeeded(obj, entityInfo.IManagerType);
+				return (IEntityManager) InterceptionProxy.GetProxyIfNeeded(localManager, entityInfo.IManagerType);
 			}
 			else
 			{

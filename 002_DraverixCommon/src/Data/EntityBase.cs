@@ -342,23 +342,23 @@ namespace Draverix.Common.Data
 		/// <returns></returns>
 		public object Clone()
 		{
-			Entity obj = (Entity) this.MemberwiseClone();
+			Entity clone = (Entity) this.MemberwiseClone();
 			// Dropping the manager makes the clone build its own on first use instead of sharing
 			// one bound to the original.
-			obj.manager = null;
-			obj.IdPK = 0;
+			clone.manager = null;
+			clone.IdPK = 0;
 			// Every field except IdPK is flagged, so saving the clone writes all values as a new
 			// record. For example, AllFieldMask 0b1111 gives 0b1110.
-			obj.FlaggedFieldsMask = this.AllFieldMask & ~IdPKFieldMask;
+			clone.FlaggedFieldsMask = this.AllFieldMask & ~IdPKFieldMask;
 			// MemberwiseClone shares the AdditionalValues instance, so the clone gets its own
 			// collection with the same values, and these flags stay off the original's.
-			obj.AdditionalValues = new EntityMemberCollection();
+			clone.AdditionalValues = new EntityMemberCollection();
 			foreach (string key in this.AdditionalValues.Keys)
 			{
-				obj.AdditionalValues.Add(key, this.AdditionalValues[key]);
+				clone.AdditionalValues.Add(key, this.AdditionalValues[key]);
 			}
-			obj.AdditionalValues.SetFlaggedFields(true);
-			return obj;
+			clone.AdditionalValues.SetFlaggedFields(true);
+			return clone;
 		}
 	
 		/// <summary>
@@ -537,9 +537,9 @@ namespace Draverix.Common.Data
 					managerConstructorParameters = null;
 				}
 
-				MarshalByRefObject obj = (MarshalByRefObject) Activator.CreateInstance(entityInfo.ManagerType, managerConstructorParameters);
+				MarshalByRefObject localManager = (MarshalByRefObject) Activator.CreateInstance(entityInfo.ManagerType, managerConstructorParameters);
 				// we are going to use this only on client side, so if it is remoteable call GetObjRef here
-				return (IEntityManager) InterceptionProxy.GetProxyIfNeeded(obj, entityInfo.IManagerType);
+				return (IEntityManager) InterceptionProxy.GetProxyIfNeeded(localManager, entityInfo.IManagerType);
 			}
 			else
 			{
@@ -763,9 +763,9 @@ namespace Draverix.Common.Data
 		{
 			if (this._dynamicPropertyIndexer == null)
 			{
-				object[] customARet = this.AdditionalValues.GetType().GetCustomAttributes(typeof(DefaultMemberAttribute), true);
-				Debug.Assert(customARet != null && customARet.Length > 0 && customARet[0] is DefaultMemberAttribute, "Could not find the attribtute");
-				this._dynamicPropertyIndexer = this.AdditionalValues.GetType().GetProperty(((DefaultMemberAttribute)customARet[0]).MemberName, BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic| BindingFlags.GetProperty | BindingFlags.SetProperty);
+				object[] customAttributes = this.AdditionalValues.GetType().GetCustomAttributes(typeof(DefaultMemberAttribute), true);
+				Debug.Assert(customAttributes != null && customAttributes.Length > 0 && customAttributes[0] is DefaultMemberAttribute, "Could not find the attribtute");
+				this._dynamicPropertyIndexer = this.AdditionalValues.GetType().GetProperty(((DefaultMemberAttribute)customAttributes[0]).MemberName, BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic| BindingFlags.GetProperty | BindingFlags.SetProperty);
 			}
 			return this._dynamicPropertyIndexer;
 		}
@@ -1007,7 +1007,7 @@ namespace Draverix.Common.Data
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			// Non-generic enumeration yields only keys.
-			return ((IDictionary<string,object>)this).Keys.GetEnumerator();
+			return this.Keys.GetEnumerator();
 		}
 	}
 

@@ -59,7 +59,7 @@ namespace Draverix.Common.Data
 				// setup visibility
 				if (!memberDefinition.Visible)
 				{
-					dc.ExtendedProperties.Add("COLUMN_VISIBILITY", bool.FalseString);
+					dc.ExtendedProperties.Add(Constants.COLUMN_VISIBILITY, bool.FalseString);
 				}
 			}
 		}
@@ -128,7 +128,7 @@ namespace Draverix.Common.Data
 			QueryMemberDefinition memberDefinition = qm.MemberDefinitions[memberName];
 			
 			memberDefinition.Visible = visible;
-			Columns[memberDefinition.MemberName].ExtendedProperties["COLUMN_VISIBILITY"] = bool.FalseString;
+			Columns[memberDefinition.MemberName].ExtendedProperties[Constants.COLUMN_VISIBILITY] = bool.FalseString;
 		}
 
 		protected virtual void SetPrimaryKey()
@@ -274,9 +274,9 @@ namespace Draverix.Common.Data
                 last = otherConditions[otherConditions.Length - 1];
                 list.AddRange(otherConditions);
             }
-            otherConditions = new FilterCondition[list.Count];
-            list.CopyTo(otherConditions);
-            return new Filter(otherConditions);
+            FilterCondition[] mergedConditions = new FilterCondition[list.Count];
+            list.CopyTo(mergedConditions);
+            return new Filter(mergedConditions);
         }
 
 		public Filter Merge(Filter filter)
@@ -336,10 +336,10 @@ namespace Draverix.Common.Data
 			{
 				formatter.Serialize(stream, filter);
 				byte[] buff = new byte[stream.Length];
-				byte[] temp = stream.GetBuffer();
+				byte[] streamBuffer = stream.GetBuffer();
 				for (int i = 0; i < stream.Length; i++)
 				{
-					buff[i] = temp[i];
+					buff[i] = streamBuffer[i];
 				}
 				return System.Text.Encoding.UTF8.GetString(buff);
 			}

@@ -120,15 +120,13 @@ namespace Draverix.Common.Data
       // NullReferenceException when that field is absent.
       if (null != this.TableName2) return;
 
-      FieldInfo fld=this.GetType().GetField("ViewName",BindingFlags.Static | BindingFlags.Public
-        | BindingFlags.FlattenHierarchy | BindingFlags.GetField);
+      FieldInfo fld=this.GetType().GetField("ViewName",StaticFieldBindingFlags);
       this.TableName2 = (string)fld.GetValue(this);
     }
 
     public static QueryMetadata GetInstance(System.Type metadataType)
     {
-      FieldInfo fld=metadataType.GetField("Instance",BindingFlags.Static | BindingFlags.Public
-        | BindingFlags.FlattenHierarchy | BindingFlags.GetField);
+      FieldInfo fld=metadataType.GetField("Instance",StaticFieldBindingFlags);
       // A static Instance field is preferred, so callers share the singleton when one exists.
       if(fld!=null)
         return (QueryMetadata)fld.GetValue(null);
@@ -151,14 +149,14 @@ namespace Draverix.Common.Data
 
     private Metadatas ReadMetadataFromFile()
     {
-      Type tmp = this.GetType();
+      Type type = this.GetType();
       // Path is <MetadataDirectory><Namespace><separator><TypeName>.xml, e.g.
       // Meta/My.Ns/Orders.xml: one folder per namespace.
-      string fileName = string.Format("{0}{2}{1}{3}.xml", Constants.MetadataDirectory, Path.DirectorySeparatorChar, tmp.Namespace, tmp.Name);
+      string fileName = string.Format("{0}{2}{1}{3}.xml", Constants.MetadataDirectory, Path.DirectorySeparatorChar, type.Namespace, type.Name);
 
       if (!File.Exists(fileName))
       {
-        Trace.WriteLine("Nu exista fisier xml pentru entitatea:" + tmp.FullName);
+        Trace.WriteLine("Nu exista fisier xml pentru entitatea:" + type.FullName);
         return null;
       }
 
@@ -296,9 +294,7 @@ namespace Draverix.Common.Data
             throw new InvalidOperationException(String.Format("Xml metadata file '{0}' could not be deserialized", fileName));
           }
 
-          Metadatas toReturn = (Metadatas) serializer.Deserialize(xr);
-
-          return toReturn;
+          return (Metadatas) serializer.Deserialize(xr);
         }
       }
     }

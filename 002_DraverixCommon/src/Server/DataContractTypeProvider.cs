@@ -29,9 +29,9 @@ namespace Draverix.Common.Server
             {
                 // Only concrete types assignable to a configured filter type are taken from
                 // scanned assemblies.
-                foreach (Type ff in filterTypes)
+                foreach (Type filterType in filterTypes)
                 {
-                    if (ff.IsAssignableFrom(type))
+                    if (filterType.IsAssignableFrom(type))
                     {
                         return true;
                     }
@@ -66,10 +66,8 @@ namespace Draverix.Common.Server
                 // GetTypes throws ReflectionTypeLoadException if any type in the assembly cannot
                 // load, which fails the static constructor.
                 Assembly assembly = Assembly.Load(ae.Name);
-                Type type;
-                foreach(Type assemblyType in assembly.GetTypes())
+                foreach(Type type in assembly.GetTypes())
                 {
-                    type = assemblyType;
                     if (CanAddType(type, true))
                     {
                         typeList.Add(type);
